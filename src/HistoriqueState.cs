@@ -1,0 +1,180 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// A group of events that is undone or redone as one step. Events run in the order they were added,
+/// in both directions.
+/// </summary>
+public class HistoriqueState {
+    private List<HistoriqueEvent> events;
+
+    /// <summary>
+    /// Instances are created only through the static Generate methods.
+    /// </summary>
+    private HistoriqueState() { }
+
+    public void undo(SharedShapes sharedShapes, FileLister fileLister) {
+        if (events == null)
+            return;
+
+        foreach (HistoriqueEvent state in events) {
+            Debug.Log("undo : " + state.name);
+            state.undo(sharedShapes, fileLister);
+        }
+    }
+    public void redo(SharedShapes sharedShapes, FileLister fileLister) {
+        if (events == null)
+            return;
+
+        foreach (HistoriqueEvent state in events) {
+            Debug.Log("redo : " + state.name);
+            state.redo(sharedShapes, fileLister);
+        }
+    }
+
+    private void addEvent(HistoriqueEvent e) {
+        if (events == null)
+            events = new List<HistoriqueEvent>();
+
+        events.Add(e);
+    }
+
+
+
+    // PUBLIC STATIC
+    static public HistoriqueState GenerateMoveRotate(string[] path, Vector3[] lastPositions, Vector3[] newPositions,
+                                                            Quaternion[] lastRotations, Quaternion[] newRotation,
+                                                            Vector3? gizmoPrevPosition = null, Vector3? gizmoNewPosition = null,
+                                                            Vector3? uiGizmoPrevPosition = null, Vector3? uiGizmoPrevRotation = null, 
+                                                            Vector3? uiGizmoNewPosition = null, Vector3? uiGizmoNewRotation = null) {
+        HistoriqueState state                   = new HistoriqueState();
+        for (int i = 0; i < path.Length; i++) {
+            if (lastPositions != null && newPositions != null) {
+                HistoriqueEventMove state1      = new HistoriqueEventMove(path[i], lastPositions[i], newPositions[i]);
+                state.addEvent(state1);
+            }
+            if (lastRotations != null && newRotation != null) {
+                HistoriqueEventRotate state2    = new HistoriqueEventRotate(path[i], lastRotations[i], newRotation[i]);
+                state.addEvent(state2);
+            }
+        }
+
+        // The gizmo event is added only when both positions are given.
+        if (gizmoPrevPosition != null && gizmoNewPosition != null) {
+            HistoriqueEventGizmo state4        = new HistoriqueEventGizmo((Vector3)gizmoPrevPosition, (Vector3)gizmoNewPosition);
+            state.addEvent(state4);
+        }
+
+        // The UI gizmo event needs all four values.
+        if (uiGizmoPrevPosition != null && uiGizmoNewPosition != null && uiGizmoPrevRotation != null && uiGizmoNewRotation != null) {
+            Debug.Log("prev pos : " + uiGizmoPrevPosition);
+            Debug.Log("prev rot : " + uiGizmoNewPosition);
+
+            Debug.Log("new pos : " + uiGizmoPrevRotation);
+            Debug.Log("new rot : " + uiGizmoNewRotation);
+
+            HistoriqueEventUIGizmo state3       = new HistoriqueEventUIGizmo((Vector3)uiGizmoPrevPosition, (Vector3)uiGizmoNewPosition, (Vector3)uiGizmoPrevRotation, (Vector3)uiGizmoNewRotation);
+            state.addEvent(state3);
+        }
+
+        return state;
+    }
+
+    /// <summary>
+    /// Missing positions default to zero and missing rotations to identity. newMesh must cover
+    /// every path.
+    /// </summary>
+    static public HistoriqueState GenerateAdd(string[] path, Mesh[] newMesh, Vector3[] position, Quaternion[] rotation, string[] prevPath = null) {
+        HistoriqueState state                   = new HistoriqueState();
+
+        for (int pathId = 0; pathId < path.Length; pathId++)
+        {
+            Vector3 pos = (position == null || position.Length <= pathId) ? Vector3.zero : position[pathId];
+            Quaternion rot = (rotation == null || rotation.Length <= pathId) ? Quaternion.identity : rotation[pathId];
+            HistoriqueEventCreate nstate = new HistoriqueEventCreate(path[pathId], newMesh[pathId], pos, rot);
+            state.addEvent(nstate);
+        }
+        
+        // Selecting the new paths is recorded only when a previous selection is given.
+        if (prevPath != null) {
+            HistoriqueEventSelect state1        = new HistoriqueEventSelect(prevPath, path);
+            state.addEvent(state1);
+        }
+
+        return state;
+    }
+
+    static public HistoriqueState GenerateRemove(string[] path, Mesh[] removedMesh, Vector3[] position, Quaternion[] rotation, string[] prevPath = null) {
+        HistoriqueState state                   = new HistoriqueState();
+
+        for (int pathId = 0; pathId < path.Length; pathId++)
+        {
+            Vector3 pos = (position == null || position.Length <= pathId) ? Vector3.zero : position[pathId];
+            Quaternion rot = (rotation == null || rotation.Length <= pathId) ? Quaternion.identity : rotation[pathId];
+            HistoriqueEventDelete nstate        = new HistoriqueEventDelete(path[pathId], removedMesh[pathId], pos, rot);
+            state.addEvent(nstate);
+        }
+
+        if (prevPath != null) {
+            // After removal, redo selects prevPath and undo reselects the removed paths.
+            HistoriqueEventSelect state1        = new HistoriqueEventSelect(path, prevPath);
+            state.addEvent(state1);
+        }
+        
+        return state;
+    }
+
+    static public HistoriqueState GenerateReplace(string[] path, Mesh[] prevMesh, Vector3[] prevTranslation, Quaternion[] prevRotation,
+                                                   Mesh[] nextMesh, Vector3[] nextTranslationn, Quaternion[] nextRotation,
+                                                   string[] prevSelection = null, string[] nextSelection = null) {
+        // Missing transforms default to zero or identity, so shorter arrays still replace every
+        // path.
+        HistoriqueState state                   = new HistoriqueState();
+
+        for (int pathId = 0; pathId < path.Length; pathId++)
+        {
+            Vector3 prevTrans = (prevTranslation == null || prevTranslation.Length <= pathId) ? Vector3.zero : prevTranslation[pathId];
+            Quaternion prevRot = (prevRotation == null || prevRotation.Length <= pathId) ? Quaternion.identity : prevRotation[pathId];
+            Vector3 nextTras = (nextTranslationn == null || nextTranslationn.Length <= pathId) ? Vector3.zero : nextTranslationn[pathId];
+            Quaternion nextRot = (nextRotation == null || nextRotation.Length <= pathId) ? Quaternion.identity : nextRotation[pathId];
+            HistoriqueEventReplace nstate = new HistoriqueEventReplace(path[pathId], prevMesh[pathId], prevTrans, prevRot, nextMesh[pathId], nextTras, nextRot);
+            state.addEvent(nstate);
+        }
+
+        if (prevSelection != null && nextSelection != null) {
+            HistoriqueEventSelect state1        = new HistoriqueEventSelect(prevSelection, nextSelection);
+            state.addEvent(state1);
+        }
+
+        return state;
+    }
+
+    static public HistoriqueState GenerateJoin(string[] prevPath, Mesh[] prevMesh, Vector3[] prevPosition, Quaternion[] prevRotation,
+                                                string newPath, Mesh newMesh, Vector3 newPosition, Quaternion newRotation, Vector3 gizmoPosition) {
+        // The new shape is created first, then the sources are deleted, and the selection moves
+        // from the sources to the new shape. All prev arrays must be the same length.
+        HistoriqueState state                   = new HistoriqueState();
+        HistoriqueEventCreate state1            = new HistoriqueEventCreate(newPath, newMesh, newPosition, newRotation);
+        state.addEvent(state1);
+        for (int pathId = 0; pathId < prevPath.Length; pathId++)
+        {
+            HistoriqueEventDelete state2        = new HistoriqueEventDelete(prevPath[pathId], prevMesh[pathId], prevPosition[pathId], prevRotation[pathId]);
+            state.addEvent(state2);
+        }
+        HistoriqueEventSelect state3            = new HistoriqueEventSelect(prevPath, new string[] { newPath });
+        state.addEvent(state3);
+
+        return state;
+    }
+
+    static public HistoriqueState GenerateSelection(string[] prevPath, string[] newPath) {
+        // Returns null when nothing changed or an input is missing. addState ignores null.
+        if (prevPath == null || newPath == null || (prevPath.Length == 0 && newPath.Length == 0))
+            return null;
+
+        HistoriqueState state                   = new HistoriqueState();
+        HistoriqueEventSelect state1            = new HistoriqueEventSelect(prevPath, newPath);
+        state.addEvent(state1);
+        return state;
+    }
+}
