@@ -1,6 +1,167 @@
-// Stand-in for the Unity engine: the UI (UnityEngine.UI, UnityEngine.Events, UnityEngine.EventSystems).
+// Stand-in for the Unity engine: the UI (UnityEngine.UI, UnityEngine.Events). Only what the
+// scripts call; each UI component tells the text screen what it shows.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using UnityEngine.Events;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    /// <summary>Listeners added at run time; Instantiate does not copy them (as in Unity).</summary>
+    public class UnityEvent
+    {
+        readonly List<UnityAction> listeners = new List<UnityAction>();
+        public void AddListener(UnityAction a) { listeners.Add(a); }
+        public void RemoveListener(UnityAction a) { listeners.Remove(a); }
+        public void RemoveAllListeners() { listeners.Clear(); }
+        public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
+    }
+
+    public class UnityEvent<T0>
+    {
+        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+        public void AddListener(UnityAction<T0> a) { listeners.Add(a); }
+        public void RemoveListener(UnityAction<T0> a) { listeners.Remove(a); }
+        public void RemoveAllListeners() { listeners.Clear(); }
+        public void Invoke(T0 v) { foreach (UnityAction<T0> a in listeners.ToArray()) a(v); }
+    }
+}
+
 namespace UnityEngine
 {
     /// <summary>The UI root; its rect is the screen.</summary>
     public class Canvas : Behaviour { }
+
+    public class Sprite : Object { }
+
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
+    /// <summary>3D text in the scene.</summary>
+    public class TextMesh : Component
+    {
+        public string text = "";
+        public Color color = Color.white;
+        internal override string Describe() { return "\"" + text + "\""; }
+    }
+
+    public partial class RectTransform
+    {
+        public Vector2 offsetMin
+        {
+            get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
+            set { Vector2 d = value - offsetMin; sizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - pivot); }
+        }
+        public Vector2 offsetMax
+        {
+            get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); }
+            set { Vector2 d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : MonoBehaviour
+    {
+        public Color color = Color.white;
+        public bool raycastTarget = true;
+        public Material material;
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite;
+        public float fillAmount = 1;
+        internal override string Describe() { return "image " + color + (sprite ? " sprite " + sprite.name : ""); }
+    }
+
+    public class Text : Graphic
+    {
+        public string text = "";
+        public Font font;
+        public int fontSize = 14;
+        public TextAnchor alignment;
+        internal override string Describe() { return "\"" + text + "\""; }
+    }
+
+    public class Selectable : MonoBehaviour
+    {
+        public bool interactable = true;
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+        internal override string Describe() { return enabled && interactable ? "[button]" : "[button, off]"; }
+        /// <summary>What a click on the button does (the start's "click").</summary>
+        public void Press() { if (isActiveAndEnabled && interactable) onClick.Invoke(); }
+    }
+
+    public class InputField : Selectable
+    {
+        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public class OnChangeEvent : UnityEvent<string> { }
+        public class SubmitEvent : UnityEvent<string> { }
+        public ContentType contentType = ContentType.Standard;
+        public OnChangeEvent onValueChanged = new OnChangeEvent();
+        public SubmitEvent onEndEdit = new SubmitEvent();
+        public Text textComponent;
+        string _text = "";
+        /// <summary>Setting the text fires onValueChanged when it changes, as Unity's field does.</summary>
+        public string text
+        {
+            get { return _text; }
+            set
+            {
+                string v = value ?? "";
+                if (v == _text) return;
+                _text = v;
+                if (textComponent != null) textComponent.text = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+        internal override string Describe() { return "field \"" + (contentType == ContentType.Password ? new string('*', _text.Length) : _text) + "\""; }
+    }
+
+    public class Slider : Selectable
+    {
+        public class SliderEvent : UnityEvent<float> { }
+        public SliderEvent onValueChanged = new SliderEvent();
+        public float minValue = 0, maxValue = 1;
+        float _value;
+        public float value
+        {
+            get { return _value; }
+            set
+            {
+                float v = Mathf.Clamp(value, minValue, maxValue);
+                if (v == _value) return;
+                _value = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+        internal override string Describe() { return "slider " + _value.ToString("0.###", CultureInfo.InvariantCulture); }
+    }
+
+    public class CanvasRenderer : Component
+    {
+        public Mesh mesh;
+        public Material materialUsed;
+        public void SetMesh(Mesh m) { mesh = m; }
+        public void SetMaterial(Material m, Texture2D t) { materialUsed = m; }
+    }
+
+    public class LayoutGroup : MonoBehaviour { }
+    public class VerticalLayoutGroup : LayoutGroup { }
+    public class HorizontalLayoutGroup : LayoutGroup { }
+
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform rect) { }
+    }
 }
