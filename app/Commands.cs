@@ -29,4 +29,24 @@ public static class Commands
         }
         return true;
     }
+
+    /// <summary>The active GameObject named so, or found by a "/"-separated path of names.</summary>
+    public static GameObject Find(string path)
+    {
+        string[] names = path.Split('/');
+        foreach (GameObject g in Engine.AllObjects())
+        {
+            if (!g.activeInHierarchy || g.name != names[names.Length - 1]) continue;
+            Transform t = g.transform;
+            int i = names.Length - 1;
+            while (i > 0 && t.parent != null)
+            {
+                t = t.parent;
+                if (t.name == names[i - 1]) i--;
+            }
+            if (i == 0) return g;
+        }
+        Console.WriteLine("no such object: " + path);
+        return null;
+    }
 }
