@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The printer's build volume in mm, typed in three fields and kept in PlayerPrefs. Every change,
+/// and the first frame, fires the registered callbacks.
+/// </summary>
+public class OptionsManager : MonoBehaviour
+{
+    public static int _printerWidth = 200;
+    public static int _printerHeight = 200;
+    public static int _printerDepth = 200;
+    public static bool isOrthographic = false;
+
+    public InputField if_width;
+    public InputField if_height;
+    public InputField if_depth;
+
+    private List<Action> _onPrinterVolumeChanged = new List<Action>();
+    private bool _started;
+
+    void Start()
+    {
+        if_width.text = PlayerPrefs.GetString("printerWidth", _printerWidth.ToString());
+        if_height.text = PlayerPrefs.GetString("printerHeight", _printerHeight.ToString());
+        if_depth.text = PlayerPrefs.GetString("printerDepth", _printerDepth.ToString());
+        readFields();
+        if_width.onValueChanged.AddListener((value) => volumeChanged());
+        if_height.onValueChanged.AddListener((value) => volumeChanged());
+        if_depth.onValueChanged.AddListener((value) => volumeChanged());
+    }
+
+    /// <summary>
+    /// The first frame, once every Start has registered its callback.
+    /// </summary>
+    void Update()
+    {
+        if (!_started)
+        {
+            _started = true;
+            fire();
+        }
+    }
+
+    public void onPrinterVolumeChanged(Action callback)
+    {
+        _onPrinterVolumeChanged.Add(callback);
+    }
+
+    private void volumeChanged()
+    {
+        if (readFields())
+        {
+            PlayerPrefs.SetString("printerWidth", _printerWidth.ToString());
+            PlayerPrefs.SetString("printerHeight", _printerHeight.ToString());
+            PlayerPrefs.SetString("printerDepth", _printerDepth.ToString());
+            fire();
+        }
+    }
+
+    /// <summary>
+    /// False, and nothing changed, while a field holds no positive whole number.
+    /// </summary>
+    private bool readFields()
+    {
+        int w, h, d;
+        if (!int.TryParse(if_width.text, out w) || !int.TryParse(if_height.text, out h) || !int.TryParse(if_depth.text, out d) || w <= 0 || h <= 0 || d <= 0)
+        {
+            return false;
+        }
+        _printerWidth = w;
+        _printerHeight = h;
+        _printerDepth = d;
+        return true;
+    }
+
+    private void fire()
+    {
+        foreach (Action callback in _onPrinterVolumeChanged)
+        {
+            callback();
+        }
+    }
+}
