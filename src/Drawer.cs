@@ -51,6 +51,30 @@ public static class Drawer
     }
 
     /// <summary>
+    /// The twelve edges of the box, moved by offset, as bars of the given width.
+    /// </summary>
+    public static GameObject create_box(packing3D.Box box, Vector3 offset, string material, string name, float width)
+    {
+        Vector3 min = box.Min + offset, max = box.Max + offset;
+        Tuple<Vector3[], int[]> mesh = new Tuple<Vector3[], int[]>(new Vector3[0], new int[0]);
+        for (int i = 0; i < 8; i++)
+        {
+            Vector3 from = new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z);
+            // Each corner joins the corners one axis away that lie on the max side of it.
+            for (int axis = 0; axis < 3; axis++)
+            {
+                if ((i & (1 << axis)) != 0)
+                    continue;
+                Vector3 to = from;
+                to[axis] = max[axis];
+                Tuple<Vector3[], int[]> bar = segment(from, to, width);
+                mesh = MeshOp.mergeMesh(mesh.Item1, mesh.Item2, bar.Item1, bar.Item2);
+            }
+        }
+        return create_mesh(mesh.Item1, mesh.Item2, material, name);
+    }
+
+    /// <summary>
     /// A box of the given size centred on the position.
     /// </summary>
     public static GameObject create_wallCube(Vector3 position, string material, string name, Vector3 size)
