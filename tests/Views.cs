@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class Views
+{
+    class Probe : MonoBehaviour
+    {
+        public List<string> got = new List<string>();
+        void OnMouseEnter() { got.Add("enter"); }
+        void OnMouseOver() { if (got.Count == 0 || got[got.Count - 1] != "over") got.Add("over"); }
+        void OnMouseExit() { got.Add("exit"); }
+        void OnMouseDown() { got.Add("down"); }
+        void OnMouseDrag() { if (got[got.Count - 1] != "drag") got.Add("drag"); }
+        void OnMouseUp() { got.Add("up"); }
+    }
+
+    static Camera MainCamera(Vector3 position, Quaternion rotation)
+    {
+        var cam = new GameObject("Main Camera").AddComponent<Camera>();
+        cam.tag = "MainCamera";
+        cam.transform.position = position;
+        cam.transform.rotation = rotation;
+        return cam;
+    }
+
+    static Probe Quad(string name, Vector3 position)
+    {
+        GameObject q = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        q.name = name;
+        q.transform.position = position;
+        return q.AddComponent<Probe>();
+    }
+
+    [Fact]
+    public void MouseMessagesReachTheNearestColliderOnly()
+    {
+        Engine.Reset();
+        MainCamera(new Vector3(0, 0, -10), Quaternion.identity);
+        Probe near = Quad("near", Vector3.zero), far = Quad("far", new Vector3(0, 0, 5));
+        Input.SetMouse(new Vector2(Screen.width / 2, Screen.height / 2));
+        Engine.Step();
+        Input.Press(0); Engine.Step();
+        Assert.True(Input.GetMouseButton(0) && !Input.GetMouseButtonDown(0));
+        Input.SetMouse(new Vector2(0, 0)); Engine.Step();
+        Input.Release(0); Engine.Step();
+        // the drag and the release go to the pressed object though the pointer has left it
+        Assert.Equal(new[] { "enter", "over", "down", "over", "exit", "drag", "up" }, near.got);
+        Assert.Empty(far.got);
+    }
+
+    [Fact]
+    public void ScreenPointsAndRaysMatchTheWorld()
+    {
+        Engine.Reset();
+        Camera cam = MainCamera(new Vector3(10, 20, -30), Quaternion.Euler(30, -20, 0));
+        Assert.Equal(cam, Camera.main);
+        Vector3 target = new Vector3(3, 4, 5);
+        foreach (bool ortho in new[] { false, true })
+        {
+            cam.orthographic = ortho;
+            cam.orthographicSize = 40;
+            Vector3 s = cam.WorldToScreenPoint(target);
+            Assert.Equal(Vector3.Dot(target - cam.transform.position, cam.transform.forward), s.z, 3);
+            Ray ray = cam.ScreenPointToRay(s);
+            Vector3 off = target - ray.origin;
+            Assert.True((off - ray.direction * Vector3.Dot(off, ray.direction)).magnitude < 1e-3f);
+            // the forward axis goes through the middle of the screen
+            Vector3 mid = cam.WorldToScreenPoint(cam.transform.position + cam.transform.forward * 50);
+            Assert.True(Vector2.Distance(mid, new Vector2(Screen.width / 2f, Screen.height / 2f)) < 0.01f);
+        }
+        // up on the screen is the camera's up
+        Assert.True(cam.WorldToScreenPoint(target + cam.transform.up).y > cam.WorldToScreenPoint(target).y);
+    }
+}
