@@ -23,7 +23,23 @@ public static class Commands
             case "wait":
                 Engine.Run(float.Parse(rest, CultureInfo.InvariantCulture));
                 break;
+            case "type":
+                {
+                    string[] parts = rest.Split(' ', 2);
+                    Find(parts[0])?.GetComponent<UnityEngine.UI.InputField>().text = parts.Length > 1 ? parts[1] : "";
+                    break;
+                }
+            case "slide":
+                {
+                    string[] parts = rest.Split(' ', 2);
+                    Find(parts[0])?.GetComponent<UnityEngine.UI.Slider>().value = float.Parse(parts[1], CultureInfo.InvariantCulture);
+                    break;
+                }
+            case "drop":
+                UniversalDragDrop.DragDrop.Drop(rest.Split('|'));
+                break;
             default:
+                if (Pointer.Handle(words[0], rest)) break;
                 Console.WriteLine("unknown command: " + words[0]);
                 break;
         }

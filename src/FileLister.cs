@@ -390,7 +390,7 @@ public class FileLister : MonoBehaviour
 			SharedShapes.updateGizmoPosition(SharedShapes._currentGizmoTranslate.Gizmo.Transform.Position3D);
 			// The selection state is pushed before the add state so undoing the add can restore
 			// the prior selection.
-			SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateSelection(lst_names));
+			SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateSelection(lst_names, newItemsName.ToArray()));
 			SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateAdd(newItemsName.ToArray(), SharedShapes.getCurrnetShape(), SharedShapes.getCurrentShapePositions(), SharedShapes.getCurrenthShapeRotation()));
 		}
 

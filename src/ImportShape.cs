@@ -105,7 +105,7 @@ public class ImportShape : MonoBehaviour
                 }
             }
 
-            if (_isRightFile)
+            if (_isRightFile && typeToOpen == TypeToOpen.Files)
             {
                 StartCoroutine(onFilesDropped(new string[] { _file }));
             }
@@ -465,7 +465,7 @@ public class ImportShape : MonoBehaviour
 
         // One history entry records every mesh added from this file, so undo removes them
         // together.
-        SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateAdd(_pathShapes.ToArray(), _meshes.ToArray()));
+        SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateAdd(_pathShapes.ToArray(), _meshes.ToArray(), null, null));
 
         // done must always be reached, or the caller's WaitUntil never ends. The early return for
         // an empty path skips it.

@@ -85,6 +85,7 @@ namespace UnityEngine.UI
         public Font font;
         public int fontSize = 14;
         public TextAnchor alignment;
+        public bool resizeTextForBestFit;
         internal override string Describe() { return "\"" + text + "\""; }
     }
 
