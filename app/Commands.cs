@@ -24,6 +24,7 @@ public static class Commands
                 Engine.Run(float.Parse(rest, CultureInfo.InvariantCulture));
                 break;
             default:
+                if (Pointer.Handle(words[0], rest)) break;
                 Console.WriteLine("unknown command: " + words[0]);
                 break;
         }

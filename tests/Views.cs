@@ -13,6 +13,7 @@ public class Views
         void OnMouseDown() { got.Add("down"); }
         void OnMouseDrag() { if (got[got.Count - 1] != "drag") got.Add("drag"); }
         void OnMouseUp() { got.Add("up"); }
+        void Update() { if (Input.GetKey(KeyCode.LeftControl) && Input.GetKeyDown(KeyCode.Z)) got.Add("ctrl+z"); }
     }
 
     static Camera MainCamera(Vector3 position, Quaternion rotation)
@@ -71,5 +72,27 @@ public class Views
         }
         // up on the screen is the camera's up
         Assert.True(cam.WorldToScreenPoint(target + cam.transform.up).y > cam.WorldToScreenPoint(target).y);
+    }
+
+    [Fact]
+    public void PointerCommandsClickWhatTheCameraSeesFirst()
+    {
+        Engine.Reset();
+        MainCamera(new Vector3(0, 0, -10), Quaternion.identity);
+        Probe near = Quad("near", Vector3.zero), far = Quad("far", new Vector3(0, 0, 5));
+        far.transform.localScale = new Vector3(6, 6, 1); // its centre hides behind "near", a corner shows
+        Engine.Step();
+        Commands.Run("click far");
+        Assert.Contains("down", far.got);
+        Assert.DoesNotContain("down", near.got);
+        Commands.Run("drag near 200 0");
+        List<string> seen = near.got.FindAll(m => m != "over");
+        Assert.Equal(new[] { "enter", "down", "drag", "exit", "up" }, System.Linq.Enumerable.Distinct(seen));
+        Assert.Equal("up", seen[seen.Count - 1]);
+        Assert.Equal(new Vector3(Screen.width / 2 + 200, Screen.height / 2, 0), Input.mousePosition);
+        Commands.Run("hold shift");
+        Commands.Run("key ctrl+z");
+        Assert.True(Input.GetKey(KeyCode.LeftShift) && !Input.GetKey(KeyCode.LeftControl));
+        Assert.Contains("ctrl+z", far.got);
     }
 }

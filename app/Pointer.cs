@@ -1,0 +1,140 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// The pointer and keyboard commands: the user's mouse and keys, fed to the engine's Input with
+/// frames run between the steps so the scripts see each one as Unity would deliver it.
+/// </summary>
+public static class Pointer
+{
+    /// <summary>Frames a drag takes from press to release.</summary>
+    const int DragFrames = 10;
+
+    /// <summary>Runs a pointer or keyboard command; false when the command is not one of these.</summary>
+    public static bool Handle(string command, string rest)
+    {
+        switch (command)
+        {
+            case "click": Click(rest); return true;
+            case "drag": Drag(rest); return true;
+            case "point":
+                float[] p = Numbers(rest, 2);
+                if (p != null) { Input.SetMouse(new Vector2(p[0], p[1])); Engine.Step(); }
+                return true;
+            case "down": Input.Press(0); Engine.Step(); return true;
+            case "up": Input.Release(0); Engine.Step(); return true;
+            case "hold": foreach (KeyCode k in Keys(rest)) Input.HoldKey(k); Engine.Step(); return true;
+            case "release": foreach (KeyCode k in Keys(rest)) Input.ReleaseKey(k); Engine.Step(); return true;
+            case "key":
+                KeyCode[] keys = Keys(rest);
+                foreach (KeyCode k in keys) Input.HoldKey(k);
+                Engine.Step();
+                foreach (KeyCode k in keys.Reverse()) Input.ReleaseKey(k);
+                Engine.Step();
+                return true;
+        }
+        return false;
+    }
+
+    /// <summary>A UI button is pressed; a 3D object gets the pointer onto it, a press and a release.</summary>
+    static void Click(string path)
+    {
+        GameObject g = Commands.Find(path);
+        if (g == null) return;
+        Button b = g.GetComponent<Button>();
+        if (b != null) { b.Press(); return; }
+        if (!MoveOnto(g)) return;
+        Input.Press(0); Engine.Step();
+        Input.Release(0); Engine.Step();
+    }
+
+    /// <summary>"drag object dx dy": press on the object, move by dx, dy pixels over frames, release.</summary>
+    static void Drag(string rest)
+    {
+        string[] w = rest.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        float[] d = w.Length > 2 ? Numbers(w[w.Length - 2] + " " + w[w.Length - 1], 2) : null;
+        if (d == null) { Console.WriteLine("drag <object> <dx> <dy>"); return; }
+        GameObject g = Commands.Find(string.Join(" ", w.Take(w.Length - 2)));
+        if (g == null || !MoveOnto(g)) return;
+        Vector2 start = Input.mousePosition;
+        Input.Press(0); Engine.Step();
+        for (int i = 1; i <= DragFrames; i++)
+        {
+            Input.SetMouse(start + new Vector2(d[0], d[1]) * ((float)i / DragFrames));
+            Engine.Step();
+        }
+        Input.Release(0); Engine.Step();
+    }
+
+    /// <summary>
+    /// Puts the pointer on a point of the object that a camera sees in front of everything else and
+    /// that no UI covers (its bounds' centre, else a triangle's centre of its collider), then runs a
+    /// frame so it is entered.
+    /// </summary>
+    static bool MoveOnto(GameObject g)
+    {
+        foreach (Vector3 world in Candidates(g))
+            foreach (Camera cam in Camera.allCameras.OrderByDescending(c => c.depth))
+            {
+                Vector3 s = cam.WorldToScreenPoint(world);
+                if (s.z <= cam.nearClipPlane || !cam.pixelRect.Contains(s) || MouseMessages.ObjectAt(s) != g) continue;
+                Vector2 before = Input.mousePosition;
+                Input.SetMouse(s);
+                if (EventSystem.current != null && EventSystem.current.IsPointerOverGameObject()) { Input.SetMouse(before); continue; }
+                Engine.Step();
+                return true;
+            }
+        Console.WriteLine("not under the pointer anywhere: " + g.name);
+        return false;
+    }
+
+    static System.Collections.Generic.IEnumerable<Vector3> Candidates(GameObject g)
+    {
+        Renderer r = g.GetComponent<Renderer>();
+        if (r != null) yield return r.bounds.center;
+        Mesh m = g.GetComponent<MeshCollider>()?.sharedMesh;
+        if (m == null) yield break;
+        Vector3[] v = m.vertices;
+        int[] t = m.triangles;
+        Matrix4x4 w = g.transform.localToWorldMatrix;
+        for (int i = 0; i + 2 < t.Length; i += 3)
+            yield return w.MultiplyPoint3x4((v[t[i]] + v[t[i + 1]] + v[t[i + 2]]) / 3);
+    }
+
+    static float[] Numbers(string text, int count)
+    {
+        string[] parts = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        var res = new float[count];
+        if (parts.Length != count || Enumerable.Range(0, count).Any(i => !float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out res[i])))
+        {
+            Console.WriteLine("expected " + count + " numbers: " + text);
+            return null;
+        }
+        return res;
+    }
+
+    /// <summary>"ctrl+z" → LeftControl, Z; shift, ctrl, alt, cmd name the left keys, others are KeyCode names.</summary>
+    static KeyCode[] Keys(string text)
+    {
+        return text.Split('+', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(k =>
+        {
+            switch (k.ToLowerInvariant())
+            {
+                case "shift": return KeyCode.LeftShift;
+                case "ctrl": case "control": return KeyCode.LeftControl;
+                case "alt": return KeyCode.LeftAlt;
+                case "cmd": return KeyCode.LeftCommand;
+                case "enter": return KeyCode.Return;
+                case "del": return KeyCode.Delete;
+                case "esc": return KeyCode.Escape;
+            }
+            if (Enum.TryParse(k, true, out KeyCode c)) return c;
+            Console.WriteLine("unknown key: " + k);
+            return KeyCode.None;
+        }).Where(c => c != KeyCode.None).ToArray();
+    }
+}
