@@ -95,4 +95,21 @@ public class Views
         Assert.True(Input.GetKey(KeyCode.LeftShift) && !Input.GetKey(KeyCode.LeftControl));
         Assert.Contains("ctrl+z", far.got);
     }
+
+    [Fact]
+    public void FloatingFieldShowsTheValueAndReportsTypedOnes()
+    {
+        Engine.Reset();
+        Scene.Build(); Scene.BuildViews();
+        Engine.Step();
+        var got = new List<float>();
+        WorldTextFieldManager.instance.drawTextField(new Vector3(1, 2, 3), new Vector3(0, 12.5f, 4), "mm", got.Add);
+        Engine.Step();
+        WorldTextField wtf = Commands.Find("WorldTextField(Clone)").GetComponent<WorldTextField>();
+        Assert.Equal(new[] { "y :", "12.5", "mm" }, new[] { wtf._title.text, wtf._if.text, wtf._unit.text });
+        wtf._if.text = "7.25"; // typed
+        WorldTextFieldManager.instance.UpdateValue(new Vector3(0, 0, -3)); // set by code
+        Assert.Equal(new[] { "z :", "-3" }, new[] { wtf._title.text, wtf._if.text });
+        Assert.Equal(new[] { 7.25f }, got);
+    }
 }
