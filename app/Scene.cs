@@ -19,7 +19,9 @@ public static partial class Scene
         prefabs.gameObject.SetActive(false);
         canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
         Add<ThreadDispatch>("ThreadDispatch");
+        BuildViews();
         BuildShapes();
+        BuildLicence();
     }
 
     /// <summary>
