@@ -56,6 +56,10 @@ public static partial class Scene
         Button formCancel = Button("LicenceActivationCancel", form.transform, "Cancel");
         activation.txt_error = Label("LicenceError", form.transform, "");
         activation.loader = Ui("LicenceLoading", form.transform).AddComponent<RunLoading>();
+        activation.loader._container = Ui("Progress", activation.loader.transform);
+        activation.loader._status = Label("Status", activation.loader._container.transform, "");
+        activation.loader._statusBis = Label("Item", activation.loader._container.transform, "");
+        activation.loader._container.SetActive(false);
         // Asked when the licence is in use on another machine: disconnect that user?
         GameObject validation = Ui("LicenceOverride", infoShade.transform, typeof(Image));
         activation.popupPanel_validation = validation;

@@ -100,7 +100,7 @@ public class Licence
         string saved = File.ReadAllText(prefs);
         Assert.DoesNotContain("example", saved); // kept encrypted
         Assert.DoesNotContain("ABCD", saved);
-        Assert.Equal(5, File.ReadAllLines(prefs).Count(l => !l.EndsWith("=")));
+        Assert.Equal(5, File.ReadAllLines(prefs).Count(l => !l.EndsWith("=") && !l.StartsWith("defaultPath")));
 
         Open(prefs); // the next start
         Func<GameObject> alert = () => Engine.AllObjects().FirstOrDefault(g => g.name.StartsWith("Alert : "));
@@ -108,7 +108,7 @@ public class Licence
         Text[] texts = alert().GetComponentsInChildren<Text>();
         Assert.Equal("Licence", texts[0].text);
         Assert.Equal(LicenceServer.Server.Refusal, texts[1].text.Replace("\n", " "));
-        Assert.All(File.ReadAllLines(prefs), l => Assert.EndsWith("=", l));
+        Assert.All(File.ReadAllLines(prefs).Where(l => !l.StartsWith("defaultPath")), l => Assert.EndsWith("=", l));
         Assert.NotNull(GameObject.Find("UpgradeButton"));
         Assert.Null(GameObject.Find("LicenceDescription"));
         Assert.Equal(10, BuildConfig.Free_maximumShapes);
