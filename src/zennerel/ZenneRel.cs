@@ -289,7 +289,7 @@ namespace zennerel
                     newMeshTriangles.AddRange(new int[] { dicoCuttedMesh[coord_v1], dicoCuttedMesh[coord_v2], dicoCuttedMesh[coord_v3] });
                 }
                 // Il y'a un cut à detecter
-                if (cptInside == 2)
+                if (cptInside == 1 || cptInside == 2)
                 {
                     //  Check si c'est pas le rebord
                     int same = 0;
