@@ -1722,7 +1722,7 @@ namespace zennerel
                                 currentEdge.draw("blanc", 0.001f, "NEW LOOP");
                                 
                                 borders.Add(new Tuple<List<Edge>, bool>( finalLoop,isInside));
-                                finalLoop = new List<Edge>();
+                                finalLoop = new List<Edge>() { cuttedVertices.Contains(eb.P1) ? eb : eb.inverted() };
                                 stackHelper = new Stack<Edge>();
 
                                 break;
