@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using zennerel;
+
+public class Cutter
+{
+    // A 10 x 10 x 10 block on a 3 x 3 grid (x, z cut at 3 and 7); with a hole, the middle cell is
+    // left out: a square hole 4 x 4 through it. Welded, triangles wound outward.
+    static Tuple<Vector3[], int[]> Block(bool hole)
+    {
+        float[] g = { 0, 3, 7, 10 };
+        var v = new List<Vector3>(); var index = new Dictionary<Vector3, int>(); var t = new List<int>();
+        void quad(params Vector3[] q) { foreach (var p in new[] { q[0], q[1], q[2], q[0], q[2], q[3] }) { if (!index.TryGetValue(p, out int k)) { index[p] = k = v.Count; v.Add(p); } t.Add(k); } }
+        bool full(int i, int j) => i >= 0 && j >= 0 && i < 3 && j < 3 && !(hole && i == 1 && j == 1);
+        for (int i = 0; i < 3; i++) for (int j = 0; j < 3; j++) if (full(i, j))
+        {
+            float x0 = g[i], x1 = g[i + 1], z0 = g[j], z1 = g[j + 1];
+            quad(new Vector3(x0, 10, z0), new Vector3(x0, 10, z1), new Vector3(x1, 10, z1), new Vector3(x1, 10, z0));
+            quad(new Vector3(x0, 0, z0), new Vector3(x1, 0, z0), new Vector3(x1, 0, z1), new Vector3(x0, 0, z1));
+            if (!full(i - 1, j)) quad(new Vector3(x0, 0, z0), new Vector3(x0, 0, z1), new Vector3(x0, 10, z1), new Vector3(x0, 10, z0));
+            if (!full(i + 1, j)) quad(new Vector3(x1, 0, z0), new Vector3(x1, 10, z0), new Vector3(x1, 10, z1), new Vector3(x1, 0, z1));
+            if (!full(i, j - 1)) quad(new Vector3(x0, 0, z0), new Vector3(x0, 10, z0), new Vector3(x1, 10, z0), new Vector3(x1, 0, z0));
+            if (!full(i, j + 1)) quad(new Vector3(x0, 0, z1), new Vector3(x1, 0, z1), new Vector3(x1, 10, z1), new Vector3(x0, 10, z1));
+        }
+        return Tuple.Create(v.ToArray(), t.ToArray());
+    }
+
+    static ZenneRel Cut(Tuple<Vector3[], int[]> m) => new ZenneRel(m.Item1, m.Item2, Utils.calculateNormals(m.Item1, m.Item2));
+
+    static IEnumerable<Vector3[]> Faces(Tuple<Vector3[], int[]> m) =>
+        Enumerable.Range(0, m.Item2.Length / 3).Select(k => new[] { m.Item1[m.Item2[3 * k]], m.Item1[m.Item2[3 * k + 1]], m.Item1[m.Item2[3 * k + 2]] });
+
+    static float Volume(Tuple<Vector3[], int[]> m) => Faces(m).Sum(f => Vector3.Dot(f[0], Vector3.Cross(f[1], f[2])) / 6);
+
+    static float Area(Vector3[] f) => Vector3.Cross(f[1] - f[0], f[2] - f[0]).magnitude / 2;
+
+    // Area of the triangles lying flat at the height.
+    static float CapArea(Tuple<Vector3[], int[]> m, float y) => Faces(m).Where(f => f.All(p => Mathf.Abs(p.y - y) < 1e-4f)).Sum(Area);
+
+    // Area enclosed by a ring of points, seen from above.
+    static float RingArea(IList<Vector3> r) => Mathf.Abs(Enumerable.Range(0, r.Count).Sum(i => r[i].x * r[(i + 1) % r.Count].z - r[(i + 1) % r.Count].x * r[i].z) / 2);
+
+    [Fact]
+    public void CutsACubeAndARingAtAHeight()
+    {
+        Engine.Reset();
+        foreach (bool hole in new[] { false, true })
+        {
+            var block = Block(hole);
+            float area = hole ? 84 : 100;
+            var top = Cut(block).getTop(4.5f, out List<int[]> loops, true);
+            var bottom = Cut(block).getBottom(4.5f, out _, true);
+            var slice = Cut(block).getSlice(2.5f, 4f, out _, true);
+            // closed parts on their side of the cut, capped flat at the height with the hole left open
+            Assert.Equal(area * 5.5f, Volume(top), 1);
+            Assert.Equal(area * 4.5f, Volume(bottom), 1);
+            Assert.Equal(area * 4f, Volume(slice), 1);
+            Assert.Equal(4.5f, top.Item1.Min(p => p.y), 4);
+            Assert.Equal(4.5f, bottom.Item1.Max(p => p.y), 4);
+            Assert.Equal(area, CapArea(top, 4.5f), 2);
+            Assert.Equal(area, CapArea(bottom, 4.5f), 2);
+            Assert.Equal(area, CapArea(slice, 2.5f), 2);
+            Assert.Equal(area, CapArea(slice, 6.5f), 2);
+
+            // the rings at the height: closed, with every corner of the block (and of the hole)
+            var lines = Cut(block).getCutLines(4.5f);
+            foreach (var line in lines)
+            {
+                Assert.All(line, e => Assert.True(e.Coord1.y == 4.5f && e.Coord2.y == 4.5f));
+                Assert.All(Enumerable.Range(0, line.Count), i => Assert.True(line[i].Coord2 == line[(i + 1) % line.Count].Coord1));
+            }
+            Assert.Equal(hole ? new[] { 100f, 16f } : new[] { 100f }, lines.Select(l => RingArea(l.Select(e => e.Coord1).ToList())).OrderByDescending(a => a).Select(a => (float)Math.Round(a, 3)));
+
+            // the top's open polygons (indices into its vertices): the inner ring is the outer one's hole
+            var rings = loops.Select(l => Enumerable.Range(0, l.Length).Select(i => new Edge(l[i], l[(i + 1) % l.Length], top.Item1[l[i]], top.Item1[l[(i + 1) % l.Length]])).ToList()).ToList();
+            var analyser = new LoopAnalyser(rings);
+            analyser.findHoles();
+            var outer = Assert.Single(analyser._output_loops);
+            Assert.Equal(100f, RingArea(outer._edges.Select(e => e.Coord1).ToList()), 3);
+            if (hole) Assert.All(Assert.Single(outer._holes)._edges, e => Assert.True(e.Coord1.x >= 3 && e.Coord1.x <= 7 && e.Coord1.z >= 3 && e.Coord1.z <= 7));
+            else Assert.Null(outer._holes);
+        }
+    }
+
+    [Fact]
+    public void SpliterKeepsTheSideTheNormalLeavesAndChainsTheCut()
+    {
+        var block = Block(true);
+        foreach (var normal in new[] { Vector3.down, Vector3.up })
+        {
+            var spliter = new MeshSpliter.Spliter(block.Item1, block.Item2);
+            spliter.UpdatePlane(new MeshSpliter.Plane(new Vector3(0, 4.5f, 0), normal));
+            spliter.Split();
+            var mesh = spliter.getMesh();
+            Vector3[] v = mesh.Item1;
+            Assert.All(v, p => Assert.True((p.y - 4.5f) * normal.y <= 1e-4f));
+            // the walls are cut, not kept or dropped whole: 56 of rim times the kept height, and the
+            // top or bottom ring of 84
+            Assert.Equal(56 * (normal.y < 0 ? 5.5f : 4.5f) + 84, Faces(mesh).Sum(Area), 2);
+            // welded: each position once, and the reference gives its index back
+            var reference = spliter.getMeshAsVector3Reference();
+            Assert.Equal(v.Length, reference.Count);
+            Assert.All(Enumerable.Range(0, v.Length), i => Assert.Equal(i, reference[v[i]]));
+            // two closed loops at the height, 40 and 16 long, each pair a side of a kept triangle
+            var sides = new HashSet<Edge>(Enumerable.Range(0, mesh.Item2.Length).Select(i => new Edge(mesh.Item2[i], mesh.Item2[i - i % 3 + (i + 1) % 3])));
+            var borders = spliter.sortBorders();
+            foreach (int[] b in borders)
+            {
+                Assert.Equal(b[0], b[b.Length - 1]);
+                Assert.All(b, i => Assert.Equal(4.5f, v[i].y, 4));
+                Assert.All(Enumerable.Range(0, b.Length - 1), i => Assert.Contains(new Edge(b[i], b[i + 1]), sides));
+            }
+            Assert.Equal(new[] { 40f, 16f }, borders.Select(b => (float)Math.Round(Enumerable.Range(0, b.Length - 1).Sum(i => Vector3.Distance(v[b[i]], v[b[i + 1]])), 3)).OrderByDescending(l => l));
+        }
+    }
+}
