@@ -289,7 +289,7 @@ namespace zennerel
                     newMeshTriangles.AddRange(new int[] { dicoCuttedMesh[coord_v1], dicoCuttedMesh[coord_v2], dicoCuttedMesh[coord_v3] });
                 }
                 // Il y'a un cut à detecter
-                if (cptInside == 2)
+                if (cptInside == 1 || cptInside == 2)
                 {
                     //  Check si c'est pas le rebord
                     int same = 0;
@@ -1722,7 +1722,7 @@ namespace zennerel
                                 currentEdge.draw("blanc", 0.001f, "NEW LOOP");
                                 
                                 borders.Add(new Tuple<List<Edge>, bool>( finalLoop,isInside));
-                                finalLoop = new List<Edge>();
+                                finalLoop = new List<Edge>() { cuttedVertices.Contains(eb.P1) ? eb : eb.inverted() };
                                 stackHelper = new Stack<Edge>();
 
                                 break;
