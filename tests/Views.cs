@@ -112,4 +112,19 @@ public class Views
         Assert.Equal(new[] { "z :", "-3" }, new[] { wtf._title.text, wtf._if.text });
         Assert.Equal(new[] { 7.25f }, got);
     }
+
+    [Fact]
+    public void FocusCameraTurnsAboutItsFocusAndTheCubeViewFollowsTheMainCamera()
+    {
+        Engine.Reset();
+        Scene.Build(); Scene.BuildViews();
+        Engine.Step();
+        Transform focus = RTG.RTFocusCamera.Get.transform;
+        Vector3 centre = focus.position + focus.forward * RTG.RTFocusCamera.Get.focusDistance;
+        RTG.RTFocusCamera.Get.PerformRotationSwitch(Quaternion.LookRotation(Vector3.down, Vector3.up));
+        Assert.True(focus.forward == Vector3.down && focus.position + focus.forward * 500 == centre);
+        Camera.main.transform.rotation = Quaternion.Euler(10, 20, 0);
+        Engine.Step();
+        Assert.True(Quaternion.Angle(Camera.main.transform.rotation, Commands.Find("RTG Cube Camera").transform.rotation) < 0.01f);
+    }
 }
