@@ -18,8 +18,7 @@ public static partial class Scene
         GameObject main = Engine.AllObjects().First(g => g.tag == "MainCamera");
         Camera camera = main.AddComponent<Camera>();
         camera.farClipPlane = 5000;
-        main.transform.rotation = Quaternion.Euler(30, -40, 0);
-        main.transform.position = -main.transform.forward * 500;
+        main.AddComponent<CAO_controller>().setAngles(new Vector2(-40, 30));
         new GameObject("EventSystem", typeof(EventSystem));
 
         // The RTG focus camera turns about the build volume's centre.

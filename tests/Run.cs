@@ -18,6 +18,8 @@ static class Run
         Dir = Path.Combine(Path.GetTempPath(), "sinter-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Dir);
         PlayerPrefs.path = Path.Combine(Dir, "prefs.txt");
+        // a new process: the static defaults as the program starts with them
+        OptionsManager._printerWidth = OptionsManager._printerHeight = OptionsManager._printerDepth = 200;
         Answer(dialogAnswers);
         Scene.Build();
         Engine.Step();
