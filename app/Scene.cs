@@ -96,6 +96,23 @@ public static partial class Scene
         }
         Button("Export", toolbar).gameObject.AddComponent<ExportShape>();
 
+        GameObject collisionButton = Button("Collision", toolbar).gameObject;
+        collisionButton.AddComponent<ButtonSupervised>();
+        Collision collision = collisionButton.AddComponent<Collision>();
+        collision._iconPlay = Label("Play", collisionButton.transform, "check collisions").gameObject;
+        collision._iconStop = Label("Stop", collisionButton.transform, "stop").gameObject;
+        collision._loading = loading;
+        collision._displayedBoxCollisions = new System.Collections.Generic.List<GameObject>();
+
+        GameObject sectionButton = Button("CrossSection", toolbar).gameObject;
+        sectionButton.AddComponent<ButtonSupervised>();
+        CrossSection section = sectionButton.AddComponent<CrossSection>();
+        section._iconPlay = Label("Play", sectionButton.transform, "cross-section").gameObject;
+        section._iconStop = Label("Stop", sectionButton.transform, "stop").gameObject;
+        section._slider = Ui("CrossSectionSlider", canvas).AddComponent<Slider>();
+        section._sliderText = Label("Label", section._slider.transform, "");
+        section._fileLister = lister;
+
         Label("Density", canvas, "0 %").gameObject.AddComponent<DensityDisplay>();
         Label("Height", canvas, "0 mm").gameObject.AddComponent<HeightDisplay>();
     }
