@@ -39,6 +39,8 @@ public class Views
         Engine.Reset();
         MainCamera(new Vector3(0, 0, -10), Quaternion.identity);
         Probe near = Quad("near", Vector3.zero), far = Quad("far", new Vector3(0, 0, 5));
+        Assert.Equal(2, Physics.RaycastAll(new Ray(new Vector3(0, 0, -10), Vector3.forward)).Length);
+        Assert.Empty(Physics.RaycastAll(new Ray(new Vector3(0, 0, -10), Vector3.back)));
         Input.SetMouse(new Vector2(Screen.width / 2, Screen.height / 2));
         Engine.Step();
         Input.Press(0); Engine.Step();

@@ -169,7 +169,7 @@ namespace UnityEngine
                         float d = Intersect(ray, w.MultiplyPoint3x4(v[t[i]]), w.MultiplyPoint3x4(v[t[i + 1]]), w.MultiplyPoint3x4(v[t[i + 2]]));
                         if (d < best) best = d;
                     }
-                    if (best <= maxDistance) hits.Add(new RaycastHit { collider = c, distance = best, point = ray.GetPoint(best) });
+                    if (best <= maxDistance && best < float.PositiveInfinity) hits.Add(new RaycastHit { collider = c, distance = best, point = ray.GetPoint(best) });
                 }
             }
             return hits.ToArray();
