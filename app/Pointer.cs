@@ -43,7 +43,7 @@ public static class Pointer
     /// <summary>A UI button is pressed; a 3D object gets the pointer onto it, a press and a release.</summary>
     static void Click(string path)
     {
-        GameObject g = Commands.Find(path);
+        GameObject g = Find(path);
         if (g == null) return;
         Button b = g.GetComponent<Button>();
         if (b != null) { b.Press(); return; }
@@ -58,7 +58,7 @@ public static class Pointer
         string[] w = rest.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         float[] d = w.Length > 2 ? Numbers(w[w.Length - 2] + " " + w[w.Length - 1], 2) : null;
         if (d == null) { Console.WriteLine("drag <object> <dx> <dy>"); return; }
-        GameObject g = Commands.Find(string.Join(" ", w.Take(w.Length - 2)));
+        GameObject g = Find(string.Join(" ", w.Take(w.Length - 2)));
         if (g == null || !MoveOnto(g)) return;
         Vector2 start = Input.mousePosition;
         Input.Press(0); Engine.Step();
@@ -68,6 +68,14 @@ public static class Pointer
             Engine.Step();
         }
         Input.Release(0); Engine.Step();
+    }
+
+    /// <summary>A loaded shape by its file name (as its row in the file list shows it), or the object by name or path.</summary>
+    static GameObject Find(string name)
+    {
+        foreach (var shape in SharedShapes._shapesGo)
+            if (System.IO.Path.GetFileName(shape.Key) == name && shape.Value) return shape.Value;
+        return Commands.Find(name);
     }
 
     /// <summary>

@@ -102,14 +102,14 @@ public class Views
     public void FloatingFieldShowsTheValueAndReportsTypedOnes()
     {
         Engine.Reset();
-        Scene.Build(); Scene.BuildViews();
+        Scene.Build();
         Engine.Step();
         var got = new List<float>();
         WorldTextFieldManager.instance.drawTextField(new Vector3(1, 2, 3), new Vector3(0, 12.5f, 4), "mm", got.Add);
         Engine.Step();
         WorldTextField wtf = Commands.Find("WorldTextField(Clone)").GetComponent<WorldTextField>();
         Assert.Equal(new[] { "y :", "12.5", "mm" }, new[] { wtf._title.text, wtf._if.text, wtf._unit.text });
-        wtf._if.text = "7.25"; // typed
+        Commands.Run("type WorldTextField(Clone)/Value 7.25");
         WorldTextFieldManager.instance.UpdateValue(new Vector3(0, 0, -3)); // set by code
         Assert.Equal(new[] { "z :", "-3" }, new[] { wtf._title.text, wtf._if.text });
         Assert.Equal(new[] { 7.25f }, got);
@@ -119,14 +119,41 @@ public class Views
     public void FocusCameraTurnsAboutItsFocusAndTheCubeViewFollowsTheMainCamera()
     {
         Engine.Reset();
-        Scene.Build(); Scene.BuildViews();
+        Scene.Build();
         Engine.Step();
         Transform focus = RTG.RTFocusCamera.Get.transform;
         Vector3 centre = focus.position + focus.forward * RTG.RTFocusCamera.Get.focusDistance;
         RTG.RTFocusCamera.Get.PerformRotationSwitch(Quaternion.LookRotation(Vector3.down, Vector3.up));
         Assert.True(focus.forward == Vector3.down && focus.position + focus.forward * 500 == centre);
-        Camera.main.transform.rotation = Quaternion.Euler(10, 20, 0);
+        Camera.main.GetComponent<CAO_controller>().setAngles(new Vector2(20, 10));
         Engine.Step();
-        Assert.True(Quaternion.Angle(Camera.main.transform.rotation, Commands.Find("RTG Cube Camera").transform.rotation) < 0.01f);
+        Assert.True(Camera.main.transform.forward == Quaternion.Euler(10, 20, 0) * Vector3.forward);
+        Assert.True(Quaternion.Angle(Camera.main.transform.rotation, Commands.Find("RTG Orientation View/Camera").transform.rotation) < 0.01f);
+    }
+
+    static string Material(string path) { return Commands.Find(path).GetComponent<MeshRenderer>().material.name; }
+
+    [Fact]
+    public void OrientationCubeHighlightsAndMovesTheCamera()
+    {
+        Run.Start();
+        Run.Cmd("click Orientation/Top", "wait 1");
+        Assert.Equal(new[] { "orientationGeneralblue", "orientationGeneralWhite" }, new[] { Material("Orientation/Top"), Material("Orientation/Front") });
+        Assert.Equal(new Vector2(0, 90), CAO_controller.xDeg * Vector2.right + CAO_controller.yDeg * Vector2.up);
+        Assert.True(Camera.main.transform.forward == Vector3.down);
+    }
+
+    [Fact]
+    public void FocusCameraCubeTurnsItAndShowsMarkersOverItsView()
+    {
+        Run.Start();
+        Run.Cmd("click Orientation/Front", "wait 1", "click RTG Orientation/Front");
+        Assert.True(RTG.RTFocusCamera.Get.transform.forward == Vector3.forward);
+        Assert.Equal("orientationGeneralblue", Material("RTG Orientation/Front"));
+        // seen from the front: the markers of the four faces around it
+        Assert.Equal("Left Right Top Bottom", string.Join(" ", System.Linq.Enumerable.Where(new[] { "Front", "Back", "Left", "Right", "Top", "Bottom" },
+            f => Commands.Find("RTG Orientation/" + f).transform.GetChild(0).gameObject.activeSelf)));
+        Run.Cmd("point 10 10");
+        Assert.False(Commands.Find("RTG Orientation/Top").transform.GetChild(0).gameObject.activeSelf);
     }
 }
