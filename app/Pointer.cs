@@ -11,8 +11,8 @@ using UnityEngine.UI;
 /// </summary>
 public static class Pointer
 {
-    /// <summary>Frames a drag takes from press to release.</summary>
-    const int DragFrames = 10;
+    /// <summary>A drag moves the pointer at most this many pixels a frame, over ten frames at least.</summary>
+    const float DragStep = 2;
 
     /// <summary>Runs a pointer or keyboard command; false when the command is not one of these.</summary>
     public static bool Handle(string command, string rest)
@@ -52,7 +52,10 @@ public static class Pointer
         Input.Release(0); Engine.Step();
     }
 
-    /// <summary>"drag object dx dy": press on the object, move by dx, dy pixels over frames, release.</summary>
+    /// <summary>
+    /// "drag object dx dy": press on the object, move by dx, dy pixels a little each frame (as a hand
+    /// does, so a thin handle is still under the pointer on the first frames of the drag), release.
+    /// </summary>
     static void Drag(string rest)
     {
         string[] w = rest.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -62,9 +65,11 @@ public static class Pointer
         if (g == null || !MoveOnto(g)) return;
         Vector2 start = Input.mousePosition;
         Input.Press(0); Engine.Step();
-        for (int i = 1; i <= DragFrames; i++)
+        Vector2 move = new Vector2(d[0], d[1]);
+        int frames = Math.Max(10, Mathf.CeilToInt(move.magnitude / DragStep));
+        for (int i = 1; i <= frames; i++)
         {
-            Input.SetMouse(start + new Vector2(d[0], d[1]) * ((float)i / DragFrames));
+            Input.SetMouse(start + move * ((float)i / frames));
             Engine.Step();
         }
         Input.Release(0); Engine.Step();

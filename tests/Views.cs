@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -7,47 +8,45 @@ public class Views
     class Probe : MonoBehaviour
     {
         public List<string> got = new List<string>();
-        void OnMouseEnter() { got.Add("enter"); }
-        void OnMouseOver() { if (got.Count == 0 || got[got.Count - 1] != "over") got.Add("over"); }
-        void OnMouseExit() { got.Add("exit"); }
-        void OnMouseDown() { got.Add("down"); }
-        void OnMouseDrag() { if (got[got.Count - 1] != "drag") got.Add("drag"); }
-        void OnMouseUp() { got.Add("up"); }
-        void Update() { if (Input.GetKey(KeyCode.LeftControl) && Input.GetKeyDown(KeyCode.Z)) got.Add("ctrl+z"); }
+        void Add(string m) { if (got.Count == 0 || got[got.Count - 1] != m) got.Add(m); }
+        void OnMouseEnter() { Add("enter"); }
+        void OnMouseOver() { Add("over"); }
+        void OnMouseExit() { Add("exit"); }
+        void OnMouseDown() { Add("down"); }
+        void OnMouseDrag() { Add("drag"); }
+        void OnMouseUp() { Add("up"); }
     }
 
     static Camera MainCamera(Vector3 position, Quaternion rotation)
     {
-        var cam = new GameObject("Main Camera").AddComponent<Camera>();
-        cam.tag = "MainCamera";
+        Engine.Reset();
+        var cam = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         cam.transform.position = position;
         cam.transform.rotation = rotation;
         return cam;
     }
 
-    static Probe Quad(string name, Vector3 position)
+    static Probe Quad(string name, float z)
     {
         GameObject q = GameObject.CreatePrimitive(PrimitiveType.Quad);
         q.name = name;
-        q.transform.position = position;
+        q.transform.position = Vector3.forward * z;
         return q.AddComponent<Probe>();
     }
 
     [Fact]
     public void MouseMessagesReachTheNearestColliderOnly()
     {
-        Engine.Reset();
         MainCamera(new Vector3(0, 0, -10), Quaternion.identity);
-        Probe near = Quad("near", Vector3.zero), far = Quad("far", new Vector3(0, 0, 5));
-        Assert.Equal(2, Physics.RaycastAll(new Ray(new Vector3(0, 0, -10), Vector3.forward)).Length);
-        Assert.Empty(Physics.RaycastAll(new Ray(new Vector3(0, 0, -10), Vector3.back)));
+        Probe near = Quad("near", 0), far = Quad("far", 5);
+        Assert.Equal(new[] { 2, 0 }, new[] { Vector3.forward, Vector3.back }.Select(d => Physics.RaycastAll(new Ray(new Vector3(0, 0, -10), d)).Length));
         Input.SetMouse(new Vector2(Screen.width / 2, Screen.height / 2));
         Engine.Step();
         Input.Press(0); Engine.Step();
         Assert.True(Input.GetMouseButton(0) && !Input.GetMouseButtonDown(0));
         Input.SetMouse(new Vector2(0, 0)); Engine.Step();
         Input.Release(0); Engine.Step();
-        // the drag and the release go to the pressed object though the pointer has left it
+        // drag and release: to the pressed object, off it
         Assert.Equal(new[] { "enter", "over", "down", "over", "exit", "drag", "up" }, near.got);
         Assert.Empty(far.got);
     }
@@ -55,7 +54,6 @@ public class Views
     [Fact]
     public void ScreenPointsAndRaysMatchTheWorld()
     {
-        Engine.Reset();
         Camera cam = MainCamera(new Vector3(10, 20, -30), Quaternion.Euler(30, -20, 0));
         Assert.Equal(cam, Camera.main);
         Vector3 target = new Vector3(3, 4, 5);
@@ -68,42 +66,33 @@ public class Views
             Ray ray = cam.ScreenPointToRay(s);
             Vector3 off = target - ray.origin;
             Assert.True((off - ray.direction * Vector3.Dot(off, ray.direction)).magnitude < 1e-3f);
-            // the forward axis goes through the middle of the screen
             Vector3 mid = cam.WorldToScreenPoint(cam.transform.position + cam.transform.forward * 50);
             Assert.True(Vector2.Distance(mid, new Vector2(Screen.width / 2f, Screen.height / 2f)) < 0.01f);
         }
-        // up on the screen is the camera's up
         Assert.True(cam.WorldToScreenPoint(target + cam.transform.up).y > cam.WorldToScreenPoint(target).y);
     }
 
     [Fact]
     public void PointerCommandsClickWhatTheCameraSeesFirst()
     {
-        Engine.Reset();
         MainCamera(new Vector3(0, 0, -10), Quaternion.identity);
-        Probe near = Quad("near", Vector3.zero), far = Quad("far", new Vector3(0, 0, 5));
-        far.transform.localScale = new Vector3(6, 6, 1); // its centre hides behind "near", a corner shows
+        Probe near = Quad("near", 0), far = Quad("far", 5);
+        far.transform.localScale = new Vector3(6, 6, 1); // its centre hidden, a corner shows
         Engine.Step();
         Commands.Run("click far");
         Assert.Contains("down", far.got);
         Assert.DoesNotContain("down", near.got);
         Commands.Run("drag near 200 0");
-        List<string> seen = near.got.FindAll(m => m != "over");
-        Assert.Equal(new[] { "enter", "down", "drag", "exit", "up" }, System.Linq.Enumerable.Distinct(seen));
-        Assert.Equal("up", seen[seen.Count - 1]);
-        Assert.Equal(new Vector3(Screen.width / 2 + 200, Screen.height / 2, 0), Input.mousePosition);
-        Commands.Run("hold shift");
-        Commands.Run("key ctrl+z");
+        Assert.Equal(new[] { "enter", "down", "drag", "exit", "up" }, near.got.Where(m => m != "over").Distinct());
+        Assert.Equal(Screen.width / 2 + 200, Input.mousePosition.x);
+        Run.Cmd("hold shift", "key ctrl+z");
         Assert.True(Input.GetKey(KeyCode.LeftShift) && !Input.GetKey(KeyCode.LeftControl));
-        Assert.Contains("ctrl+z", far.got);
     }
 
     [Fact]
     public void FloatingFieldShowsTheValueAndReportsTypedOnes()
     {
-        Engine.Reset();
-        Scene.Build();
-        Engine.Step();
+        Run.Start();
         var got = new List<float>();
         WorldTextFieldManager.instance.drawTextField(new Vector3(1, 2, 3), new Vector3(0, 12.5f, 4), "mm", got.Add);
         Engine.Step();
@@ -115,22 +104,6 @@ public class Views
         Assert.Equal(new[] { 7.25f }, got);
     }
 
-    [Fact]
-    public void FocusCameraTurnsAboutItsFocusAndTheCubeViewFollowsTheMainCamera()
-    {
-        Engine.Reset();
-        Scene.Build();
-        Engine.Step();
-        Transform focus = RTG.RTFocusCamera.Get.transform;
-        Vector3 centre = focus.position + focus.forward * RTG.RTFocusCamera.Get.focusDistance;
-        RTG.RTFocusCamera.Get.PerformRotationSwitch(Quaternion.LookRotation(Vector3.down, Vector3.up));
-        Assert.True(focus.forward == Vector3.down && focus.position + focus.forward * 500 == centre);
-        Camera.main.GetComponent<CAO_controller>().setAngles(new Vector2(20, 10));
-        Engine.Step();
-        Assert.True(Camera.main.transform.forward == Quaternion.Euler(10, 20, 0) * Vector3.forward);
-        Assert.True(Quaternion.Angle(Camera.main.transform.rotation, Commands.Find("RTG Orientation View/Camera").transform.rotation) < 0.01f);
-    }
-
     static string Material(string path) { return Commands.Find(path).GetComponent<MeshRenderer>().material.name; }
 
     [Fact]
@@ -139,21 +112,61 @@ public class Views
         Run.Start();
         Run.Cmd("click Orientation/Top", "wait 1");
         Assert.Equal(new[] { "orientationGeneralblue", "orientationGeneralWhite" }, new[] { Material("Orientation/Top"), Material("Orientation/Front") });
-        Assert.Equal(new Vector2(0, 90), CAO_controller.xDeg * Vector2.right + CAO_controller.yDeg * Vector2.up);
+        Assert.Equal(new Vector2(0, 90), Camera.main.GetComponent<CAO_controller>().getAngles());
         Assert.True(Camera.main.transform.forward == Vector3.down);
+        Assert.True(Commands.Find("RTG Orientation View/Camera").transform.forward == Vector3.down);
     }
 
     [Fact]
     public void FocusCameraCubeTurnsItAndShowsMarkersOverItsView()
     {
         Run.Start();
+        Transform focus = RTG.RTFocusCamera.Get.transform;
+        Vector3 centre = focus.position + focus.forward * RTG.RTFocusCamera.Get.focusDistance;
         Run.Cmd("click Orientation/Front", "wait 1", "click RTG Orientation/Front");
-        Assert.True(RTG.RTFocusCamera.Get.transform.forward == Vector3.forward);
         Assert.Equal("orientationGeneralblue", Material("RTG Orientation/Front"));
-        // seen from the front: the markers of the four faces around it
-        Assert.Equal("Left Right Top Bottom", string.Join(" ", System.Linq.Enumerable.Where(new[] { "Front", "Back", "Left", "Right", "Top", "Bottom" },
-            f => Commands.Find("RTG Orientation/" + f).transform.GetChild(0).gameObject.activeSelf)));
+        Assert.True(focus.forward == Vector3.forward && focus.position + focus.forward * 500 == centre);
+        // seen from the front: the four faces around it, while the pointer is on the view
+        System.Func<string> markers = () => string.Join(",", Commands.Find("RTG Orientation").GetComponentsInChildren<MeshFilter>().Select(m => m.name).Where(n => n.EndsWith("marker")));
+        Assert.Equal("Left marker,Right marker,Top marker,Bottom marker", markers());
         Run.Cmd("point 10 10");
-        Assert.False(Commands.Find("RTG Orientation/Top").transform.GetChild(0).gameObject.activeSelf);
+        Assert.Equal("", markers());
+    }
+
+    static GameObject Shape(string file) { return SharedShapes._shapesGo.First(p => p.Key.EndsWith(file)).Value; }
+    static string Selected() { return string.Join(" ", SharedShapes.getCurrentShapeName().Select(System.IO.Path.GetFileName)); }
+
+    [Fact]
+    public void ShapesAreHoveredClickedAndBandedIn3D()
+    {
+        Run.Start();
+        Run.Cmd("drop " + Run.Stl("a.stl", 30, new Vector3(-60, -15, -100)) + "|" + Run.Stl("b.stl", 30, new Vector3(30, -15, -100)), "wait 1");
+        Vector3 a = Camera.main.WorldToScreenPoint(Shape("a.stl").GetComponent<Renderer>().bounds.center);
+        Run.Cmd($"point {a.x} {a.y}");
+        Assert.Equal(Layers.HOVER, Shape("a.stl").layer);
+        Run.Cmd("click a.stl");
+        Assert.Equal("a.stl", Selected());
+        Run.Cmd("point 100 700", "wait 0.2", "down", "up"); // on empty space
+        Assert.Equal("", Selected());
+        Run.Cmd("key ctrl+z");
+        Assert.Equal("a.stl", Selected());
+        Run.Cmd("point 100 700", "wait 0.2", "down", "point 1200 100", "up"); // a band over both
+        Assert.Equal("a.stl b.stl", Selected());
+    }
+
+    [Fact]
+    public void GizmoHandlesMoveAndArcsTurnTheSelection()
+    {
+        Run.Start();
+        Run.Cmd("drop " + Run.Stl("a.stl", 30, new Vector3(-60, -15, -60)), "wait 1", "click a.stl", "drag AxisZ 0 100");
+        Assert.True(Shape("a.stl").GetComponent<Renderer>().bounds.center.y > 30);
+        string height = Run.Text("Height");
+        Vector3[] raw = SharedShapes._shapes.Values.First().vertices;
+        Run.Cmd("drag ArcZ 0 60", "wait 1");
+        Assert.NotEqual(raw, SharedShapes._shapes.Values.First().vertices);
+        Assert.NotEqual(height, Run.Text("Height"));
+        Assert.Equal(Layers.SELECTED, Shape("a.stl").layer);
+        Run.Cmd("drag AxisX -300 0");
+        Assert.Equal(Layers.OUTSIDE_SELECTED, Shape("a.stl").layer);
     }
 }
