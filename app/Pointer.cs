@@ -11,8 +11,8 @@ using UnityEngine.UI;
 /// </summary>
 public static class Pointer
 {
-    /// <summary>Frames a drag takes from press to release.</summary>
-    const int DragFrames = 10;
+    /// <summary>A drag moves the pointer at most this many pixels a frame, over ten frames at least.</summary>
+    const float DragStep = 2;
 
     /// <summary>Runs a pointer or keyboard command; false when the command is not one of these.</summary>
     public static bool Handle(string command, string rest)
@@ -43,7 +43,7 @@ public static class Pointer
     /// <summary>A UI button is pressed; a 3D object gets the pointer onto it, a press and a release.</summary>
     static void Click(string path)
     {
-        GameObject g = Commands.Find(path);
+        GameObject g = Find(path);
         if (g == null) return;
         Button b = g.GetComponent<Button>();
         if (b != null) { b.Press(); return; }
@@ -52,22 +52,35 @@ public static class Pointer
         Input.Release(0); Engine.Step();
     }
 
-    /// <summary>"drag object dx dy": press on the object, move by dx, dy pixels over frames, release.</summary>
+    /// <summary>
+    /// "drag object dx dy": press on the object, move by dx, dy pixels a little each frame (as a hand
+    /// does, so a thin handle is still under the pointer on the first frames of the drag), release.
+    /// </summary>
     static void Drag(string rest)
     {
         string[] w = rest.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         float[] d = w.Length > 2 ? Numbers(w[w.Length - 2] + " " + w[w.Length - 1], 2) : null;
         if (d == null) { Console.WriteLine("drag <object> <dx> <dy>"); return; }
-        GameObject g = Commands.Find(string.Join(" ", w.Take(w.Length - 2)));
+        GameObject g = Find(string.Join(" ", w.Take(w.Length - 2)));
         if (g == null || !MoveOnto(g)) return;
         Vector2 start = Input.mousePosition;
         Input.Press(0); Engine.Step();
-        for (int i = 1; i <= DragFrames; i++)
+        Vector2 move = new Vector2(d[0], d[1]);
+        int frames = Math.Max(10, Mathf.CeilToInt(move.magnitude / DragStep));
+        for (int i = 1; i <= frames; i++)
         {
-            Input.SetMouse(start + new Vector2(d[0], d[1]) * ((float)i / DragFrames));
+            Input.SetMouse(start + move * ((float)i / frames));
             Engine.Step();
         }
         Input.Release(0); Engine.Step();
+    }
+
+    /// <summary>A loaded shape by its file name (as its row in the file list shows it), or the object by name or path.</summary>
+    static GameObject Find(string name)
+    {
+        foreach (var shape in SharedShapes._shapesGo)
+            if (System.IO.Path.GetFileName(shape.Key) == name && shape.Value) return shape.Value;
+        return Commands.Find(name);
     }
 
     /// <summary>
