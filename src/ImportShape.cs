@@ -165,7 +165,7 @@ public class ImportShape : MonoBehaviour
         if (SharedShapes._shapes.Count + path.Length >= BuildConfig.Free_maximumShapes)
         {
             SingletonUI<AlertUpgradeToPro>.instance.show();
-            var newPath = new string[BuildConfig.Free_maximumShapes + 1 - SharedShapes._shapes.Count];
+            var newPath = new string[Math.Min(path.Length, BuildConfig.Free_maximumShapes + 1 - SharedShapes._shapes.Count)];
             Array.Copy(path, newPath, newPath.Length);
             path = newPath;
         }
@@ -233,7 +233,7 @@ public class ImportShape : MonoBehaviour
         if (SharedShapes._shapes.Count + _pathFiles.Length >= BuildConfig.Free_maximumShapes)
         {
             SingletonUI<AlertUpgradeToPro>.instance.show();
-            var newPath = new string[BuildConfig.Free_maximumShapes + 1 - SharedShapes._shapes.Count];
+            var newPath = new string[Math.Min(_pathFiles.Length, BuildConfig.Free_maximumShapes + 1 - SharedShapes._shapes.Count)];
             Array.Copy(_pathFiles, newPath, newPath.Length);
             _pathFiles = newPath;
         }
@@ -277,7 +277,7 @@ public class ImportShape : MonoBehaviour
         if (SharedShapes._shapes.Count + pathFiles.Length >= BuildConfig.Free_maximumShapes)
         {
             SingletonUI<AlertUpgradeToPro>.instance.show();
-            var newPath = new string[BuildConfig.Free_maximumShapes + 1 - SharedShapes._shapes.Count];
+            var newPath = new string[Math.Min(pathFiles.Length, BuildConfig.Free_maximumShapes + 1 - SharedShapes._shapes.Count)];
             Array.Copy(pathFiles, newPath, newPath.Length);
             pathFiles = newPath;
         }
