@@ -5,46 +5,37 @@ using Xunit;
 
 public class Actions
 {
-    static GameObject Shape(string key) { return SharedShapes._shapesGo.First(s => s.Key.EndsWith(key)).Value; }
-    static Bounds World(string key) { return Shape(key).GetComponent<MeshRenderer>().bounds; }
     static string[] Names() { return SharedShapes._shapes.Keys.Select(Path.GetFileName).OrderBy(n => n).ToArray(); }
-
-    static void Import(params string[] files)
-    {
-        Run.Answer(string.Join("|", files) + "\n");
-        Run.Cmd("click Add");
-        Run.Until(() => !Run.Find("Loading/Progress"));
-    }
 
     [Fact]
     public void FallDropsOntoTheBedAndBackInside()
     {
         Run.Start();
         // file z becomes the scene's x: the cube spans x 90..110, past the side at 100
-        Import(Run.Stl("c.stl", 20, new Vector3(0, 0, 90)));
+        Run.Import(Run.Stl("c.stl", 20, new Vector3(0, 0, 90)));
         Run.Cmd("click li_c.stl/Name", "click Fall");
-        Assert.Equal(-100f, World("c.stl").min.y, 3);
-        Assert.Equal(100f, World("c.stl").max.x, 3);
+        Assert.Equal(-100f, Run.World("c.stl").min.y, 3);
+        Assert.Equal(100f, Run.World("c.stl").max.x, 3);
         Run.Cmd("key ctrl+z");
-        Assert.Equal(0f, World("c.stl").min.y, 3);
+        Assert.Equal(0f, Run.World("c.stl").min.y, 3);
         Run.Cmd("key ctrl+y");
-        Assert.Equal(-100f, World("c.stl").min.y, 3);
+        Assert.Equal(-100f, Run.World("c.stl").min.y, 3);
     }
 
     [Fact]
     public void DuplicateLiftsTheCopiesAndSelectsThem()
     {
         Run.Start();
-        Import(Run.Stl("c.stl", 10));
+        Run.Import(Run.Stl("c.stl", 10));
         Run.Cmd("click li_c.stl/Name", "click Duplicate");
         Assert.Equal(2, SharedShapes._shapes.Count);
         string copy = SharedShapes.getCurrentShapeName().Single();
         Assert.EndsWith("duplicated", copy);
-        Assert.Equal(12f, World(copy).min.y, 3);
+        Assert.Equal(12f, Run.World(copy).min.y, 3);
         Run.Cmd("key ctrl+z");
         Assert.Single(SharedShapes._shapes);
         // at the free cap the upgrade shows and nothing more is copied
-        Import(Enumerable.Range(0, 9).Select(i => Run.Stl("d" + i + ".stl", 5)).ToArray());
+        Run.Import(Enumerable.Range(0, 9).Select(i => Run.Stl("d" + i + ".stl", 5)).ToArray());
         Run.Cmd("click UpgradeToProClose", "wait 0.5");
         Assert.False(SingletonUI<AlertUpgradeToPro>.instance.popupPanel.activeInHierarchy);
         Run.Cmd("click li_c.stl/Name", "click Duplicate");
@@ -56,7 +47,7 @@ public class Actions
     public void JoinMakesOneShapeInWorldCoordinates()
     {
         Run.Start();
-        Import(Run.Stl("a.stl", 10), Run.Stl("b.stl", 10, new Vector3(0, 0, 30)));
+        Run.Import(Run.Stl("a.stl", 10), Run.Stl("b.stl", 10, new Vector3(0, 0, 30)));
         Run.Cmd("click li_a.stl/Name", "click Fall", "hold shift", "click li_b.stl/Name", "release shift", "click Join");
         Mesh joined = SharedShapes._shapes.Single().Value;
         Assert.Equal(16, joined.vertexCount);
@@ -65,14 +56,14 @@ public class Actions
         Assert.Equal(SharedShapes._shapes.Keys.Single(), SharedShapes.getCurrentShapeName().Single());
         Run.Cmd("key ctrl+z");
         Assert.Equal(new[] { "a.stl", "b.stl" }, Names());
-        Assert.Equal(-100f, World("a.stl").min.y, 3);
+        Assert.Equal(-100f, Run.World("a.stl").min.y, 3);
     }
 
     [Fact]
     public void RemoveAndUndoRedoOfImportRemoveAndSelection()
     {
         Run.Start();
-        Import(Run.Stl("a.stl", 10), Run.Stl("b.stl", 10, new Vector3(0, 0, 30)));
+        Run.Import(Run.Stl("a.stl", 10), Run.Stl("b.stl", 10, new Vector3(0, 0, 30)));
         Run.Cmd("click li_a.stl/Name", "click Remove");
         Assert.Equal(new[] { "b.stl" }, Names());
         Assert.Null(Run.Find("Items/li_a.stl"));
@@ -97,7 +88,7 @@ public class Actions
     public void ExportWritesStlThreeMfAndSeparateFiles()
     {
         Run.Start();
-        Import(Run.Stl("a.stl", 10), Run.Stl("b.stl", 10, new Vector3(0, 0, 30)));
+        Run.Import(Run.Stl("a.stl", 10), Run.Stl("b.stl", 10, new Vector3(0, 0, 30)));
         Run.Cmd("click li_b.stl/Name", "click Fall");
         string stl = Path.Combine(Run.Dir, "out.stl"), mf = Path.Combine(Run.Dir, "out.3mf"), sep = Path.Combine(Run.Dir, "Print.separate_files");
         foreach (string path in new[] { stl, mf, sep, sep })
@@ -109,8 +100,8 @@ public class Actions
         Assert.Equal(2, Directory.GetFiles(Path.Combine(Run.Dir, "Print")).Length);
         Assert.True(Directory.Exists(Path.Combine(Run.Dir, "Print(1)")));
         // the merged STL imports back to where the shapes stood
-        Import(stl, mf);
-        Bounds back = World("out.stl");
+        Run.Import(stl, mf);
+        Bounds back = Run.World("out.stl");
         Assert.Equal(-100f, back.min.y, 3);
         Assert.Equal(10f, back.max.y, 3);
         Assert.Equal(40f, back.max.x, 3);
@@ -121,18 +112,18 @@ public class Actions
     public void PositionPanelMovesAndTurnsTheSelectionOneUndoStepEach()
     {
         Run.Start();
-        Import(Run.Stl("c.stl", 10));
+        Run.Import(Run.Stl("c.stl", 10));
         Run.Cmd("click li_c.stl/Name");
         Assert.Equal("5.00", Run.Find("PosX").GetComponent<UnityEngine.UI.InputField>().text);
         // the second field is the scene's z, the third its y
         Run.Cmd("type PosZ 50");
-        Assert.Equal(50f, World("c.stl").center.y, 3);
+        Assert.Equal(50f, Run.World("c.stl").center.y, 3);
         Run.Cmd("type RotX 90");
-        Assert.True(Quaternion.Angle(Quaternion.Euler(90, 0, 0), Shape("c.stl").transform.rotation) < 0.01f);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(90, 0, 0), Run.Shape("c.stl").transform.rotation) < 0.01f);
         Run.Cmd("key ctrl+z");
-        Assert.True(Shape("c.stl").transform.rotation == Quaternion.identity);
-        Assert.Equal(50f, World("c.stl").center.y, 3);
+        Assert.True(Run.Shape("c.stl").transform.rotation == Quaternion.identity);
+        Assert.Equal(50f, Run.World("c.stl").center.y, 3);
         Run.Cmd("key ctrl+z");
-        Assert.Equal(5f, World("c.stl").center.y, 3);
+        Assert.Equal(5f, Run.World("c.stl").center.y, 3);
     }
 }

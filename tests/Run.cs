@@ -44,6 +44,18 @@ static class Run
         for (int i = 0; i < 2000 && !condition(); i++) { Engine.Step(); System.Threading.Thread.Sleep(2); }
     }
 
+    /// <summary>The Add button, its dialog answered with the files; runs until the import ends.</summary>
+    public static void Import(params string[] files)
+    {
+        Answer(string.Join("|", files) + "\n");
+        Cmd("click Add");
+        Until(() => !Find("Loading/Progress"));
+    }
+
+    /// <summary>The loaded shape whose key ends so, and its world bounds.</summary>
+    public static GameObject Shape(string key) { return SharedShapes._shapesGo.First(s => s.Key.EndsWith(key)).Value; }
+    public static Bounds World(string key) { return Shape(key).GetComponent<MeshRenderer>().bounds; }
+
     public static GameObject Find(string path) { return Commands.Find(path); }
     public static string Text(string path) { return Find(path).GetComponent<UnityEngine.UI.Text>().text; }
 

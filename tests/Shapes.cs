@@ -7,17 +7,6 @@ using Xunit;
 
 public class Shapes
 {
-    static GameObject Shape(string file) { return SharedShapes._shapesGo.First(s => s.Key.EndsWith(file)).Value; }
-
-    static Bounds World(string file) { return Shape(file).GetComponent<MeshRenderer>().bounds; }
-
-    static void Import(params string[] files)
-    {
-        Run.Answer(string.Join("|", files) + "\n");
-        Run.Cmd("click Add");
-        Run.Until(() => !Run.Find("Loading/Progress"));
-    }
-
     [Fact]
     public void StartDrawsTheChamberAndRedrawsItOnANewSize()
     {
@@ -33,15 +22,15 @@ public class Shapes
     public void AddButtonImportsEveryFormatAndRenamesARepeat()
     {
         Run.Start();
-        Import(Run.Stl("cube.stl", 20), Run.AsciiStl("ascii.stl", 10), Run.Obj("box.obj", 10), Run.ThreeMf("two.3mf", 10, 5, 30));
+        Run.Import(Run.Stl("cube.stl", 20), Run.AsciiStl("ascii.stl", 10), Run.Obj("box.obj", 10), Run.ThreeMf("two.3mf", 10, 5, 30));
         Assert.Equal(5, SharedShapes._shapes.Count);
         Assert.NotNull(Run.Find("Items/li_two.3mf(1)"));
         // the 3MF build items move the 10 mm cube to x 30 and the 5 mm one to x -30
         Assert.Equal(40f, SharedShapes._shapes.Where(s => s.Key.Contains("two.3mf")).Max(s => s.Value.bounds.max.x), 3);
         Assert.Equal(-30f, SharedShapes._shapes.Where(s => s.Key.Contains("two.3mf")).Min(s => s.Value.bounds.min.x), 3);
-        Import(Path.Combine(Run.Dir, "cube.stl"));
+        Run.Import(Path.Combine(Run.Dir, "cube.stl"));
         Assert.NotNull(Run.Find("Items/li_cube.stl(1)"));
-        Import(Run.Write("bad.stl", "not a model"));
+        Run.Import(Run.Write("bad.stl", "not a model"));
         Assert.Equal(6, SharedShapes._shapes.Count);
         Assert.Contains(Engine.AllObjects(), g => g.activeInHierarchy && g.name.StartsWith("Alert : "));
     }
@@ -50,7 +39,7 @@ public class Shapes
     public void FreeCapStopsTheImportAndShowsTheUpgrade()
     {
         Run.Start();
-        Import(Enumerable.Range(0, 12).Select(i => Run.Stl("c" + i + ".stl", 5)).ToArray());
+        Run.Import(Enumerable.Range(0, 12).Select(i => Run.Stl("c" + i + ".stl", 5)).ToArray());
         Assert.Equal(BuildConfig.Free_maximumShapes, SharedShapes._shapes.Count);
         Assert.True(SingletonUI<AlertUpgradeToPro>.instance.popupPanel.activeInHierarchy);
     }
@@ -92,17 +81,17 @@ public class Shapes
     public void FileListSelectsHidesAndSorts()
     {
         Run.Start();
-        Import(Run.Stl("big.stl", 30), Run.Stl("mid.stl", 20), Run.Stl("small.stl", 10));
+        Run.Import(Run.Stl("big.stl", 30), Run.Stl("mid.stl", 20), Run.Stl("small.stl", 10));
         Run.Cmd("click li_mid.stl/Name");
-        Assert.Equal(Layers.SELECTED, Shape("mid.stl").layer);
+        Assert.Equal(Layers.SELECTED, Run.Shape("mid.stl").layer);
         Assert.True(Run.Find("li_mid.stl/Selected"));
-        Assert.True(Run.Find("Guizmo/Gizmo").transform.position == World("mid.stl").center);
+        Assert.True(Run.Find("Guizmo/Gizmo").transform.position == Run.World("mid.stl").center);
         Run.Cmd("click li_big.stl/Name", "hold shift", "click li_small.stl/Name", "release shift");
         Assert.Equal(new[] { "big.stl", "mid.stl", "small.stl" }, SharedShapes.getCurrentShapeName().Select(Path.GetFileName).OrderBy(n => n));
         Run.Cmd("click li_small.stl/Shown");
-        Assert.False(Shape("small.stl").activeSelf);
+        Assert.False(Run.Shape("small.stl").activeSelf);
         Run.Cmd("click li_small.stl/Hidden");
-        Assert.True(Shape("small.stl").activeSelf);
+        Assert.True(Run.Shape("small.stl").activeSelf);
         string[] Rows() => Run.Find("FileList/Panel/Items").transform.Cast<Transform>().Select(t => t.name).ToArray();
         Run.Cmd("click SortSmallBig");
         Assert.Equal(new[] { "li_small.stl", "li_mid.stl", "li_big.stl" }, Rows());
@@ -114,7 +103,7 @@ public class Shapes
     public void DensityAndHeightDisplays()
     {
         Run.Start();
-        Import(Run.Stl("c.stl", 20, new Vector3(-10, -100, -10)));
+        Run.Import(Run.Stl("c.stl", 20, new Vector3(-10, -100, -10)));
         // the 20 mm cube's top is 20 mm above the bed; it fills 8000 of 200 x 200 x 20 mm: 1 %
         Run.Until(() => Run.Text("Height") == "20 mm" && Run.Text("Density") == "1 %");
         Assert.Equal("20 mm", Run.Text("Height"));
