@@ -202,6 +202,8 @@ namespace UnityEngine
         public Component AddComponent(Type t)
         {
             if (t == typeof(RectTransform) && transform is RectTransform) return transform;
+            // A UI graphic requires a RectTransform (Unity's RequireComponent): it comes first.
+            if (typeof(UI.Graphic).IsAssignableFrom(t)) AddComponent(typeof(RectTransform));
             Component c = (Component)Activator.CreateInstance(t, true);
             Attach(c);
             return c;
