@@ -22,6 +22,7 @@ public static partial class Scene
         BuildViews();
         BuildShapes();
         BuildLicence();
+        BuildChecks();
     }
 
     /// <summary>
