@@ -601,7 +601,7 @@ public class Graph : MonoBehaviour
         }
 
         // Uses stored x and y, e.g. (0,0) and (10,20) give slope 2 and intercept 0; for Y
-        // orientations the value is solved for x from y.
+        // orientations x is interpolated along y, which also holds on a vertical run (equal x).
         float slope = (hightest_bound.y - lower_bound.y) / (hightest_bound.x - lower_bound.x);
         float intercept = lower_bound.y - (slope * lower_bound.x);
 
@@ -612,7 +612,7 @@ public class Graph : MonoBehaviour
         }
         else if (_orientation == Orientation.Y || _orientation == Orientation.InvertY)
         {
-            value = (position - intercept) / slope;
+            value = lower_bound.x + (position - lower_bound.y) * (hightest_bound.x - lower_bound.x) / (hightest_bound.y - lower_bound.y);
         }
 
         return value;
