@@ -70,7 +70,7 @@ public class SharedShapes : MonoBehaviour
 
     /// <summary>
     /// True when the shape (or, with "", any shape) leaves the printer volume; outside shapes get
-    /// the OUTSIDE or OUTSIDE_SELECTED layer, the others go back to theirs.
+    /// the OUTSIDE or OUTSIDE_SELECTED layer, and those coming back inside go back to theirs.
     /// </summary>
     public static bool checkShapeIsOutside(string path = "")
     {
@@ -86,7 +86,9 @@ public class SharedShapes : MonoBehaviour
             bool isOutside = minMax.Item1.x < -half.x || minMax.Item1.y < -half.y || minMax.Item1.z < -half.z
                 || minMax.Item2.x > half.x || minMax.Item2.y > half.y || minMax.Item2.z > half.z;
             outside |= isOutside;
-            setLayer(shape.Key, isOutside, shape.Value.layer == Layers.HOVER);
+            // An inside shape keeps its layer (the cross-section's among them) unless it was outside.
+            if (isOutside || isOutsideLayer(shape.Value.layer))
+                setLayer(shape.Key, isOutside, shape.Value.layer == Layers.HOVER);
         }
         return outside;
     }
