@@ -4,9 +4,9 @@ using UnityEngine;
 
 public class test3mf : MonoBehaviour
 {
+    public string dir = "/Users/alsavia/Desktop/covid.3mf";
     void Start()
     {
-        string dir = "/Users/alsavia/Desktop/covid.3mf";
 
 
 
