@@ -86,15 +86,18 @@ public static class Pointer
     /// <summary>
     /// Puts the pointer on a point of the object that a camera sees in front of everything else and
     /// that no UI covers (its bounds' centre, else a triangle's centre of its collider), then runs a
-    /// frame so it is entered.
+    /// frame so it is entered. A point where nothing else lies on the line of sight comes first: the
+    /// program may hand a click to another object along it (the gizmo inside a shape).
     /// </summary>
     static bool MoveOnto(GameObject g)
     {
+        foreach (bool alone in new[] { true, false })
         foreach (Vector3 world in Candidates(g))
             foreach (Camera cam in Camera.allCameras.OrderByDescending(c => c.depth))
             {
                 Vector3 s = cam.WorldToScreenPoint(world);
                 if (s.z <= cam.nearClipPlane || !cam.pixelRect.Contains(s) || MouseMessages.ObjectAt(s) != g) continue;
+                if (alone && Physics.RaycastAll(cam.ScreenPointToRay(s), cam.farClipPlane).Any(h => h.collider.gameObject != g)) continue;
                 Vector2 before = Input.mousePosition;
                 Input.SetMouse(s);
                 if (EventSystem.current != null && EventSystem.current.IsPointerOverGameObject()) { Input.SetMouse(before); continue; }
