@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the screen. Unity draws the frame; here it is printed as text:
 // every active GameObject in hierarchy order with its name, layer, material, world position and
-// bounds, and for UI its text, field value, slider value or image colour.
+// bounds, and for UI its place on the screen (pixels from the bottom left) and its text, field
+// value, slider value or image colour.
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -23,6 +24,11 @@ namespace UnityEngine
             sb.Append(' ', depth * 2).Append(g.name);
             if (g.layer != 0) sb.Append(" [layer ").Append(g.layer).Append(']');
             if (!(t is RectTransform)) sb.Append(" pos ").Append(F(t.position));
+            else if (g.GetComponentInParent<Canvas>() != null && g.GetComponent<Canvas>() == null)
+            {
+                Rect r = ((RectTransform)t).screenRect;
+                sb.Append(string.Format(CultureInfo.InvariantCulture, " at ({0:0.#}, {1:0.#}) size {2:0.#}x{3:0.#}", r.x, r.y, r.width, r.height));
+            }
             foreach (Component c in g.components)
             {
                 string d = c.Describe();
