@@ -24,6 +24,7 @@ public static partial class Scene
         licence.container_proDescription = description;
         licence.b_upgradeToPro = Button("UpgradeButton", upgrade.transform, "upgrade");
         licence.txt_proDescription = Label("LicenceDescriptionText", description.transform, "");
+        Fill(upgrade); Fill(description); Fill(licence.b_upgradeToPro); Fill(licence.txt_proDescription);
 
         // The upgrade popup, shown when the free edition's cap is reached.
         GameObject toPro = Ui("UpgradeToPro", canvas);
@@ -37,6 +38,10 @@ public static partial class Scene
         alertToPro.popupPanel = toProPopup;
         alertToPro.buttonsCancel = new[] { Button("UpgradeToProClose", toProPopup.transform, "x"), Button("UpgradeToProCancel", toProPopup.transform, "Cancel") };
         alertToPro.buttonUpgrade = Button("UpgradeToProUpgrade", toProPopup.transform, "Upgrade");
+        // over the whole screen, the popup in the middle (its show sets its anchors to the middle half)
+        Fill(toPro); Place(toProPopup, new Vector2(0.25f, 0.25f), new Vector2(0.75f, 0.75f), new Vector2(0.5f, 0.5f), Vector2.zero);
+        Strip(toProPopup.transform.Find("UpgradeToProTitle"), 8, 30); Fill(toProPopup.transform.Find("UpgradeToProText"), 20, 52, 20, 44);
+        At(alertToPro.buttonsCancel[0], 1, 1, -6, -6, 28, 28); At(alertToPro.buttonsCancel[1], 1, 0, -130, 10, 110, 32); At(alertToPro.buttonUpgrade, 1, 0, -10, 10, 110, 32);
 
         // The activation form: email, password and licence key, checked by the licence server.
         GameObject info = Ui("LicenceActivation", canvas);
@@ -66,11 +71,21 @@ public static partial class Scene
         activation.txtPanelValidation = Label("LicenceOverrideText", validation.transform, "");
         activation.buttonValidateOverride = Button("LicenceOverrideConfirm", validation.transform, "Disconnect");
         activation.buttonsCancel = new[] { formClose, formCancel, Button("LicenceOverrideCancel", validation.transform, "Cancel") };
+        // over the whole screen: the form in the middle (as the upgrade popup), the question over it
+        Fill(info); Place(form, new Vector2(0.25f, 0.25f), new Vector2(0.75f, 0.75f), new Vector2(0.5f, 0.5f), Vector2.zero);
+        Strip(form.transform.Find("LicenceActivationTitle"), 8, 30); At(formClose, 1, 1, -6, -6, 28, 28);
+        InputField[] fields = { activation.if_email, activation.if_password, activation.if_licence };
+        for (int i = 0; i < fields.Length; i++) At(fields[i], 0.5f, 1, 0, -50 - 40 * i, 400, 32);
+        At(activation.txt_error, 0.5f, 0, 0, 56, 600, 30); At(activation.buttonCheckLicence, 1, 0, -10, 10, 110, 32); At(formCancel, 1, 0, -130, 10, 110, 32);
+        At(activation.loader, 0, 0, 10, 10, 300, 40); Fill(activation.loader._container); Stack(activation.loader._container.transform, 20, 20);
+        At(validation, 0.5f, 0.5f, 0, 0, 400, 160); Fill(activation.txtPanelValidation, 10, 52, 10, 10);
+        At(activation.buttonValidateOverride, 1, 0, -10, 10, 110, 32); At(activation.buttonsCancel[2], 1, 0, -130, 10, 110, 32);
 
         // The alerts stack from the top right corner down; each prefab: a panel with a title, a
         // content text and a close button, in that order.
         AlertGenerator alerts = Ui("Alerts", canvas).AddComponent<AlertGenerator>();
         alerts.Canvas = canvas.GetComponent<Canvas>();
+        Place(alerts.gameObject, new Vector2(1, 0), Vector2.one, new Vector2(1, 0.5f), new Vector2(300, 0)); // their column
         alerts._seperationHeight = 10;
         alerts._beginAnchor = new Vector2(1, 1);
         alerts._beginPosition = new Vector2(0, 0);
@@ -101,9 +116,9 @@ public static partial class Scene
         GameObject alert = Ui(name, prefabs, typeof(Image), typeof(VerticalLayoutGroup));
         Place(alert, new Vector2(1, 1), new Vector2(1, 1), new Vector2(0, 1), new Vector2(300, 80));
         alert.GetComponent<Image>().color = color;
-        Label("Title", alert.transform, "");
-        Label("Content", alert.transform, "");
-        Button("Close", alert.transform, "x");
+        Strip(Label("Title", alert.transform, ""), 4, 24);
+        Fill(Label("Content", alert.transform, ""), 8, 8, 8, 30);
+        At(Button("Close", alert.transform, "x"), 1, 1, -4, -4, 24, 24);
         return alert;
     }
 }

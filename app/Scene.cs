@@ -32,17 +32,20 @@ public static partial class Scene
     static void BuildShapes()
     {
         Transform toolbar = Ui("Toolbar", canvas).transform;
+        Strip(toolbar, 0, 40); // along the top of the screen
         RunLoading loading = Ui("Loading", canvas).AddComponent<RunLoading>();
         loading._container = Ui("Progress", loading.transform);
         loading._status = Label("Status", loading._container.transform, "");
         loading._statusBis = Label("File", loading._container.transform, "");
         loading._container.SetActive(false);
+        At(loading, 0.5f, 0.5f, 0, 0, 320, 60); Fill(loading._container); Stack(loading._container.transform, 30, 30);
 
         OptionsManager options = Ui("Options", canvas).AddComponent<OptionsManager>();
         options.if_width = Field("PrinterWidth", options.transform);
         options.if_height = Field("PrinterHeight", options.transform);
         options.if_depth = Field("PrinterDepth", options.transform);
         Add<BuildChamber>("BuildChamber")._om = options;
+        At(options, 0, 1, 4, -48, 200, 92); Stack(options.transform, 28, 32); // top left, under the toolbar
 
         GuizmoUIPositionManager panel = Ui("PositionPanel", canvas).AddComponent<GuizmoUIPositionManager>();
         panel.mainContainer = Ui("Fields", panel.transform);
@@ -53,6 +56,7 @@ public static partial class Scene
         panel.if_rot_x = Field("RotX", panel.mainContainer.transform);
         panel.if_rot_y = Field("RotY", panel.mainContainer.transform);
         panel.if_rot_z = Field("RotZ", panel.mainContainer.transform);
+        At(panel, 0, 1, 4, -152, 200, 188); Fill(panel.mainContainer); Stack(panel.mainContainer.transform, 28, 32); // left, under the options
 
         Guizmo guizmo = BuildGizmo();
 
@@ -68,6 +72,10 @@ public static partial class Scene
         lister._action_remove = Button("Remove", lister._mainContainer.transform, "Remove");
         lister._action_sortBS = Button("SortBigSmall", lister._mainContainer.transform, "Big to small");
         lister._action_sortSB = Button("SortSmallBig", lister._mainContainer.transform, "Small to big");
+        // right, between the two orientation cubes' corner views: the rows, under them the actions in two rows of three
+        At(lister, 1, 1, -4, -150, 260, 420); Fill(lister._mainContainer); Fill(lister._itemContainer, 0, 64, 0, 0);
+        for (int i = 1; i < lister._mainContainer.transform.childCount; i++)
+            At(lister._mainContainer.transform.GetChild(i), 0, 0, 2 + 86 * ((i - 1) % 3), 2 + 30 * (1 - (i - 1) / 3), 84, 28);
         lister._prefabLineFile = BuildRow();
         lister._sharedShapes = shapes;
         shapes._fileLister = lister;
@@ -112,9 +120,12 @@ public static partial class Scene
         section._slider = Ui("CrossSectionSlider", canvas).AddComponent<Slider>();
         section._sliderText = Label("Label", section._slider.transform, "");
         section._fileLister = lister;
+        for (int i = 0; i < toolbar.childCount; i++) At(toolbar.GetChild(i), 0, 0.5f, 4 + 124 * i, 0, 120, 32);
+        At(section._slider, 0.5f, 0, 0, 8, 400, 20); At(section._sliderText, 1, 0.5f, 88, 0, 80, 20); // bottom middle, its value beside it
 
         Label("Density", canvas, "0 %").gameObject.AddComponent<DensityDisplay>();
         Label("Height", canvas, "0 mm").gameObject.AddComponent<HeightDisplay>();
+        At(canvas.Find("Density"), 0, 0, 4, 68, 200, 22); At(canvas.Find("Height"), 0, 0, 4, 44, 200, 22); // bottom left, over the licence panel
     }
 
     /// <summary>
@@ -130,6 +141,8 @@ public static partial class Scene
         item.t_fileName = Label("FileName", item.b_main.transform, "");
         item.b_hide = Button("Hidden", row.transform, "hidden: show");
         item.b_show = Button("Shown", row.transform, "shown: hide");
+        Strip(row, 0, 24); Fill(item.p_background_selected); Fill(item.p_background_unselected); Fill(item.b_main, 0, 0, 90, 0);
+        At(item.b_hide, 1, 0.5f, -2, 0, 86, 22); At(item.b_show, 1, 0.5f, -2, 0, 86, 22);
         return row;
     }
 
@@ -184,11 +197,48 @@ public static partial class Scene
         return go;
     }
 
+    /// <summary>A text; on a button or a field it fills it.</summary>
     public static Text Label(string name, Transform parent, string text)
     {
         Text t = Ui(name, parent, typeof(Text)).GetComponent<Text>();
         t.text = text;
+        if (parent.GetComponent<Selectable>() != null) Fill(t);
         return t;
+    }
+
+    static RectTransform RectOf(UnityEngine.Object o) { return (RectTransform)(o is GameObject g ? g.transform : ((Component)o).transform); }
+
+    /// <summary>Places a UI object w × h at a point of its parent (ax, ay from 0 to 1; also its own pivot), moved by x, y pixels.</summary>
+    public static void At(UnityEngine.Object o, float ax, float ay, float x, float y, float w, float h)
+    {
+        RectTransform r = RectOf(o);
+        r.anchorMin = r.anchorMax = r.pivot = new Vector2(ax, ay);
+        r.anchoredPosition = new Vector2(x, y);
+        r.sizeDelta = new Vector2(w, h);
+    }
+
+    /// <summary>Stretches a UI object over its parent, less the margins in pixels.</summary>
+    public static void Fill(UnityEngine.Object o, float left = 0, float bottom = 0, float right = 0, float top = 0)
+    {
+        RectTransform r = RectOf(o);
+        r.anchorMin = Vector2.zero; r.anchorMax = Vector2.one; r.pivot = new Vector2(0.5f, 0.5f);
+        r.sizeDelta = new Vector2(-left - right, -bottom - top);
+        r.anchoredPosition = new Vector2((left - right) / 2, (bottom - top) / 2);
+    }
+
+    /// <summary>A strip h high across the parent's width, top pixels down from its top.</summary>
+    public static void Strip(UnityEngine.Object o, float top, float h)
+    {
+        RectTransform r = RectOf(o);
+        r.anchorMin = new Vector2(0, 1); r.anchorMax = Vector2.one; r.pivot = new Vector2(0.5f, 1);
+        r.anchoredPosition = new Vector2(0, -top);
+        r.sizeDelta = new Vector2(0, h);
+    }
+
+    /// <summary>The parent's children from the first one on, as strips h high, a step apart, top down.</summary>
+    public static void Stack(Transform parent, float h, float step, int first = 0)
+    {
+        for (int i = first; i < parent.childCount; i++) Strip(parent.GetChild(i), (i - first) * step, h);
     }
 
     /// <summary>A button with an image and a "Text" child holding its label.</summary>

@@ -47,6 +47,7 @@ public static partial class Scene
         wtf._if = Field("Value", field.transform, "0");
         wtf._if.contentType = InputField.ContentType.DecimalNumber;
         wtf._unit = Label("Unit", field.transform, "mm");
+        At(wtf._title, 0.5f, 0.5f, -70, 0, 40, 24); At(wtf._if, 0.5f, 0.5f, 0, 0, 100, 24); At(wtf._unit, 0.5f, 0.5f, 70, 0, 40, 24); // in a row
         Add<WorldTextFieldManager>("WorldTextFieldManager")._prefabWorldTextField = field;
     }
 

@@ -146,11 +146,11 @@ public class Views
         Assert.Equal(Layers.HOVER, Shape("a.stl").layer);
         Run.Cmd("click a.stl");
         Assert.Equal("a.stl", Selected());
-        Run.Cmd("point 100 700", "wait 0.2", "down", "up"); // on empty space
+        Run.Cmd("point 300 620", "wait 0.2", "down", "up"); // on empty space
         Assert.Equal("", Selected());
         Run.Cmd("key ctrl+z");
         Assert.Equal("a.stl", Selected());
-        Run.Cmd("point 100 700", "wait 0.2", "down", "point 1200 100", "up"); // a band over both
+        Run.Cmd("point 300 620", "wait 0.2", "down", "point 1000 100", "up"); // a band over both
         Assert.Equal("a.stl b.stl", Selected());
     }
 
