@@ -270,12 +270,13 @@ public class SharedShapes : MonoBehaviour
     }
 
     /// <summary>
-    /// Selects the shape and records the selection change in the history.
+    /// Selects the shape (added to the selection when multiple or shift is held) and records the
+    /// selection change in the history.
     /// </summary>
     public void selectShapeWithHistory(string path, bool multiple = false)
     {
         string[] previous = getCurrentShapeName();
-        selectShape(path, multiple);
+        selectShape(path, multiple || ShortcutListenner.shiftSown());
         SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateSelection(previous, getCurrentShapeName()));
     }
 

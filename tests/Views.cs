@@ -140,17 +140,20 @@ public class Views
     public void ShapesAreHoveredClickedAndBandedIn3D()
     {
         Run.Start();
-        Run.Cmd("drop " + Run.Stl("a.stl", 30, new Vector3(-60, -15, -100)) + "|" + Run.Stl("b.stl", 30, new Vector3(30, -15, -100)), "wait 1");
-        Vector3 a = Camera.main.WorldToScreenPoint(Shape("a.stl").GetComponent<Renderer>().bounds.center);
+        // a in the middle of the volume (the gizmo inside it), b beside it
+        Run.Cmd("drop " + Run.Stl("a.stl", 30, new Vector3(-15, -15, -15)) + "|" + Run.Stl("b.stl", 30, new Vector3(30, -15, -15)), "wait 1");
+        Vector3 a = Camera.main.WorldToScreenPoint(Shape("a.stl").GetComponent<Renderer>().bounds.center + new Vector3(-10, 14, -10)); // on its top, off the gizmo
         Run.Cmd($"point {a.x} {a.y}");
         Assert.Equal(Layers.HOVER, Shape("a.stl").layer);
         Run.Cmd("click a.stl");
         Assert.Equal("a.stl", Selected());
+        Run.Cmd("hold shift", "click b.stl", "release shift");
+        Assert.Equal("a.stl b.stl", Selected());
         Run.Cmd("point 300 620", "wait 0.2", "down", "up"); // on empty space
         Assert.Equal("", Selected());
         Run.Cmd("key ctrl+z");
-        Assert.Equal("a.stl", Selected());
-        Run.Cmd("point 300 620", "wait 0.2", "down", "point 1000 100", "up"); // a band over both
+        Assert.Equal("a.stl b.stl", Selected());
+        Run.Cmd("click a.stl", "point 300 620", "wait 0.2", "down", "point 1000 100", "up"); // a band over both
         Assert.Equal("a.stl b.stl", Selected());
     }
 
@@ -158,7 +161,7 @@ public class Views
     public void GizmoHandlesMoveAndArcsTurnTheSelection()
     {
         Run.Start();
-        Run.Cmd("drop " + Run.Stl("a.stl", 30, new Vector3(-60, -15, -60)), "wait 1", "click a.stl", "drag AxisZ 0 100");
+        Run.Cmd("drop " + Run.Stl("a.stl", 30, new Vector3(-15, -15, -15)), "wait 1", "click a.stl", "drag AxisZ 0 100");
         Assert.True(Shape("a.stl").GetComponent<Renderer>().bounds.center.y > 30);
         string height = Run.Text("Height");
         Vector3[] raw = SharedShapes._shapes.Values.First().vertices;
