@@ -47,7 +47,7 @@ public static class Pointer
         if (g == null) return;
         Button b = g.GetComponent<Button>();
         if (b != null) { b.Press(); return; }
-        if (!MoveOnto(g)) return;
+        if (!MoveOnto(g, true)) return;
         Input.Press(0); Engine.Step();
         Input.Release(0); Engine.Step();
     }
@@ -62,7 +62,7 @@ public static class Pointer
         float[] d = w.Length > 2 ? Numbers(w[w.Length - 2] + " " + w[w.Length - 1], 2) : null;
         if (d == null) { Console.WriteLine("drag <object> <dx> <dy>"); return; }
         GameObject g = Find(string.Join(" ", w.Take(w.Length - 2)));
-        if (g == null || !MoveOnto(g)) return;
+        if (g == null || !MoveOnto(g, false)) return;
         Vector2 start = Input.mousePosition;
         Input.Press(0); Engine.Step();
         Vector2 move = new Vector2(d[0], d[1]);
@@ -86,12 +86,13 @@ public static class Pointer
     /// <summary>
     /// Puts the pointer on a point of the object that a camera sees in front of everything else and
     /// that no UI covers (its bounds' centre, else a triangle's centre of its collider), then runs a
-    /// frame so it is entered. A point where nothing else lies on the line of sight comes first: the
-    /// program may hand a click to another object along it (the gizmo inside a shape).
+    /// frame so it is entered. For a click, a point where nothing else lies on the line of sight comes
+    /// first: the program may hand a click to another object along it (the gizmo inside a shape). A
+    /// drag keeps the first point seen: its target is picked again a little further on.
     /// </summary>
-    static bool MoveOnto(GameObject g)
+    static bool MoveOnto(GameObject g, bool clear)
     {
-        foreach (bool alone in new[] { true, false })
+        foreach (bool alone in clear ? new[] { true, false } : new[] { false })
         foreach (Vector3 world in Candidates(g))
             foreach (Camera cam in Camera.allCameras.OrderByDescending(c => c.depth))
             {
