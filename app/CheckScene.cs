@@ -20,6 +20,7 @@ public static partial class Scene
         graph._DotSprite = new Sprite { name = "dot" };
 
         GameObject button = Button("DensityGraph", toolbar).gameObject;
+        At(button, 0, 0.5f, 4 + 124 * (toolbar.childCount - 1), 0, 120, 32); // next in the toolbar's row
         button.AddComponent<ButtonSupervised>();
         DensityGraph density = button.AddComponent<DensityGraph>();
         density._iconPlay = Label("Play", button.transform, "density graph").gameObject;
