@@ -113,7 +113,7 @@ public static partial class Scene
 
     static GameObject AlertPrefab(string name, Color color)
     {
-        GameObject alert = Ui(name, prefabs, typeof(Image), typeof(VerticalLayoutGroup));
+        GameObject alert = Ui(name, prefabs, typeof(Image));
         Place(alert, new Vector2(1, 1), new Vector2(1, 1), new Vector2(0, 1), new Vector2(300, 80));
         alert.GetComponent<Image>().color = color;
         Strip(Label("Title", alert.transform, ""), 4, 24);

@@ -66,7 +66,7 @@ public static partial class Scene
 
         FileLister lister = Ui("FileList", canvas).AddComponent<FileLister>();
         lister._mainContainer = Ui("Panel", lister.transform);
-        lister._itemContainer = Ui("Items", lister._mainContainer.transform);
+        lister._itemContainer = Ui("Items", lister._mainContainer.transform, typeof(VerticalLayoutGroup));
         lister._action_fall = Button("Fall", lister._mainContainer.transform, "Fall");
         lister._action_duplicate = Button("Duplicate", lister._mainContainer.transform, "Duplicate");
         lister._action_join = Button("Join", lister._mainContainer.transform, "Join");

@@ -158,11 +158,27 @@ namespace UnityEngine.UI
     }
 
     public class LayoutGroup : MonoBehaviour { }
-    public class VerticalLayoutGroup : LayoutGroup { }
+    /// <summary>Stacks its active children top down, each under the one before.</summary>
+    public class VerticalLayoutGroup : LayoutGroup
+    {
+        public float spacing;
+        void LateUpdate() { Arrange(); }
+        internal void Arrange()
+        {
+            float y = 0;
+            foreach (Transform c in transform)
+            {
+                RectTransform r = c as RectTransform;
+                if (r == null || !c.gameObject.activeSelf) continue;
+                r.anchoredPosition = new Vector2(r.anchoredPosition.x, -y);
+                y += r.rect.height + spacing;
+            }
+        }
+    }
     public class HorizontalLayoutGroup : LayoutGroup { }
 
     public static class LayoutRebuilder
     {
-        public static void ForceRebuildLayoutImmediate(RectTransform rect) { }
+        public static void ForceRebuildLayoutImmediate(RectTransform rect) { rect.GetComponent<VerticalLayoutGroup>()?.Arrange(); }
     }
 }
