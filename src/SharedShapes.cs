@@ -54,7 +54,7 @@ public class SharedShapes : MonoBehaviour
     }
 
     /// <summary>
-    /// The gizmo follows the selection when its shapes are moved.
+    /// The gizmo, and the position panel, follow the selection when its shapes are moved.
     /// </summary>
     void Update()
     {
@@ -64,6 +64,7 @@ public class SharedShapes : MonoBehaviour
             if (position != _followedPosition)
             {
                 updateGizmoPosition(getGizmoPosition() + position - _followedPosition);
+                SingletonUI<GuizmoUIPositionManager>.instance.setPosition(getGizmoPosition());
             }
         }
     }

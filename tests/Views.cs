@@ -163,6 +163,8 @@ public class Views
         Run.Start();
         Run.Cmd("drop " + Run.Stl("a.stl", 30, new Vector3(-15, -15, -15)), "wait 1", "click a.stl", "drag AxisZ 0 100");
         Assert.True(Shape("a.stl").GetComponent<Renderer>().bounds.center.y > 30);
+        // the position panel follows (its third field is the scene's y)
+        Assert.Equal(Shape("a.stl").GetComponent<Renderer>().bounds.center.y.ToString("F2"), Run.Find("PosZ").GetComponent<UnityEngine.UI.InputField>().text);
         string height = Run.Text("Height");
         Vector3[] raw = SharedShapes._shapes.Values.First().vertices;
         Run.Cmd("drag ArcZ 0 60", "wait 1");
