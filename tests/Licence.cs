@@ -32,7 +32,6 @@ public class Licence
         PlayerPrefs.path = prefs;
         BuildConfig.api = api;
         Scene.Build();
-        if (GameObject.Find("LicencePanel") == null) Scene.BuildLicence();
         Engine.Step();
     }
 
