@@ -50,7 +50,6 @@ namespace UnityEngine
             return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z);
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
 
         /// <summary>From the near plane through the screen point: away from the camera, or along forward when orthographic.</summary>
         public Ray ScreenPointToRay(Vector3 p)

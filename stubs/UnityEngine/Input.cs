@@ -27,7 +27,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) { return buttonsUp.Contains(button); }
         public static bool GetKey(KeyCode key) { return keys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
 
         // What the user does, between two frames.
         public static void SetMouse(Vector2 position) { mouse = position; }

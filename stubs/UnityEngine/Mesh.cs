@@ -42,8 +42,6 @@ namespace UnityEngine
         public Color[] colors { get { return (Color[])_colors.Clone(); } set { _colors = (Color[])value.Clone(); } }
         public Vector2[] uv { get { return (Vector2[])_uv.Clone(); } set { _uv = (Vector2[])value.Clone(); } }
         public int vertexCount { get { return _vertices.Length; } }
-        public int[] GetTriangles(int submesh) { return triangles; }
-        public void SetTriangles(int[] t, int submesh) { triangles = t; }
         public void Clear() { _vertices = new Vector3[0]; _triangles = new int[0]; _normals = new Vector3[0]; _colors = new Color[0]; _uv = new Vector2[0]; }
 
         /// <summary>Each vertex's normal: the normalised sum of the normals of the triangles that use it.</summary>
@@ -92,10 +90,7 @@ namespace UnityEngine
         public Material(Material source) { name = source.name; color = source.color; shader = source.shader; foreach (var p in source.values) values[p.Key] = p.Value; }
         public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
         public void SetVector(string key, Vector4 v) { values[key] = v; }
-        public void SetFloat(string key, float v) { values[key] = v; }
-        public void SetColor(string key, Color v) { values[key] = v; }
         public Vector4 GetVector(string key) { return values.TryGetValue(key, out object v) ? (Vector4)v : Vector4.zero; }
-        public float GetFloat(string key) { return values.TryGetValue(key, out object v) ? (float)v : 0; }
     }
 
     public class Shader : Object
@@ -107,7 +102,6 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Material material;
-        public Material sharedMaterial { get { return material; } set { material = value; } }
         public Bounds bounds
         {
             get

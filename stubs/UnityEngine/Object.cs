@@ -8,11 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class HeaderAttribute : Attribute { public HeaderAttribute(string h) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float a, float b) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
@@ -92,7 +87,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsNotSerialized || f.IsInitOnly) continue;
-                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null && t.Namespace != null && t.Namespace.StartsWith("UnityEngine") == false) continue;
+                    if (!f.IsPublic && (t.Namespace == null || !t.Namespace.StartsWith("UnityEngine"))) continue;
                     object v = f.GetValue(from);
                     if (v == null || v.GetType().IsValueType || v is string || v is Object || v is IList) f.SetValue(to, CopyValue(v, map));
                 }
@@ -123,14 +118,8 @@ namespace UnityEngine
             if (IsNull(o)) return;
             Engine.pendingDestroy.Add(o);
         }
-        public static void DestroyImmediate(Object o) { Engine.DestroyNow(o); }
         public static void DestroyObject(Object o) { Destroy(o); }
         public static void DontDestroyOnLoad(Object o) { }
-        public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            return Engine.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
-        }
     }
 
     public class GameObject : Object
@@ -311,8 +300,6 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-        public void StopCoroutine(Coroutine c) { if (c != null) c.done = true; }
-        public void StopAllCoroutines() { foreach (Coroutine c in Engine.coroutines) if (c.owner == this) c.done = true; }
         public void Invoke(string method, float time) { Engine.invokes.Add(new Tuple<MonoBehaviour, string, float>(this, method, Time.time + time)); }
         public static void print(object message) { Debug.Log(message); }
     }

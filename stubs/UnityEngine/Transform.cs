@@ -40,8 +40,6 @@ namespace UnityEngine
         internal List<Transform> Siblings() { return _parent == null ? Engine.roots : _parent.children; }
         public int GetSiblingIndex() { return Siblings().IndexOf(this); }
         public void SetSiblingIndex(int i) { var s = Siblings(); s.Remove(this); s.Insert(Mathf.Clamp(i, 0, s.Count), this); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
         internal void ReplaceOf(Transform old)
         {
@@ -88,10 +86,6 @@ namespace UnityEngine
         public Vector3 up { get { return rotation * Vector3.up; } }
         public Vector3 right { get { return rotation * Vector3.right; } }
 
-        public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
-        public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         public void Translate(Vector3 d) { localPosition += localRotation * d; }
         public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
         public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
@@ -101,7 +95,6 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void LookAt(Vector3 target) { rotation = Quaternion.LookRotation(target - position); }
         public Transform Find(string name)
         {
             Transform t = this;

@@ -75,7 +75,6 @@ namespace UnityEngine.UI
     public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount = 1;
         internal override string Describe() { return "image " + color + (sprite ? " sprite " + sprite.name : ""); }
     }
 
@@ -83,7 +82,6 @@ namespace UnityEngine.UI
     {
         public string text = "";
         public Font font;
-        public int fontSize = 14;
         public TextAnchor alignment;
         public bool resizeTextForBestFit;
         internal override string Describe() { return "\"" + text + "\""; }
@@ -110,7 +108,6 @@ namespace UnityEngine.UI
         public class SubmitEvent : UnityEvent<string> { }
         public ContentType contentType = ContentType.Standard;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
         public Text textComponent;
         string _text = "";
         /// <summary>Setting the text fires onValueChanged when it changes, as Unity's field does.</summary>
