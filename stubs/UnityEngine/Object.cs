@@ -62,7 +62,7 @@ namespace UnityEngine
 
         static GameObject CloneHierarchy(GameObject go, Transform parent, Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(go.name, go.transform is RectTransform, false);
+            var copy = new GameObject(go.name, go.transform is RectTransform);
             map[go] = copy;
             copy.layer = go.layer; copy.tag = go.tag; copy.activeSelfField = go.activeSelf;
             Transform src = go.transform, dst = copy.transform;
@@ -126,26 +126,24 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfField = true;
-        internal bool awoken;
         public Transform transform { get; private set; }
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public GameObject gameObject { get { return this; } }
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, false, true) { }
-        public GameObject(string name, params Type[] components) : this(name, components.Contains(typeof(RectTransform)), true)
+        public GameObject(string name) : this(name, false) { }
+        public GameObject(string name, params Type[] components) : this(name, components.Contains(typeof(RectTransform)))
         {
             foreach (Type t in components) if (t != typeof(RectTransform) && t != typeof(Transform)) AddComponent(t);
         }
-        internal GameObject(string name, bool rect, bool register)
+        internal GameObject(string name, bool rect)
         {
             this.name = name;
             transform = rect ? new RectTransform() : new Transform();
             transform.gameObject = this;
             components.Add(transform);
             Engine.roots.Add(transform);
-            awoken = true;
         }
 
         public bool activeSelf { get { return activeSelfField; } }
