@@ -164,6 +164,8 @@ public static partial class Scene
         guizmo._arcX = Handle(guizmo._gizmo, "ArcX", "RedX", Arc(size, Vector3.right, Vector3.forward));
         guizmo._arcY = Handle(guizmo._gizmo, "ArcY", "GreenY", Arc(size, Vector3.up, Vector3.forward));
         guizmo._arcZ = Handle(guizmo._gizmo, "ArcZ", "BlueZ", Arc(size, Vector3.right, Vector3.up));
+        // Hidden until a shape is selected, as clearShapesGuizmo leaves it.
+        guizmo._gizmo.SetActive(false);
         root.SetActive(true);
         return guizmo;
     }
@@ -185,7 +187,8 @@ public static partial class Scene
         GameObject handle = Drawer.create_ligne(points, material, name, 2f, false);
         handle.transform.SetParent(gizmo.transform, false);
         handle.AddComponent<MeshCollider>();
-        handle.AddComponent<Button3D>();
+        // The handles come before the shapes (zOrder 1) where both are under the pointer.
+        handle.AddComponent<Button3D>().zOrder = 0;
         return handle;
     }
 

@@ -77,9 +77,10 @@ public class DensityDisplay : MonoBehaviour
                 }
             }
             // Percentage of the build volume. For example, 200 x 200 x 100 is 4,000,000, and
-            // shapes of 1,000,000 give 25. NaN, such as 0/0, and negatives are shown as 0.
+            // shapes of 1,000,000 give 25. NaN, such as 0/0, infinity, such as 1/0 before the
+            // height is known, and negatives are shown as 0.
             float density = shapesVolume * 100f / printerVolume;
-            density = density < 0f || float.IsNaN(density) ? 0f : density;
+            density = density < 0f || float.IsNaN(density) || float.IsInfinity(density) ? 0f : density;
             // UI text can only be set on the main thread, so the update is queued there.
             // Truncation keeps one decimal: 12.37 shows as 12.3.
             ThreadDispatch.Instance().Enqueue(() =>

@@ -197,6 +197,8 @@ public class ExportShape : MonoBehaviour
             int[] triangles = shape.Value.triangles;
             vertices = MeshOp.rotateTo(vertices, SharedShapes._shapesGo[shape.Key].transform.rotation);
             vertices = MeshOp.moveTo(vertices, SharedShapes._shapesGo[shape.Key].transform.position);
+            vertices = MeshOp.UnityToStandardRepere(vertices);
+            triangles = MeshOp.reverseNormals(triangles);
 
             model.Append("<object id=\"" + objectId + "\" name=\"b\" type=\"model\" p:UUID=\"" + Guid.NewGuid().ToString() + "\" pid=\"2\" pindex=\"0\"><mesh><vertices>");
             for (int i = 0; i < vertices.Length; i++)
@@ -265,7 +267,7 @@ public class ExportShape : MonoBehaviour
             // This recalculates normals on the shared mesh itself, not on a copy.
             shape.Value.RecalculateNormals();
             Transform shapeTransform = SharedShapes._shapesGo[shape.Key].transform;
-            byte[] stl = exportBinaryStl(MeshOp.moveTo(MeshOp.rotateTo(shape.Value.vertices, shapeTransform.rotation), shapeTransform.position), shape.Value.triangles, shape.Value.normals, "");
+            byte[] stl = exportBinaryStl(MeshOp.UnityToStandardRepere(MeshOp.moveTo(MeshOp.rotateTo(shape.Value.vertices, shapeTransform.rotation), shapeTransform.position)), MeshOp.reverseNormals(shape.Value.triangles), shape.Value.normals, "");
             files.Add(new Tuple<string, byte[]>(name, stl));
         }
         return files.ToArray();

@@ -243,9 +243,6 @@ public class FileLister : MonoBehaviour
 		List<Vector3> shapePostions = new List<Vector3>();
 		List<Vector3> shapePostionsChanged = new List<Vector3>();
 
-		// Read before the gizmo is moved, so it holds the same values as oldGizmoUISettings.
-		Tuple<Vector3, Vector3> newGizmoUISettings = SingletonUI<GuizmoUIPositionManager>.instance.getValues();
-
 		for (int i = 0; i < SharedShapes.countSelectedShape(); i++)
 		{
 			shapeNames.Add(SharedShapes.getCurrentShapeName()[i]);
@@ -254,11 +251,14 @@ public class FileLister : MonoBehaviour
 			shapePostionsChanged.Add(SharedShapes.getCurrnetShapeGo()[i].transform.position);
 		}
 
+		Vector3 gizmoBefore = SharedShapes.getGizmoPosition();
 		SharedShapes.updateGizmoPosition(SharedShapes.getGizmoPosition() + forMove);
+		// Read after the gizmo is moved, when the panel shows the fallen position.
+		Tuple<Vector3, Vector3> newGizmoUISettings = SingletonUI<GuizmoUIPositionManager>.instance.getValues();
 
 		//History
 		SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateMoveRotate(shapeNames.ToArray(), shapePostions.ToArray(), shapePostionsChanged.ToArray(), null, null,
-			SharedShapes.getGizmoPosition(), SharedShapes.getGizmoPosition() + forMove, oldGizmoUISettings.Item1, oldGizmoUISettings.Item2, newGizmoUISettings.Item1, newGizmoUISettings.Item2));
+			gizmoBefore, SharedShapes.getGizmoPosition(), oldGizmoUISettings.Item1, oldGizmoUISettings.Item2, newGizmoUISettings.Item1, newGizmoUISettings.Item2));
 
 	}
 

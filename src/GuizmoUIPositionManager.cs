@@ -170,6 +170,13 @@ public class GuizmoUIPositionManager : SingletonUI<GuizmoUIPositionManager>
         if_rot_y.text = rot.y.ToString("F2");
         if_rot_z.text = rot.z.ToString("F2");
         lockTriggers = false;
+        // Undo and redo set the fields after the shapes: the next typed rotation and the next
+        // edit's before-state start from here, as after show() and addRotation.
+        currentEulerValues = rot;
+        this._prevPosition = new List<Vector3>(SharedShapes.getCurrentShapePositions());
+        this._prevRotation = new List<Quaternion>(SharedShapes.getCurrenthShapeRotation());
+        this._prevPositionGizmo = SharedShapes.getGizmoPosition();
+        this._prevUiGuizmoValues = this.getValues();
     }
 
     /// <summary>

@@ -325,13 +325,27 @@ public class ImportShape : MonoBehaviour
         List<int[]> _readedTriangles = new List<int[]>();
 
         bool _next = false;
+        // A file that cannot be read hands back one empty mesh, which gives the error alert below.
+        ThreadStart _reading(Action read)
+        {
+            return () =>
+            {
+                try { read(); }
+                catch (Exception)
+                {
+                    _readedVertices = new List<Vector3[]> { new Vector3[] { } };
+                    _readedTriangles = new List<int[]> { new int[] { } };
+                    _next = true;
+                }
+            };
+        }
 
         if (Path.GetExtension(path).ToLower() == ".stl")
         {
             // Parsing runs on a worker thread. Progress is marshalled back through ThreadDispatch
             // by the callers, and the result is picked up when _next flips. Mesh and GameObject
             // creation stay on the main thread after the wait.
-            new Thread(() =>
+            new Thread(_reading(() =>
             {
                 openStl(path, progress, (v, t) =>
                 {
@@ -339,12 +353,12 @@ public class ImportShape : MonoBehaviour
                     _readedTriangles = new int[][] { t }.ToList();
                     _next = true;
                 });
-            })
+            }))
             { Priority = ThreadPriority.Highest }.Start();
         }
         else if (Path.GetExtension(path).ToLower() == ".obj")
         {
-            new Thread(() =>
+            new Thread(_reading(() =>
             {
                 openObj(path, progress, (v, t) =>
                 {
@@ -352,14 +366,14 @@ public class ImportShape : MonoBehaviour
                     _readedTriangles = new int[][] { t }.ToList();
                     _next = true;
                 });
-            })
+            }))
             { Priority = ThreadPriority.Highest }.Start();
         }
         else if (Path.GetExtension(path).ToLower() == ".3mf")
         {
             // Opening a 3MF also sets the project's save path to that file.
             ProjectSave.Working_path_to_save = path;
-            new Thread(() =>
+            new Thread(_reading(() =>
             {
                 open3mf(path, progress, (v, t) =>
                 {
@@ -367,7 +381,7 @@ public class ImportShape : MonoBehaviour
                     _readedTriangles = t;
                     _next = true;
                 });
-            })
+            }))
             { Priority = ThreadPriority.Highest }.Start();
         }
         else
@@ -765,12 +779,12 @@ public class ImportShape : MonoBehaviour
                 if (_words.Length == 3)
                 {
                     // Coordinates are parsed with the invariant culture so a decimal point works
-                    // on any system locale. A malformed number throws, and because this method has
-                    // no catch the exception ends the thread without calling done.
+                    // on any system locale. A malformed number throws, and the caller hands back
+                    // an empty mesh.
                     x = float.Parse(_words[0], CultureInfo.InvariantCulture);
                     y = float.Parse(_words[1], CultureInfo.InvariantCulture);
                     z = float.Parse(_words[2], CultureInfo.InvariantCulture);
-                    Vector3 _v = new Vector3(x, y, z);
+                    Vector3 _v = new Vector3(z, y, x);
 
                     if (!_vertIndex.ContainsKey(_v))
                     {
@@ -783,13 +797,13 @@ public class ImportShape : MonoBehaviour
 
                     // A triangle is emitted only on the third consecutive vertex line. Any other
                     // line, such as "outer loop" or "endloop", resets the counter, so a loop with
-                    // fewer than three vertices yields no face. Unlike the binary reader, the
-                    // original winding and axes are kept here.
+                    // fewer than three vertices yields no face. As in the binary reader, x and z
+                    // are swapped and the winding flipped.
                     if (_iteratorVertices == 3)
                     {
                         int _indexV1 = _vertIndex[_currentTriangle[0]];
-                        int _indexV2 = _vertIndex[_currentTriangle[1]];
-                        int _indexV3 = _vertIndex[_currentTriangle[2]];
+                        int _indexV2 = _vertIndex[_currentTriangle[2]];
+                        int _indexV3 = _vertIndex[_currentTriangle[1]];
 
                         _tris.AddRange(new int[] { _indexV1, _indexV2, _indexV3 });
                     }
@@ -983,8 +997,10 @@ public class ImportShape : MonoBehaviour
                     _newVerticesMesh[j] = _currentMat.MultiplyPoint3x4(_newVerticesMesh[j]);
                 }
 
-                _newVertices.Add(_newVerticesMesh);
-                _newTriangles.Add(_meshTriangles[_newIdMesh]);
+                // The file's axes become the program's (x and z swapped, winding flipped), as in
+                // the STL and OBJ readers.
+                _newVertices.Add(MeshOp.UnityToStandardRepere(_newVerticesMesh));
+                _newTriangles.Add(MeshOp.reverseNormals(_meshTriangles[_newIdMesh]));
             }
         }
 

@@ -117,7 +117,7 @@ public static class MeshOp
     }
 
     /// <summary>
-    /// The importers swap x and z; export swaps them back.
+    /// The importers swap x and z; export swaps them back (the swap is its own inverse).
     /// </summary>
     public static Vector3[] UnityToStandardRepere(Vector3[] vertices)
     {

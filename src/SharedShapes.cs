@@ -64,7 +64,6 @@ public class SharedShapes : MonoBehaviour
             if (position != _followedPosition)
             {
                 updateGizmoPosition(getGizmoPosition() + position - _followedPosition);
-                SingletonUI<GuizmoUIPositionManager>.instance.setPosition(getGizmoPosition());
             }
         }
     }
@@ -113,8 +112,12 @@ public class SharedShapes : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The gizmo is hidden and moves nothing; the selection it moved is dropped with it.
+    /// </summary>
     public static void clearShapesGuizmo()
     {
+        clearShapesOutlines(false);
         if (_instance != null && _instance._guizmo != null)
         {
             _instance._guizmo.setObjectToMove(new GameObject[0], new string[0]);
@@ -182,8 +185,15 @@ public class SharedShapes : MonoBehaviour
         return _currentGizmoTranslate.Gizmo.Transform.Position3D;
     }
 
+    /// <summary>
+    /// Places the gizmo; the position panel shows where the selection stands after any move.
+    /// </summary>
     public static void updateGizmoPosition(Vector3 position)
     {
+        if (SingletonUI<GuizmoUIPositionManager>.instance != null)
+        {
+            SingletonUI<GuizmoUIPositionManager>.instance.setPosition(position);
+        }
         _currentGizmoTranslate.Gizmo.Transform.Position3D = position;
         if (_instance != null && _instance._guizmo != null)
         {

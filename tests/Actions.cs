@@ -16,10 +16,18 @@ public class Actions
         Run.Cmd("click li_c.stl/Name", "click Fall");
         Assert.Equal(-100f, Run.World("c.stl").min.y, 3);
         Assert.Equal(100f, Run.World("c.stl").max.x, 3);
+        // the panel shows where it fell (its third field is the scene's y); the gizmo goes with each step
+        Assert.Equal("-90.00", Run.Find("PosZ").GetComponent<UnityEngine.UI.InputField>().text);
         Run.Cmd("key ctrl+z");
         Assert.Equal(0f, Run.World("c.stl").min.y, 3);
+        Assert.True(SharedShapes.getGizmoPosition() == Run.World("c.stl").center);
         Run.Cmd("key ctrl+y");
         Assert.Equal(-100f, Run.World("c.stl").min.y, 3);
+        Assert.True(SharedShapes.getGizmoPosition() == Run.World("c.stl").center);
+        // a script error (a lone point in the field) is logged and the program goes on
+        Run.Cmd("type PosX .", "click Fall", "type PosX 1a0");
+        Assert.IsType<System.FormatException>(Engine.errors.Single());
+        Assert.Equal(10f, Run.World("c.stl").center.x, 3);
     }
 
     [Fact]
@@ -99,13 +107,16 @@ public class Actions
         Assert.Equal(84 + 24 * 50, new FileInfo(stl).Length);
         Assert.Equal(2, Directory.GetFiles(Path.Combine(Run.Dir, "Print")).Length);
         Assert.True(Directory.Exists(Path.Combine(Run.Dir, "Print(1)")));
-        // the merged STL imports back to where the shapes stood
-        Run.Import(stl, mf);
+        // every export imports back to where the shapes stood
+        Bounds b = Run.World("b.stl");
+        Run.Import(stl, mf, Path.Combine(Run.Dir, "Print", "b.stl"));
         Bounds back = Run.World("out.stl");
         Assert.Equal(-100f, back.min.y, 3);
         Assert.Equal(10f, back.max.y, 3);
         Assert.Equal(40f, back.max.x, 3);
         Assert.Equal(2, SharedShapes._shapes.Keys.Count(k => k.Contains("out.3mf")));
+        foreach (string key in new[] { "out.3mf(1)", "Print/b.stl" })
+            Assert.True(Run.World(key).min == b.min && Run.World(key).max == b.max, key);
     }
 
     [Fact]
@@ -125,5 +136,10 @@ public class Actions
         Assert.Equal(50f, Run.World("c.stl").center.y, 3);
         Run.Cmd("key ctrl+z");
         Assert.Equal(5f, Run.World("c.stl").center.y, 3);
+        // after undo, typed values measure from what the panel then shows
+        Run.Cmd("type RotX 90", "key ctrl+z", "type RotX 90");
+        Assert.True(Quaternion.Angle(Quaternion.Euler(90, 0, 0), Run.Shape("c.stl").transform.rotation) < 0.01f);
+        Run.Cmd("key ctrl+z", "type PosX 50", "key ctrl+z", "type PosX 70", "key ctrl+z");
+        Assert.Equal(5f, Run.World("c.stl").center.x, 3);
     }
 }

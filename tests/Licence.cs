@@ -14,13 +14,18 @@ public class Licence
 
     static string StartServer()
     {
+        string address = FreeAddress();
+        LicenceServer.Server.Start(address);
+        return address;
+    }
+
+    static string FreeAddress()
+    {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        string address = "http://localhost:" + port + "/";
-        LicenceServer.Server.Start(address);
-        return address;
+        return "http://localhost:" + port + "/";
     }
 
     static string NewPrefs() { return Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".prefs"); }
@@ -88,6 +93,13 @@ public class Licence
         Assert.NotNull(GameObject.Find("UpgradeButton"));
         Assert.Equal(10, BuildConfig.Free_maximumShapes);
         Assert.Empty(Engine.errors);
+
+        // with no server listening the request fails: logged, and the program goes on
+        BuildConfig.api = FreeAddress();
+        Press("LicenceActivate");
+        Engine.Run(300, () => Engine.errors.Count > 0);
+        Assert.IsType<System.Net.Http.HttpRequestException>(Engine.errors.Single());
+        Assert.Equal(10, BuildConfig.Free_maximumShapes);
     }
 
     [Fact]

@@ -20,6 +20,7 @@ static class Run
         PlayerPrefs.path = Path.Combine(Dir, "prefs.txt");
         // a new process: the static defaults as the program starts with them
         OptionsManager._printerWidth = OptionsManager._printerHeight = OptionsManager._printerDepth = 200;
+        HeightDisplay._heightValue = 0;
         Answer(dialogAnswers);
         Scene.Build();
         Engine.Step();
@@ -85,9 +86,9 @@ static class Run
         return path;
     }
 
-    public static string AsciiStl(string name, float size)
+    public static string AsciiStl(string name, float size, Vector3 origin = default)
     {
-        Vector3[] v = Corners(size, Vector3.zero);
+        Vector3[] v = Corners(size, origin);
         var sb = new StringBuilder("solid a\n");
         for (int i = 0; i < Faces.Length; i += 3)
             sb.Append("facet normal 0 0 0\nouter loop\n" + string.Concat(Enumerable.Range(0, 3).Select(k => $"vertex {v[Faces[i + k]].x} {v[Faces[i + k]].y} {v[Faces[i + k]].z}\n")) + "endloop\nendfacet\n");

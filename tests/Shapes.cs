@@ -22,17 +22,20 @@ public class Shapes
     public void AddButtonImportsEveryFormatAndRenamesARepeat()
     {
         Run.Start();
-        Run.Import(Run.Stl("cube.stl", 20), Run.AsciiStl("ascii.stl", 10), Run.Obj("box.obj", 10), Run.ThreeMf("two.3mf", 10, 5, 30));
+        Run.Import(Run.Stl("cube.stl", 20), Run.AsciiStl("ascii.stl", 10, new Vector3(0, 0, 50)), Run.Obj("box.obj", 10), Run.ThreeMf("two.3mf", 10, 5, 30));
         Assert.Equal(5, SharedShapes._shapes.Count);
         Assert.NotNull(Run.Find("Items/li_two.3mf(1)"));
-        // the 3MF build items move the 10 mm cube to x 30 and the 5 mm one to x -30
-        Assert.Equal(40f, SharedShapes._shapes.Where(s => s.Key.Contains("two.3mf")).Max(s => s.Value.bounds.max.x), 3);
-        Assert.Equal(-30f, SharedShapes._shapes.Where(s => s.Key.Contains("two.3mf")).Min(s => s.Value.bounds.min.x), 3);
+        // every format comes in with the file's x, y, z as the scene's z, y, x: the ASCII cube at
+        // x 50, the 3MF build items move the 10 mm cube to z 30 and the 5 mm one to z -30
+        Assert.Equal(50f, Run.World("ascii.stl").min.x, 3);
+        Assert.Equal(40f, SharedShapes._shapes.Where(s => s.Key.Contains("two.3mf")).Max(s => s.Value.bounds.max.z), 3);
+        Assert.Equal(-30f, SharedShapes._shapes.Where(s => s.Key.Contains("two.3mf")).Min(s => s.Value.bounds.min.z), 3);
+        // unreadable files each give an alert, and the next import works
+        Run.Import(Run.Write("bad.stl", "not a model"), Run.Write("bad.3mf", "not a zip"), Path.Combine(Run.Dir, "gone.obj"));
+        Assert.Equal(3, Engine.AllObjects().Count(g => g.activeInHierarchy && g.name.StartsWith("Alert : ")));
         Run.Import(Path.Combine(Run.Dir, "cube.stl"));
         Assert.NotNull(Run.Find("Items/li_cube.stl(1)"));
-        Run.Import(Run.Write("bad.stl", "not a model"));
         Assert.Equal(6, SharedShapes._shapes.Count);
-        Assert.Contains(Engine.AllObjects(), g => g.activeInHierarchy && g.name.StartsWith("Alert : "));
     }
 
     [Fact]
@@ -55,8 +58,12 @@ public class Shapes
         Run.Until(() => SharedShapes._shapes.Count == 2 && !Run.Find("Loading/Progress"));
         Assert.Equal(2, SharedShapes._shapes.Count);
         Run.Cmd("drop " + Run.Stl("c.stl", 10));
-        Run.Until(() => SharedShapes._shapes.Count == 3);
+        Run.Until(() => SharedShapes._shapes.Count == 3 && !Run.Find("Loading/Progress"));
         Assert.NotNull(Run.Find("Items/li_c.stl"));
+        // a folder that does not exist: the error is logged and the program goes on
+        Run.Answer(Path.Combine(Run.Dir, "gone") + "\n");
+        Run.Cmd("click AddFolder");
+        Assert.IsType<DirectoryNotFoundException>(Engine.errors.Single());
     }
 
     [Fact]
@@ -90,6 +97,7 @@ public class Shapes
         Assert.Equal(new[] { "big.stl", "mid.stl", "small.stl" }, SharedShapes.getCurrentShapeName().Select(Path.GetFileName).OrderBy(n => n));
         Run.Cmd("click li_small.stl/Shown");
         Assert.False(Run.Shape("small.stl").activeSelf);
+        Assert.Empty(SharedShapes.getCurrentShapeName());
         Run.Cmd("click li_small.stl/Hidden");
         Assert.True(Run.Shape("small.stl").activeSelf);
         string[] Rows() => Run.Find("FileList/Panel/Items").transform.Cast<Transform>().Select(t => t.name).ToArray();
@@ -104,8 +112,9 @@ public class Shapes
     {
         Run.Start();
         Run.Import(Run.Stl("c.stl", 20, new Vector3(-10, -100, -10)));
-        // the 20 mm cube's top is 20 mm above the bed; it fills 8000 of 200 x 200 x 20 mm: 1 %
-        Run.Until(() => Run.Text("Height") == "20 mm" && Run.Text("Density") == "1 %");
+        // the 20 mm cube's top is 20 mm above the bed; it fills 8000 of 200 x 200 x 20 mm: 1 %,
+        // and never more while the height is not known yet
+        Run.Until(() => float.Parse(Run.Text("Density").Split(' ')[0]) > 100 || Run.Text("Height") == "20 mm" && Run.Text("Density") == "1 %");
         Assert.Equal("20 mm", Run.Text("Height"));
         Assert.Equal("1 %", Run.Text("Density"));
         Run.Cmd("type PrinterHeight 10");

@@ -140,11 +140,13 @@ public class Views
     public void ShapesAreHoveredClickedAndBandedIn3D()
     {
         Run.Start();
-        // a in the middle of the volume (the gizmo inside it), b beside it
-        Run.Cmd("drop " + Run.Stl("a.stl", 30, new Vector3(-15, -15, -15)) + "|" + Run.Stl("b.stl", 30, new Vector3(30, -15, -15)), "wait 1");
-        Vector3 a = Camera.main.WorldToScreenPoint(Shape("a.stl").GetComponent<Renderer>().bounds.center + new Vector3(-10, 14, -10)); // on its top, off the gizmo
+        // a in the middle of the volume, b beside it, c behind a (loaded first)
+        Run.Cmd("drop " + Run.Stl("c.stl", 20, new Vector3(19, -25, -55)) + "|" + Run.Stl("a.stl", 30, new Vector3(-15, -15, -15)) + "|" + Run.Stl("b.stl", 30, new Vector3(30, -15, -15)), "wait 1");
+        Vector3 a = Camera.main.WorldToScreenPoint(Shape("a.stl").GetComponent<Renderer>().bounds.center + new Vector3(-10, 14, -10)); // on its top, c behind
+        Assert.Equal(2, Physics.RaycastAll(Camera.main.ScreenPointToRay(a)).Length);
         Run.Cmd($"point {a.x} {a.y}");
         Assert.Equal(Layers.HOVER, Shape("a.stl").layer);
+        Assert.Equal(Layers.DEFAULT, Shape("c.stl").layer);
         Run.Cmd("click a.stl");
         Assert.Equal("a.stl", Selected());
         Run.Cmd("hold shift", "click b.stl", "release shift");
@@ -153,8 +155,8 @@ public class Views
         Assert.Equal("", Selected());
         Run.Cmd("key ctrl+z");
         Assert.Equal("a.stl b.stl", Selected());
-        Run.Cmd("click a.stl", "point 300 620", "wait 0.2", "down", "point 1000 100", "up"); // a band over both
-        Assert.Equal("a.stl b.stl", Selected());
+        Run.Cmd("click a.stl", "point 300 620", "wait 0.2", "down", "point 1000 100", "up"); // a band over all
+        Assert.Equal("c.stl a.stl b.stl", Selected());
     }
 
     [Fact]

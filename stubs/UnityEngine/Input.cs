@@ -67,7 +67,7 @@ namespace UnityEngine
             {
                 if (!cam.pixelRect.Contains(point)) continue;
                 RaycastHit[] hits = Physics.RaycastAll(cam.ScreenPointToRay(point), cam.farClipPlane);
-                if (hits.Length > 0) return hits.OrderBy(h => h.distance).First().collider.gameObject;
+                if (hits.Length > 0) return hits[0].collider.gameObject;
             }
             return null;
         }

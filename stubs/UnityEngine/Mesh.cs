@@ -144,7 +144,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        /// <summary>Every hit of the ray on an active MeshCollider's triangles, one per collider (the nearest).</summary>
+        /// <summary>Every hit of the ray on an active MeshCollider's triangles, one per collider (the nearest), nearest first.</summary>
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity)
         {
             var hits = new List<RaycastHit>();
@@ -166,7 +166,7 @@ namespace UnityEngine
                     if (best <= maxDistance && best < float.PositiveInfinity) hits.Add(new RaycastHit { collider = c, distance = best, point = ray.GetPoint(best) });
                 }
             }
-            return hits.ToArray();
+            return hits.OrderBy(h => h.distance).ToArray();
         }
 
         /// <summary>Distance along the ray to the triangle (both faces), or infinity.</summary>

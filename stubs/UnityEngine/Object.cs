@@ -322,7 +322,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Runs the routine to its next yield; an exception ends it and is logged.</summary>
         internal void Step()
+        {
+            try { Resume(); } catch (Exception e) { done = true; Engine.Report(e); }
+        }
+        void Resume()
         {
             while (!done)
             {

@@ -17,7 +17,9 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction a) { listeners.Add(a); }
         public void RemoveListener(UnityAction a) { listeners.Remove(a); }
         public void RemoveAllListeners() { listeners.Clear(); }
-        public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
+        public void Invoke() { foreach (UnityAction a in listeners.ToArray()) Call(() => a()); }
+        /// <summary>An exception in a listener is logged, and the program goes on.</summary>
+        internal static void Call(Action a) { try { a(); } catch (Exception e) { Engine.Report(e); } }
     }
 
     public class UnityEvent<T0>
@@ -26,7 +28,7 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> a) { listeners.Add(a); }
         public void RemoveListener(UnityAction<T0> a) { listeners.Remove(a); }
         public void RemoveAllListeners() { listeners.Clear(); }
-        public void Invoke(T0 v) { foreach (UnityAction<T0> a in listeners.ToArray()) a(v); }
+        public void Invoke(T0 v) { foreach (UnityAction<T0> a in listeners.ToArray()) UnityEvent.Call(() => a(v)); }
     }
 }
 
@@ -110,18 +112,27 @@ namespace UnityEngine.UI
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public Text textComponent;
         string _text = "";
-        /// <summary>Setting the text fires onValueChanged when it changes, as Unity's field does.</summary>
+        /// <summary>Setting the text keeps what the content type allows and fires onValueChanged when it changes, as Unity's field does.</summary>
         public string text
         {
             get { return _text; }
             set
             {
-                string v = value ?? "";
+                string v = Allowed(value ?? "");
                 if (v == _text) return;
                 _text = v;
                 if (textComponent != null) textComponent.text = v;
                 onValueChanged.Invoke(v);
             }
+        }
+        /// <summary>A number field keeps digits, a leading minus and, for a decimal number, one point.</summary>
+        string Allowed(string v)
+        {
+            if (contentType != ContentType.IntegerNumber && contentType != ContentType.DecimalNumber) return v;
+            string kept = "";
+            foreach (char c in v)
+                if (c >= '0' && c <= '9' || c == '-' && kept.Length == 0 || c == '.' && contentType == ContentType.DecimalNumber && !kept.Contains('.')) kept += c;
+            return kept;
         }
         internal override string Describe() { return "field \"" + (contentType == ContentType.Password ? new string('*', _text.Length) : _text) + "\""; }
     }
