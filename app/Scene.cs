@@ -161,9 +161,10 @@ public static partial class Scene
         guizmo._x = Handle(guizmo._gizmo, "AxisX", "RedX", Vector3.zero, Vector3.right * size);
         guizmo._y = Handle(guizmo._gizmo, "AxisY", "GreenY", Vector3.zero, Vector3.forward * size);
         guizmo._z = Handle(guizmo._gizmo, "AxisZ", "BlueZ", Vector3.zero, Vector3.up * size);
-        guizmo._arcX = Handle(guizmo._gizmo, "ArcX", "RedX", Arc(size, Vector3.right, Vector3.forward));
-        guizmo._arcY = Handle(guizmo._gizmo, "ArcY", "GreenY", Arc(size, Vector3.up, Vector3.forward));
-        guizmo._arcZ = Handle(guizmo._gizmo, "ArcZ", "BlueZ", Arc(size, Vector3.right, Vector3.up));
+        // each arc in the plane about whose axis its drag is measured (Guizmo: X about x, Y about z, Z about y)
+        guizmo._arcX = Handle(guizmo._gizmo, "ArcX", "RedX", Arc(size, Vector3.up, Vector3.forward));
+        guizmo._arcY = Handle(guizmo._gizmo, "ArcY", "GreenY", Arc(size, Vector3.right, Vector3.up));
+        guizmo._arcZ = Handle(guizmo._gizmo, "ArcZ", "BlueZ", Arc(size, Vector3.right, Vector3.forward));
         // Hidden until a shape is selected, as clearShapesGuizmo leaves it.
         guizmo._gizmo.SetActive(false);
         root.SetActive(true);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -7,19 +8,20 @@ using UnityEngine;
 public static class MeshOp
 {
     /// <summary>
-    /// Turns the vertices by the Euler angles in degrees (Unity's order: z, then x, then y) about the origin.
+    /// Turns the vertices about the origin by three angles in degrees, as the gizmo's arcs and the
+    /// sinter box's walls give them: the first about z, the second about x, the third about -y.
     /// </summary>
-    public static Vector3[] rotateTo(Vector3[] vertices, float x, float y, float z)
+    public static Vector3[] rotateTo(Vector3[] vertices, float aboutZ, float aboutX, float aboutMinusY)
     {
-        return rotateTo(vertices, Quaternion.Euler(x, y, z));
+        return rotateTo(vertices, aboutZ, aboutX, aboutMinusY, Vector3.zero);
     }
 
     /// <summary>
-    /// Turns the vertices by the Euler angles in degrees about the pivot.
+    /// The same turn about the pivot.
     /// </summary>
-    public static Vector3[] rotateTo(Vector3[] vertices, float x, float y, float z, Vector3 pivot)
+    public static Vector3[] rotateTo(Vector3[] vertices, float aboutZ, float aboutX, float aboutMinusY, Vector3 pivot)
     {
-        Quaternion rotation = Quaternion.Euler(x, y, z);
+        Quaternion rotation = Quaternion.Euler(aboutX, -aboutMinusY, aboutZ);
         Vector3[] res = new Vector3[vertices.Length];
         for (int i = 0; i < vertices.Length; i++)
         {
@@ -75,6 +77,31 @@ public static class MeshOp
         {
             res[i + 1] = triangles[i + 2];
             res[i + 2] = triangles[i + 1];
+        }
+        return res;
+    }
+
+    /// <summary>
+    /// For each vertex of the selection, the selected vertices it shares a triangle side with.
+    /// </summary>
+    public static Dictionary<int, HashSet<int>> toConnectedList(int[] triangles, Vector3[] vertices, HashSet<int> selection)
+    {
+        Dictionary<int, HashSet<int>> res = new Dictionary<int, HashSet<int>>();
+        foreach (int v in selection)
+        {
+            res[v] = new HashSet<int>();
+        }
+        for (int i = 0; i + 2 < triangles.Length; i += 3)
+        {
+            for (int k = 0; k < 3; k++)
+            {
+                int a = triangles[i + k], b = triangles[i + (k + 1) % 3];
+                if (selection.Contains(a) && selection.Contains(b))
+                {
+                    res[a].Add(b);
+                    res[b].Add(a);
+                }
+            }
         }
         return res;
     }

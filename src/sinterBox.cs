@@ -162,19 +162,19 @@ public class sinterBox : MonoBehaviour
 
         // Each wall is rotated with MeshOp.rotateTo, then moved into place. The far walls are
         // shifted to z = -depth, so the box extends from z = 0 toward negative z.
-        wall2 = rotateWall(wall2.Item1, wall2.Item2, 0f, 90f, 0f);
+        wall2 = rotateWall(wall2.Item1, wall2.Item2, 0f, 0f, -90f);
         wall2 = translateWall(wall2.Item1, wall2.Item2, oldWidth, 0f, 0f);
 
-        wall1 = rotateWall(wall1.Item1, wall1.Item2, 0f, 180f, 0f);
+        wall1 = rotateWall(wall1.Item1, wall1.Item2, 0f, 0f, 180f);
         wall1 = translateWall(wall1.Item1, wall1.Item2, oldWidth, 0f, -oldDepth);
 
-        wall3 = rotateWall(wall3.Item1, wall3.Item2, 0f, -90f, 0f);
+        wall3 = rotateWall(wall3.Item1, wall3.Item2, 0f, 0f, 90f);
         wall3 = translateWall(wall3.Item1, wall3.Item2, 0f, 0f, -oldDepth);
 
-        wall4 = rotateWall(wall4.Item1, wall4.Item2, 90f, 0f, 0f);
+        wall4 = rotateWall(wall4.Item1, wall4.Item2, 0f, 90f, 0f);
         wall4 = translateWall(wall4.Item1, wall4.Item2, 0f, 0f, -oldDepth);
 
-        wall5 = rotateWall(wall5.Item1, wall5.Item2, -90f, 0f, 0f);
+        wall5 = rotateWall(wall5.Item1, wall5.Item2, 0f, -90f, 0f);
         wall5 = translateWall(wall5.Item1, wall5.Item2, 0f, oldHeight, 0f);
 
 
@@ -602,7 +602,7 @@ public class sinterBox : MonoBehaviour
 
         // Find adjacent points for each border points
         HashSet<int> hSetHole = new HashSet<int>(HolePoints);
-        Dictionary<int, HashSet<int>> borderToBorder = zennerel.Utils.toConnextedList(t1, v1, HolePoints);
+        Dictionary<int, HashSet<int>> borderToBorder = MeshOp.toConnectedList(t1, v1, hSetHole);
         List<int[]> TrianglesForBorder = new List<int[]>();
 
 

@@ -36,8 +36,17 @@ public class Geometry
         Assert.True(v.Take(half).Aggregate(Vector3.Max) == max + new Vector3(2, 2, 2));
         int[] t = res.Item2;
         Assert.True(t.All(i => i >= 0 && i < v.Length));
-        // rims joined: triangles use vertices of both surfaces
-        Assert.Contains(Enumerable.Range(0, t.Length / 3), k => new[] { t[3 * k], t[3 * k + 1], t[3 * k + 2] }.Any(i => i < half) && new[] { t[3 * k], t[3 * k + 1], t[3 * k + 2] }.Any(i => i >= half));
+        // one closed solid: every rim joined to the other surface, every triangle side used twice,
+        // once each way
+        Assert.Equal(416, Enumerable.Range(0, t.Length / 3).Count(k => new[] { t[3 * k], t[3 * k + 1], t[3 * k + 2] }.Any(i => i < half) && new[] { t[3 * k], t[3 * k + 1], t[3 * k + 2] }.Any(i => i >= half)));
+        var sides = new Dictionary<(Vector3, Vector3), int>();
+        for (int k = 0; k < t.Length; k += 3)
+            for (int j = 0; j < 3; j++)
+            {
+                var side = (v[t[k + j]], v[t[k + (j + 1) % 3]]);
+                sides[side] = sides.GetValueOrDefault(side) + 1;
+            }
+        Assert.Empty(sides.Where(e => e.Value != 1 || sides.GetValueOrDefault((e.Key.Item2, e.Key.Item1)) != 1).Select(e => e.Key));
         // cell openings: along the middle of the far wall some points are covered by no triangle
         float wallZ = min.z;
         var front = Enumerable.Range(0, t.Length / 3).Select(k => new[] { v[t[3 * k]], v[t[3 * k + 1]], v[t[3 * k + 2]] })

@@ -167,13 +167,28 @@ public class Views
         Assert.True(Shape("a.stl").GetComponent<Renderer>().bounds.center.y > 30);
         // the position panel follows (its third field is the scene's y)
         Assert.Equal(Shape("a.stl").GetComponent<Renderer>().bounds.center.y.ToString("F2"), Run.Find("PosZ").GetComponent<UnityEngine.UI.InputField>().text);
-        string height = Run.Text("Height");
-        Vector3[] raw = SharedShapes._shapes.Values.First().vertices;
-        Run.Cmd("drag ArcZ 0 60", "wait 1");
-        Assert.NotEqual(raw, SharedShapes._shapes.Values.First().vertices);
-        Assert.NotEqual(height, Run.Text("Height"));
         Assert.Equal(Layers.SELECTED, Shape("a.stl").layer);
-        Run.Cmd("drag AxisX -300 0");
+        Run.Cmd("drag AxisX -100 0");
         Assert.Equal(Layers.OUTSIDE_SELECTED, Shape("a.stl").layer);
+        string height = Run.Text("Height");
+        // each arc turns the shape (the raw mesh too) about its own axis: every vertex keeps its
+        // coordinate along that axis
+        Vector3[] World() => SharedShapes._shapes.Values.First().vertices.Select(Shape("a.stl").transform.localToWorldMatrix.MultiplyPoint3x4).ToArray();
+        foreach (var (arc, axis) in new[] { ("ArcX", Vector3.right), ("ArcY", Vector3.forward), ("ArcZ", Vector3.up) })
+        {
+            Vector3[] before = World();
+            // pressed on the arc's middle and drawn along it (its eight segments' centres)
+            GameObject g = Run.Find(arc);
+            Vector3[] v = g.GetComponent<MeshCollider>().sharedMesh.vertices;
+            Vector3 Along(int k) => Camera.main.WorldToScreenPoint(g.transform.localToWorldMatrix.MultiplyPoint3x4(v.Skip(k * v.Length / 8).Take(v.Length / 8).Aggregate((p, q) => p + q) / (v.Length / 8)));
+            Run.Cmd($"point {Along(2).x} {Along(2).y}", "down");
+            for (int i = 1; i <= 10; i++) Run.Cmd($"point {Vector3.Lerp(Along(2), Along(5), i / 10f).x} {Vector3.Lerp(Along(2), Along(5), i / 10f).y}");
+            Run.Cmd("up");
+            Vector3[] after = World();
+            Assert.Contains(Enumerable.Range(0, after.Length), i => Vector3.Distance(before[i], after[i]) > 1);
+            Assert.All(Enumerable.Range(0, after.Length), i => Assert.Equal(Vector3.Dot(before[i], axis), Vector3.Dot(after[i], axis), 2));
+        }
+        Run.Cmd("wait 1");
+        Assert.NotEqual(height, Run.Text("Height"));
     }
 }
