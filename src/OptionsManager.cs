@@ -4,8 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The printer's build volume in mm, typed in three fields and kept in PlayerPrefs. Every change,
-/// and the first frame, fires the registered callbacks.
+/// The printer's build volume in mm, typed in three fields. Every change, and the first frame,
+/// fires the registered callbacks.
 /// </summary>
 public class OptionsManager : MonoBehaviour
 {
@@ -23,10 +23,9 @@ public class OptionsManager : MonoBehaviour
 
     void Start()
     {
-        if_width.text = PlayerPrefs.GetString("printerWidth", _printerWidth.ToString());
-        if_height.text = PlayerPrefs.GetString("printerHeight", _printerHeight.ToString());
-        if_depth.text = PlayerPrefs.GetString("printerDepth", _printerDepth.ToString());
-        readFields();
+        if_width.text = _printerWidth.ToString();
+        if_height.text = _printerHeight.ToString();
+        if_depth.text = _printerDepth.ToString();
         if_width.onValueChanged.AddListener((value) => volumeChanged());
         if_height.onValueChanged.AddListener((value) => volumeChanged());
         if_depth.onValueChanged.AddListener((value) => volumeChanged());
@@ -53,9 +52,6 @@ public class OptionsManager : MonoBehaviour
     {
         if (readFields())
         {
-            PlayerPrefs.SetString("printerWidth", _printerWidth.ToString());
-            PlayerPrefs.SetString("printerHeight", _printerHeight.ToString());
-            PlayerPrefs.SetString("printerDepth", _printerDepth.ToString());
             fire();
         }
     }

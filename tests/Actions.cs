@@ -130,7 +130,7 @@ public class Actions
         Run.Cmd("type PosZ 50");
         Assert.Equal(50f, Run.World("c.stl").center.y, 3);
         Run.Cmd("type RotX 90");
-        Assert.True(Quaternion.Angle(Quaternion.Euler(90, 0, 0), Run.Shape("c.stl").transform.rotation) < 0.01f);
+        Assert.True(Quaternion.Euler(90, 0, 0) == Run.Shape("c.stl").transform.rotation);
         Run.Cmd("key ctrl+z");
         Assert.True(Run.Shape("c.stl").transform.rotation == Quaternion.identity);
         Assert.Equal(50f, Run.World("c.stl").center.y, 3);
@@ -138,7 +138,7 @@ public class Actions
         Assert.Equal(5f, Run.World("c.stl").center.y, 3);
         // after undo, typed values measure from what the panel then shows
         Run.Cmd("type RotX 90", "key ctrl+z", "type RotX 90");
-        Assert.True(Quaternion.Angle(Quaternion.Euler(90, 0, 0), Run.Shape("c.stl").transform.rotation) < 0.01f);
+        Assert.True(Quaternion.Euler(90, 0, 0) == Run.Shape("c.stl").transform.rotation);
         Run.Cmd("key ctrl+z", "type PosX 50", "key ctrl+z", "type PosX 70", "key ctrl+z");
         Assert.Equal(5f, Run.World("c.stl").center.x, 3);
     }

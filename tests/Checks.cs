@@ -35,7 +35,8 @@ public class Checks
         Bounds box = Run.Find("intersection").GetComponent<MeshRenderer>().bounds;
         Assert.Equal("RedLightCollision", Material(Run.Find("intersection")).name);
         Assert.True(box.center == new Vector3(11, 12.5f, 15), box.center.ToString());
-        Assert.True(box.size.x > 18 && box.size.x < 19 && box.size.y > 15 && box.size.y < 16 && box.size.z > 10 && box.size.z < 11);
+        Vector3 size = box.max - box.min;
+        Assert.True(size.x > 18 && size.x < 19 && size.y > 15 && size.y < 16 && size.z > 10 && size.z < 11);
 
         // pressed again with the boxes shown, it stops and clears them
         Run.Cmd("click Collision");
@@ -81,7 +82,7 @@ public class Checks
         Run.Cmd("slide CrossSectionSlider 0.25", "wait 0.5");
         Assert.Equal(-50f, Run.Find("CrossSectionCutter/CrossSectionMask").transform.position.y, 3);
         Assert.Equal("50 mm", Run.Text("CrossSectionSlider/Label"));
-        Assert.Equal(-50f, Material(shape).GetVector("_PlanePosition").y, 3);
+        Assert.Equal(-50f, shape.GetComponent<CrossSectionMesh>().plane.transform.position.y, 3);
         Assert.Equal(Layers.COUPEVIEW, shape.layer);
 
         Run.Cmd("click CrossSection");
@@ -148,10 +149,10 @@ public class Checks
         test3mf loader = new GameObject("test3mf").AddComponent<test3mf>();
         loader.dir = Run.ThreeMf("two.3mf", 10, 5, 30);
         Engine.Step();
-        Bounds[] meshes = Engine.AllObjects().Where(g => g.name == "mesh").Select(g => g.GetComponent<MeshRenderer>().bounds).OrderBy(b => b.size.x).ToArray();
+        Bounds[] meshes = Engine.AllObjects().Where(g => g.name == "mesh").Select(g => g.GetComponent<MeshRenderer>().bounds).OrderBy(b => b.max.x - b.min.x).ToArray();
         Assert.Equal(2, meshes.Length);
-        Assert.Equal(5f, meshes[0].size.x, 3);
-        Assert.Equal(10f, meshes[1].size.x, 3);
+        Assert.Equal(5f, meshes[0].max.x - meshes[0].min.x, 3);
+        Assert.Equal(10f, meshes[1].max.x - meshes[1].min.x, 3);
         Assert.Equal("default", Material(Engine.AllObjects().First(g => g.name == "mesh")).name);
     }
 }

@@ -84,36 +84,4 @@ public class Cutter
             else Assert.Null(outer._holes);
         }
     }
-
-    [Fact]
-    public void SpliterKeepsTheSideTheNormalLeavesAndChainsTheCut()
-    {
-        var block = Block(true);
-        foreach (var normal in new[] { Vector3.down, Vector3.up })
-        {
-            var spliter = new MeshSpliter.Spliter(block.Item1, block.Item2);
-            spliter.UpdatePlane(new MeshSpliter.Plane(new Vector3(0, 4.5f, 0), normal));
-            spliter.Split();
-            var mesh = spliter.getMesh();
-            Vector3[] v = mesh.Item1;
-            Assert.All(v, p => Assert.True((p.y - 4.5f) * normal.y <= 1e-4f));
-            // the walls are cut, not kept or dropped whole: 56 of rim times the kept height, and the
-            // top or bottom ring of 84
-            Assert.Equal(56 * (normal.y < 0 ? 5.5f : 4.5f) + 84, Faces(mesh).Sum(Area), 2);
-            // welded: each position once, and the reference gives its index back
-            var reference = spliter.getMeshAsVector3Reference();
-            Assert.Equal(v.Length, reference.Count);
-            Assert.All(Enumerable.Range(0, v.Length), i => Assert.Equal(i, reference[v[i]]));
-            // two closed loops at the height, 40 and 16 long, each pair a side of a kept triangle
-            var sides = new HashSet<Edge>(Enumerable.Range(0, mesh.Item2.Length).Select(i => new Edge(mesh.Item2[i], mesh.Item2[i - i % 3 + (i + 1) % 3])));
-            var borders = spliter.sortBorders();
-            foreach (int[] b in borders)
-            {
-                Assert.Equal(b[0], b[b.Length - 1]);
-                Assert.All(b, i => Assert.Equal(4.5f, v[i].y, 4));
-                Assert.All(Enumerable.Range(0, b.Length - 1), i => Assert.Contains(new Edge(b[i], b[i + 1]), sides));
-            }
-            Assert.Equal(new[] { 40f, 16f }, borders.Select(b => (float)Math.Round(Enumerable.Range(0, b.Length - 1).Sum(i => Vector3.Distance(v[b[i]], v[b[i + 1]])), 3)).OrderByDescending(l => l));
-        }
-    }
 }

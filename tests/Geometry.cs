@@ -30,8 +30,8 @@ public class Geometry
         // the joined shell holds the back surface, then the front one: the cage 45 x 35 x 25 about
         // the input's centre (20, 15, 10) moved by (5, 0, 0), the back one the thickness outside it
         Vector3 min = v.Skip(half).Aggregate(Vector3.Min), max = v.Skip(half).Aggregate(Vector3.Max);
-        Assert.Equal(new Vector3(25, 15, 10), (min + max) / 2);
-        Assert.Equal(new Vector3(45, 35, 25), max - min);
+        Assert.True(new Vector3(25, 15, 10) == (min + max) / 2);
+        Assert.True(new Vector3(45, 35, 25) == max - min);
         Assert.True(v.Take(half).Aggregate(Vector3.Min) == min - new Vector3(2, 2, 2));
         Assert.True(v.Take(half).Aggregate(Vector3.Max) == max + new Vector3(2, 2, 2));
         int[] t = res.Item2;

@@ -49,7 +49,7 @@ public class Licence
         Open(NewPrefs());
         Engine.Run(1);
         Assert.Equal("upgrade", Get<Text>("LicencePanel/UpgradeButton/Text").text);
-        Assert.Null(GameObject.Find("LicenceDescription"));
+        Assert.Null(Commands.Find("LicenceDescription"));
         Assert.Equal(10, BuildConfig.Free_maximumShapes);
         Assert.Empty(Engine.errors);
     }
@@ -69,7 +69,7 @@ public class Licence
         Assert.Contains("[open url] https://www.vendor-software.example", output.ToString());
         Press("UpgradeToProCancel");
         Engine.Run(1);
-        Assert.Null(GameObject.Find("UpgradeToProShade"));
+        Assert.Null(Commands.Find("UpgradeToProShade"));
         Assert.Empty(Engine.errors);
     }
 
@@ -89,8 +89,8 @@ public class Licence
         Press("LicenceActivate");
         Engine.Run(300, () => error.gameObject.activeSelf);
         Assert.Equal("Error : " + LicenceServer.Server.Refusal, error.text);
-        Assert.NotNull(GameObject.Find("LicenceActivationPopup"));
-        Assert.NotNull(GameObject.Find("UpgradeButton"));
+        Assert.NotNull(Commands.Find("LicenceActivationPopup"));
+        Assert.NotNull(Commands.Find("UpgradeButton"));
         Assert.Equal(10, BuildConfig.Free_maximumShapes);
         Assert.Empty(Engine.errors);
 
@@ -120,8 +120,8 @@ public class Licence
         Assert.Equal("Licence", texts[0].text);
         Assert.Equal(LicenceServer.Server.Refusal, texts[1].text.Replace("\n", " "));
         Assert.All(File.ReadAllLines(prefs).Where(l => !l.StartsWith("defaultPath")), l => Assert.EndsWith("=", l));
-        Assert.NotNull(GameObject.Find("UpgradeButton"));
-        Assert.Null(GameObject.Find("LicenceDescription"));
+        Assert.NotNull(Commands.Find("UpgradeButton"));
+        Assert.Null(Commands.Find("LicenceDescription"));
         Assert.Equal(10, BuildConfig.Free_maximumShapes);
         Assert.Empty(Engine.errors);
     }

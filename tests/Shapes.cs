@@ -15,7 +15,6 @@ public class Shapes
         Assert.Equal("0 %", Run.Text("Density"));
         Run.Cmd("type PrinterWidth 300");
         Assert.Equal(150f, Run.Find("Volume/rightPlate").GetComponent<MeshRenderer>().bounds.min.x, 3);
-        Assert.Equal("300", PlayerPrefs.GetString("printerWidth"));
     }
 
     [Fact]

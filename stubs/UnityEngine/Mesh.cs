@@ -7,7 +7,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum IndexFormat { UInt16, UInt32, UInt = UInt32 }
+    public enum IndexFormat { UInt16, UInt32 }
 }
 
 namespace UnityEngine
@@ -18,7 +18,6 @@ namespace UnityEngine
         int[] _triangles = new int[0];
         Vector3[] _normals = new Vector3[0];
         Color[] _colors = new Color[0];
-        Vector2[] _uv = new Vector2[0];
         public IndexFormat indexFormat = IndexFormat.UInt16;
         public Bounds bounds;
 
@@ -40,9 +39,7 @@ namespace UnityEngine
         }
         public Vector3[] normals { get { return (Vector3[])_normals.Clone(); } set { _normals = (Vector3[])value.Clone(); } }
         public Color[] colors { get { return (Color[])_colors.Clone(); } set { _colors = (Color[])value.Clone(); } }
-        public Vector2[] uv { get { return (Vector2[])_uv.Clone(); } set { _uv = (Vector2[])value.Clone(); } }
         public int vertexCount { get { return _vertices.Length; } }
-        public void Clear() { _vertices = new Vector3[0]; _triangles = new int[0]; _normals = new Vector3[0]; _colors = new Color[0]; _uv = new Vector2[0]; }
 
         /// <summary>Each vertex's normal: the normalised sum of the normals of the triangles that use it.</summary>
         public void RecalculateNormals()
@@ -84,18 +81,10 @@ namespace UnityEngine
     public class Material : Object
     {
         public Color color = Color.white;
-        public Shader shader;
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public Material(string name) { this.name = name; }
-        public Material(Material source) { name = source.name; color = source.color; shader = source.shader; foreach (var p in source.values) values[p.Key] = p.Value; }
-        public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
+        public Material(Material source) { name = source.name; color = source.color; foreach (var p in source.values) values[p.Key] = p.Value; }
         public void SetVector(string key, Vector4 v) { values[key] = v; }
-        public Vector4 GetVector(string key) { return values.TryGetValue(key, out object v) ? (Vector4)v : Vector4.zero; }
-    }
-
-    public class Shader : Object
-    {
-        public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     public partial class Renderer : Component
@@ -128,7 +117,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         Mesh _mesh;
-        public bool convex;
         public Mesh sharedMesh { get { return _mesh; } set { _mesh = value; } }
         internal override void Activated() { if (_mesh == null) _mesh = GetComponent<MeshFilter>()?.sharedMesh; }
         internal override void OnCloned(Component from) { _mesh = ((MeshCollider)from)._mesh; }
@@ -139,7 +127,6 @@ namespace UnityEngine
         public Collider collider;
         public Vector3 point;
         public float distance;
-        public Transform transform { get { return collider?.transform; } }
     }
 
     public static class Physics

@@ -30,8 +30,6 @@ namespace UnityEngine
         public override int GetHashCode() { return base.GetHashCode(); }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             T copy = (T)Clone(original, null);
@@ -39,13 +37,6 @@ namespace UnityEngine
             if (t != null) { t.position = position; t.rotation = rotation; }
             return copy;
         }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            T copy = Instantiate(original, position, rotation);
-            ((copy as GameObject)?.transform ?? (copy as Component)?.transform)?.SetParent(parent, true);
-            return copy;
-        }
-
         static Object Clone(Object original, Transform parent)
         {
             if (original is Mesh m) return m.Copy();
@@ -112,8 +103,8 @@ namespace UnityEngine
             return v;
         }
 
-        public static void Destroy(Object o) { Destroy(o, 0f); }
-        public static void Destroy(Object o, float t)
+        /// <summary>At the end of the frame.</summary>
+        public static void Destroy(Object o)
         {
             if (IsNull(o)) return;
             Engine.pendingDestroy.Add(o);
@@ -197,7 +188,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
-        public Component GetComponent(Type t) { return components.FirstOrDefault(t.IsInstanceOfType); }
         public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -216,11 +206,6 @@ namespace UnityEngine
         {
             for (Transform t = transform; t != null; t = t.parent) { T c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
             return default(T);
-        }
-
-        public static GameObject Find(string name)
-        {
-            return Engine.AllObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)
@@ -245,9 +230,6 @@ namespace UnityEngine
         public override string name { get { return gameObject?.name; } set { if (gameObject != null) gameObject.name = value; } }
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type t) { return gameObject.GetComponent(t); }
-        public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
         internal virtual void Activated() { }
@@ -298,8 +280,6 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-        public void Invoke(string method, float time) { Engine.invokes.Add(new Tuple<MonoBehaviour, string, float>(this, method, Time.time + time)); }
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public sealed class Coroutine : YieldInstruction

@@ -18,7 +18,6 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int i) { return children[i]; }
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
-        public Transform root { get { return _parent == null ? this : _parent.root; } }
 
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
@@ -31,15 +30,13 @@ namespace UnityEngine
             if (worldPositionStays)
             {
                 position = pos; rotation = rot;
-                Vector3 ps = p == null ? Vector3.one : p.lossyScale;
-                localScale = new Vector3(scale.x / ps.x, scale.y / ps.y, scale.z / ps.z);
+                localScale = Vector3.Scale(scale, Inverted(p == null ? Vector3.one : p.lossyScale));
             }
             if (!wasActive && gameObject.activeInHierarchy) gameObject.Activate();
             else if (wasActive && !gameObject.activeInHierarchy) gameObject.Deactivate();
         }
         internal List<Transform> Siblings() { return _parent == null ? Engine.roots : _parent.children; }
         public int GetSiblingIndex() { return Siblings().IndexOf(this); }
-        public void SetSiblingIndex(int i) { var s = Siblings(); s.Remove(this); s.Insert(Mathf.Clamp(i, 0, s.Count), this); }
 
         internal void ReplaceOf(Transform old)
         {
@@ -60,19 +57,19 @@ namespace UnityEngine
                 return _parent == null ? local : _parent.localToWorldMatrix * local;
             }
         }
-        public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
         public Vector3 position
         {
             get { return _parent == null ? localPosition : _parent.localToWorldMatrix.MultiplyPoint3x4(localPosition); }
-            set { localPosition = _parent == null ? value : _parent.worldToLocalMatrix.MultiplyPoint3x4(value); }
+            // in the parent's space: turned back and scaled back from the parent's position
+            set { localPosition = _parent == null ? value : Vector3.Scale(Quaternion.Inverse(_parent.rotation) * (value - _parent.position), Inverted(_parent.lossyScale)); }
         }
+        static Vector3 Inverted(Vector3 s) { return new Vector3(1 / s.x, 1 / s.y, 1 / s.z); }
         public Quaternion rotation
         {
             get { return _parent == null ? localRotation : _parent.rotation * localRotation; }
             set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale
         {
@@ -86,15 +83,6 @@ namespace UnityEngine
         public Vector3 up { get { return rotation * Vector3.up; } }
         public Vector3 right { get { return rotation * Vector3.right; } }
 
-        public void Translate(Vector3 d) { localPosition += localRotation * d; }
-        public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
-        public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
         public Transform Find(string name)
         {
             Transform t = this;

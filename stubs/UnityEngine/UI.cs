@@ -15,8 +15,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction a) { listeners.Add(a); }
-        public void RemoveListener(UnityAction a) { listeners.Remove(a); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke() { foreach (UnityAction a in listeners.ToArray()) Call(() => a()); }
         /// <summary>An exception in a listener is logged, and the program goes on.</summary>
         internal static void Call(Action a) { try { a(); } catch (Exception e) { Engine.Report(e); } }
@@ -26,8 +24,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> a) { listeners.Add(a); }
-        public void RemoveListener(UnityAction<T0> a) { listeners.Remove(a); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke(T0 v) { foreach (UnityAction<T0> a in listeners.ToArray()) UnityEvent.Call(() => a(v)); }
     }
 }
@@ -45,7 +41,6 @@ namespace UnityEngine
     public class TextMesh : Component
     {
         public string text = "";
-        public Color color = Color.white;
         internal override string Describe() { return "\"" + text + "\""; }
     }
 
@@ -70,14 +65,16 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
         public bool raycastTarget = true;
-        public Material material;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
     public class Image : Graphic
     {
         public Sprite sprite;
-        internal override string Describe() { return "image " + color + (sprite ? " sprite " + sprite.name : ""); }
+        internal override string Describe()
+        {
+            return string.Format(CultureInfo.InvariantCulture, "image colour ({0:0.##}, {1:0.##}, {2:0.##}, {3:0.##})", color.r, color.g, color.b, color.a) + (sprite ? " sprite " + sprite.name : "");
+        }
     }
 
     public class Text : Graphic
@@ -107,7 +104,6 @@ namespace UnityEngine.UI
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public class OnChangeEvent : UnityEvent<string> { }
-        public class SubmitEvent : UnityEvent<string> { }
         public ContentType contentType = ContentType.Standard;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public Text textComponent;
