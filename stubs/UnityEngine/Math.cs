@@ -45,7 +45,7 @@ namespace UnityEngine
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => (float)Math.Sqrt(sqrMagnitude);
         /// <summary>The same direction, of length 1 (zero stays zero).</summary>
-        public Vector2 normalized => magnitude > 1e-5f ? this / magnitude : zero;
+        public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
         public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
@@ -86,7 +86,7 @@ namespace UnityEngine
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => (float)Math.Sqrt(sqrMagnitude);
         /// <summary>The same direction, of length 1 (zero stays zero).</summary>
-        public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
+        public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
@@ -269,24 +269,25 @@ namespace UnityEngine
     /// <summary>Colours along 0..1: each channel runs straight from key to key and stays flat past the first and the last.</summary>
     public class Gradient
     {
-        GradientColorKey[] colorKeys = new GradientColorKey[0];
-        GradientAlphaKey[] alphaKeys = new GradientAlphaKey[0];
+        // The keys in time order, each channel as (time, value) pairs: red, green, blue, alpha.
+        Tuple<float, float>[][] channels = { new Tuple<float, float>[0], new Tuple<float, float>[0], new Tuple<float, float>[0], new Tuple<float, float>[0] };
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            this.colorKeys = colorKeys.OrderBy(k => k.time).ToArray();
-            this.alphaKeys = alphaKeys.OrderBy(k => k.time).ToArray();
+            GradientColorKey[] c = colorKeys.OrderBy(k => k.time).ToArray();
+            channels = new[]
+            {
+                c.Select(k => Tuple.Create(k.time, k.color.r)).ToArray(),
+                c.Select(k => Tuple.Create(k.time, k.color.g)).ToArray(),
+                c.Select(k => Tuple.Create(k.time, k.color.b)).ToArray(),
+                alphaKeys.OrderBy(k => k.time).Select(k => Tuple.Create(k.time, k.alpha)).ToArray()
+            };
         }
 
-        public Color Evaluate(float time) => new Color(
-            Along(colorKeys.Select(k => Tuple.Create(k.time, k.color.r)), time),
-            Along(colorKeys.Select(k => Tuple.Create(k.time, k.color.g)), time),
-            Along(colorKeys.Select(k => Tuple.Create(k.time, k.color.b)), time),
-            Along(alphaKeys.Select(k => Tuple.Create(k.time, k.alpha)), time));
+        public Color Evaluate(float time) => new Color(Along(channels[0], time), Along(channels[1], time), Along(channels[2], time), Along(channels[3], time));
 
-        static float Along(System.Collections.Generic.IEnumerable<Tuple<float, float>> keys, float time)
+        static float Along(Tuple<float, float>[] k, float time)
         {
-            Tuple<float, float>[] k = keys.ToArray();
             if (k.Length == 0) return 1f;
             if (time <= k[0].Item1) return k[0].Item2;
             for (int i = 1; i < k.Length; i++)
