@@ -38,6 +38,8 @@ public class Views
     {
         Run.Start();
         Transform focus = RTG.RTFocusCamera.Get.transform;
+        Run.Cmd("click RTG Orientation/Top"); // from above: looking straight down
+        Assert.True(focus.forward == Vector3.down);
         Run.Cmd("click Orientation/Front", "wait 1", "click RTG Orientation/Front");
         Assert.Equal("orientationGeneralblue", Material("RTG Orientation/Front"));
         Assert.True(focus.forward == Vector3.forward);

@@ -199,6 +199,8 @@ namespace UnityEngine
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             Vector3 f = forward.normalized, r = Vector3.Cross(upwards, f).normalized, u = Vector3.Cross(f, r);
+            // forward along upwards: the turn that carries z onto forward
+            if (r.sqrMagnitude == 0f) return AngleAxis(Vector3.Angle(Vector3.forward, f), Vector3.Cross(Vector3.forward, f));
             // the turn whose right, up and forward are r, u, f
             float trace = r.x + u.y + f.z;
             if (trace > 0f) { float s = 2f * Mathf.Sqrt(trace + 1f); return new Quaternion((u.z - f.y) / s, (f.x - r.z) / s, (r.y - u.x) / s, s / 4f); }

@@ -117,7 +117,7 @@ namespace UnityEngine.UI
                 string v = Allowed(value ?? "");
                 if (v == _text) return;
                 _text = v;
-                if (textComponent != null) textComponent.text = v;
+                if (textComponent != null) textComponent.text = Shown;
                 onValueChanged.Invoke(v);
             }
         }
@@ -130,7 +130,9 @@ namespace UnityEngine.UI
                 if (c >= '0' && c <= '9' || c == '-' && kept.Length == 0 || c == '.' && contentType == ContentType.DecimalNumber && !kept.Contains('.')) kept += c;
             return kept;
         }
-        internal override string Describe() { return "field \"" + (contentType == ContentType.Password ? new string('*', _text.Length) : _text) + "\""; }
+        /// <summary>What the field shows: a password as one '*' per character.</summary>
+        string Shown => contentType == ContentType.Password ? new string('*', _text.Length) : _text;
+        internal override string Describe() { return "field \"" + Shown + "\""; }
     }
 
     public class Slider : Selectable
