@@ -114,9 +114,9 @@ public class GuizmoUIPositionManager : SingletonUI<GuizmoUIPositionManager>
         lockTriggers = true;
         // The field labelled y shows world z and the field labelled z shows world y;
         // sendNewPosition swaps them back.
-        if_pos_x.text = pos.x.ToString("F2");
-        if_pos_y.text = pos.z.ToString("F2");
-        if_pos_z.text = pos.y.ToString("F2");
+        if_pos_x.text = pos.x.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+        if_pos_y.text = pos.z.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+        if_pos_z.text = pos.y.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
         lockTriggers = false;
     }
 
@@ -147,9 +147,9 @@ public class GuizmoUIPositionManager : SingletonUI<GuizmoUIPositionManager>
             vY %= 360;
             vZ %= 360;
             lockTriggers = true;
-            if_rot_x.text = vX.ToString("F2");
-            if_rot_y.text = vY.ToString("F2");
-            if_rot_z.text = vZ.ToString("F2");
+            if_rot_x.text = vX.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+            if_rot_y.text = vY.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+            if_rot_z.text = vZ.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
             lockTriggers = false;
             // Stored so the next typed rotation is turned into a delta against these values.
             currentEulerValues = new Vector3(vX,vY,vZ);
@@ -163,12 +163,12 @@ public class GuizmoUIPositionManager : SingletonUI<GuizmoUIPositionManager>
     public void setValues(Vector3 pos, Vector3 rot)
     {
         lockTriggers = true;
-        if_pos_x.text = pos.x.ToString("F2");
-        if_pos_y.text = pos.y.ToString("F2");
-        if_pos_z.text = pos.z.ToString("F2");
-        if_rot_x.text = rot.x.ToString("F2");
-        if_rot_y.text = rot.y.ToString("F2");
-        if_rot_z.text = rot.z.ToString("F2");
+        if_pos_x.text = pos.x.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+        if_pos_y.text = pos.y.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+        if_pos_z.text = pos.z.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+        if_rot_x.text = rot.x.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+        if_rot_y.text = rot.y.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+        if_rot_z.text = rot.z.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
         lockTriggers = false;
         // Undo and redo set the fields after the shapes: the next typed rotation and the next
         // edit's before-state start from here, as after show() and addRotation.

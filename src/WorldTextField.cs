@@ -47,7 +47,7 @@ public class WorldTextField : MonoBehaviour
     {
         // Blocks the change listener so a value set by code is not reported back as user input.
         lockTrigger = true;
-        _if.text = $"{value}";
+        _if.text = value.ToString(CultureInfo.InvariantCulture);
         lockTrigger = false;
     }
 
@@ -64,7 +64,7 @@ public class WorldTextField : MonoBehaviour
                 float f = float.Parse(value, CultureInfo.InvariantCulture);
                 _functionOnValueChange(f);
             }
-            catch (Exception) { }
+            catch (FormatException) { }
 
         }
     }

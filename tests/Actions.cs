@@ -123,6 +123,7 @@ public class Actions
     public void PositionPanelMovesAndTurnsTheSelectionOneUndoStepEach()
     {
         Run.Start();
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR"); // a comma as decimal mark
         Run.Import(Run.Stl("c.stl", 10));
         Run.Cmd("click li_c.stl/Name");
         Assert.Equal("5.00", Run.Find("PosX").GetComponent<UnityEngine.UI.InputField>().text);

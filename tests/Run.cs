@@ -21,6 +21,7 @@ static class Run
         // a new process: the static defaults as the program starts with them
         OptionsManager._printerWidth = OptionsManager._printerHeight = OptionsManager._printerDepth = 200;
         HeightDisplay._heightValue = 0;
+        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
         Answer(dialogAnswers);
         Scene.Build();
         Engine.Step();
