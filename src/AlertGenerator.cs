@@ -67,7 +67,7 @@ public class AlertGenerator : SingletonUI<AlertGenerator>
 
         var buttons = alertContainer.GetComponentsInChildren<Button>();
         var deleteButton = buttons[0];
-        deleteButton.onClick.AddListener(()=>destroyAlert(alertContainer,id));
+        deleteButton.onClick.AddListener(()=>{ deleteButton.interactable = false; destroyAlert(alertContainer,id); });
 
         int titleLength = titleField.text.Length;
         int contentLength = contentField.text.Length;
@@ -176,11 +176,11 @@ public class AlertGenerator : SingletonUI<AlertGenerator>
                 id1 = orderList[i];
                 HeightId1 = _displayedAlerts[id1].GetComponent<RectTransform>().rect.height;
                 // Gap between the bottom edge of the alert above and the top of this one. For
-                // example, y -10 with height 50 over y -80 gives |-60 - -80| = 20, and with a
-                // separation of 10 the rest move up by 10.
-                SeparationID = Math.Abs((DebugYpositions[id1] - HeightId1) - DebugYpositions[id2]);
+                // example, y -10 with height 50 over y -80 gives -60 - -80 = 20, and with a
+                // separation of 10 the rest move up by 10. An overlap is a negative gap.
+                SeparationID = (DebugYpositions[id1] - HeightId1) - DebugYpositions[id2];
             }else{
-                SeparationID = Math.Abs(DebugYpositions[id2] + _beginPosition.y);
+                SeparationID = -(DebugYpositions[id2] + _beginPosition.y);
             }
 
             if(SeparationID > _seperationHeight){

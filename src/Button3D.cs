@@ -205,10 +205,11 @@ public class Button3D : MonoBehaviour
         OverrideOnMouseEnter();
     }
 
+    /// <summary>
+    /// No UI-over check: leaving the button onto a panel is still an exit.
+    /// </summary>
     public void OnMouseExit()
     {
-
-        if (UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject()) { return; }
 
         if (useZOrder)
         {
@@ -266,8 +267,8 @@ public class Button3D : MonoBehaviour
             this._mouseDownFunction.Invoke(this.idKey);
         }
 
-        // Set after the down callback, and the click callback depends on it. It is never reset in
-        // this class, so it stays true for every later up.
+        // Set after the down callback, and the click callback depends on it. The next up clears
+        // it, so a later up without a press on this button is no click.
         this._clickBegin = true;
     }
 
@@ -283,8 +284,7 @@ public class Button3D : MonoBehaviour
 
     public void OverrideOnMouseExit()
     {
-        // The coroutine waits while a click is in progress, then resets the cursor. While
-        // _clickBegin stays true it keeps yielding every frame.
+        // The coroutine waits while a click is in progress (until the up), then resets the cursor.
         StartCoroutine(coroutineWaitBeforeMouseExit());
         this._mouseOver = false;
         if (this._exitFunctionDefined)
@@ -347,6 +347,7 @@ public class Button3D : MonoBehaviour
                 this._clickFunction.Invoke(this.idKey);
             }
         }
+        this._clickBegin = false;
 
 
     }

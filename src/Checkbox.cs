@@ -62,6 +62,7 @@ public class Checkbox : MonoBehaviour
     {
         if (isChecked)
         {
+            if (linckedCheckbox.Length > 0 && !linckedCheckbox.Any((cb) => cb.isCheck())) { return; }
             uncheck();
         }
         else
@@ -102,9 +103,10 @@ public class Checkbox : MonoBehaviour
 
 
         // if no other checkbox is checked, check the first
-        if(linckedCheckbox.Where((cb) => cb.isCheck()).Count() == 0 && linckedCheckbox.Count() > 0){
+        if(linckedCheckbox.Where((cb) => cb.isCheck()).Count() == 0 && linckedCheckbox.Count() > 0 && linckedCheckbox[0]._isActive){
             // The first linked box is set directly rather than through check, so its own links are
-            // not unchecked in turn and the group always keeps one box checked.
+            // not unchecked in turn and the group keeps one box checked; an inactive first box
+            // ignores this as it ignores check.
             linckedCheckbox[0].isChecked = true;
             linckedCheckbox[0].go_check.SetActive(true);
             linckedCheckbox[0].go_unchecked.SetActive(false);

@@ -225,7 +225,7 @@ public class MouseEventDispatcher : MonoBehaviour
         }
 
         // The dragged button gets a release even if the cursor has moved off it.
-        if(LastButton3DDraged != null && mouseActionItems.Contains(LastButton3DDraged)) 
+        if(LastButton3DDraged != null && LastButton3DDraged != gameObject && mouseActionItems.Contains(LastButton3DDraged)) 
         {
             
             LastButton3DDraged.gameObject.GetComponent<Button3D>().OverrideOnMouseUp();

@@ -148,6 +148,17 @@ public class Licence
         Assert.False(alerts[1]);
         Assert.Equal(-10, at(2).y, 3);
         Assert.Equal(-100, at(0).y, 3);
+        // two new ones on top; the second closed while the first slides out and the rest move up
+        GameObject[] more = { AlertGenerator.instance.Generate("Alert 3", "content 3"), null };
+        Engine.Run(1);
+        more[1] = AlertGenerator.instance.Generate("Alert 4", "content 4");
+        Engine.Run(1);
+        more[0].GetComponentInChildren<Button>().Press();
+        Engine.Run(0.1f);
+        more[1].GetComponentInChildren<Button>().Press();
+        Engine.Run(1);
+        Assert.Equal(-10, at(2).y, 3);
+        Assert.Equal(-100, at(0).y, 3);
         Assert.Empty(Engine.errors);
     }
 }

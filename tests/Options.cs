@@ -35,7 +35,9 @@ public class Options
         Assert.Equal(System.Tuple.Create(false, true, false), item.toTuple());
         Assert.True(y.go_check.activeSelf && !y.go_unchecked.activeSelf);
         y.GetComponent<Button>().Press();
-        // unchecking the only checked box of a group checks the first linked one
+        // clicking the only checked box of a group leaves it checked
+        Assert.Equal(System.Tuple.Create(false, true, false), item.toTuple());
+        y.uncheck(); // by code: the first linked one is checked instead
         Assert.Equal(System.Tuple.Create(true, false, false), item.toTuple());
     }
 }

@@ -9,6 +9,7 @@ public class Views
     public void FloatingFieldShowsTheValueAndReportsTypedOnes()
     {
         Run.Start();
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR"); // a comma as decimal mark
         var got = new List<float>();
         WorldTextFieldManager.instance.drawTextField(new Vector3(1, 2, 3), new Vector3(0, 12.5f, 4), "mm", got.Add);
         Engine.Step();
@@ -26,6 +27,13 @@ public class Views
     public void OrientationCubeHighlightsAndMovesTheCamera()
     {
         Run.Start();
+        // pressed on a face, released over the file list: no click
+        Camera view = Commands.Find("Orientation View/Camera").GetComponent<Camera>();
+        Vector3 front = view.WorldToScreenPoint(Commands.Find("Orientation/Front").transform.position);
+        Vector2 angles = Camera.main.GetComponent<CAO_controller>().getAngles();
+        Run.Cmd("drop " + Run.Stl("c.stl", 10), "wait 1", $"point {front.x} {front.y}", "down", $"point {front.x} 560", "up", "wait 1");
+        Assert.Equal(angles, Camera.main.GetComponent<CAO_controller>().getAngles());
+        Assert.Equal("orientationGeneralWhite", Material("Orientation/Front"));
         Run.Cmd("click Orientation/Top", "wait 1");
         Assert.Equal(new[] { "orientationGeneralblue", "orientationGeneralWhite" }, new[] { Material("Orientation/Top"), Material("Orientation/Front") });
         Assert.Equal(new Vector2(0, 90), Camera.main.GetComponent<CAO_controller>().getAngles());
@@ -74,6 +82,10 @@ public class Views
         Assert.Equal("a.stl b.stl", Selected());
         Run.Cmd("click a.stl", "point 300 620", "wait 0.2", "down", "point 1000 100", "up"); // a band over all
         Assert.Equal("c.stl a.stl b.stl", Selected());
+        // pressed on b, released on a (clicked before): neither is clicked
+        Vector3 b = Camera.main.WorldToScreenPoint(Shape("b.stl").GetComponent<Renderer>().bounds.center + new Vector3(0, 15, 0));
+        Run.Cmd($"point {b.x} {b.y}", "down", $"point {a.x} {a.y}", "up");
+        Assert.Equal("c.stl a.stl b.stl", Selected());
     }
 
     [Fact]
@@ -107,5 +119,10 @@ public class Views
         }
         Run.Cmd("wait 1");
         Assert.NotEqual(height, Run.Text("Height"));
+        // a drag released on the arc itself ends once
+        int ups = 0;
+        Run.Find("ArcX").GetComponent<Button3D>().onMouseUp(s => ups++);
+        Run.Cmd("drag ArcX 1 0");
+        Assert.Equal(1, ups);
     }
 }
