@@ -84,8 +84,10 @@ public class FileLister : MonoBehaviour
 		//Displayed
 		go.GetComponentInChildren<FileItem>().onItemShowClicked(() =>
 		{
-			// The show/hide handlers hide or show the shape as their names read, and clear gizmos
-			// and selection because a hidden shape must not stay selected.
+			// The show button is the one displayed while the shape is shown (initialiseHided
+			// displays the hide button for a hidden one), so a click on it hides the shape and the
+			// hide button's shows it. Both clear gizmos and selection because a hidden shape must
+			// not stay selected.
 			SharedShapes._shapesGo[path].SetActive(false);
 			SharedShapes.clearShapesGuizmo();
 			SharedShapes.clearShapesUIGizmo();

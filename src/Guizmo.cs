@@ -173,8 +173,8 @@ public class Guizmo : MonoBehaviour
         }, "Y");
 
         _arcX.GetComponent<Button3D>().onMouseUp((string s) => {
-            // The collider is rebuilt once per drag, only for the current shape, rather than for
-            // each selected shape.
+            // The colliders are rebuilt once per drag, for every selected shape (the current
+            // shape names are the whole selection).
             SharedShapes.updateCollider(SharedShapes.getCurrentShapeName());
         });
 

@@ -28,12 +28,13 @@ public class HistoriqueEventSelect : HistoriqueEvent
                 sharedShapes.DeselectItem(t);
         }
 
+        int first = System.Array.FindIndex(_newPath, p => SharedShapes._shapes.ContainsKey(p));
         for (int pathId = 0; pathId < _newPath.Length; pathId++)
         {
             if (SharedShapes._shapes.ContainsKey(_newPath[pathId])) {
-                // The first path starts a new selection and the others are added to it. Paths that
-                // are no longer loaded are skipped.
-                sharedShapes.selectShape(_newPath[pathId], pathId != 0);
+                // The first loaded path starts a new selection and the others are added to it.
+                // Paths that are no longer loaded are skipped.
+                sharedShapes.selectShape(_newPath[pathId], pathId != first);
             }
         }
     }
@@ -50,10 +51,11 @@ public class HistoriqueEventSelect : HistoriqueEvent
                 sharedShapes.DeselectItem(t);
         }
 
+        int first = System.Array.FindIndex(_prevPath, p => SharedShapes._shapes.ContainsKey(p));
         for (int pathId = 0; pathId < _prevPath.Length; pathId++)
         {
             if (SharedShapes._shapes.ContainsKey(_prevPath[pathId])) {
-                sharedShapes.selectShape(_prevPath[pathId], pathId != 0);
+                sharedShapes.selectShape(_prevPath[pathId], pathId != first);
             }
         }
     }

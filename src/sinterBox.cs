@@ -194,7 +194,7 @@ public class sinterBox : MonoBehaviour
         BackSurface = new Tuple<Vector3[], int[]>(MeshOp.scaleMesh(BackSurface.Item1, BackSurface.Item2, thickness), COMPLETE_BOX.Item2);
 
         //Frontt Face file
-        int[] reversed = MeshOp.reverseNormals(w5.Item2);
+        int[] reversed = MeshOp.reverseNormals(COMPLETE_BOX.Item2);
         COMPLETE_BOX = new Tuple<Vector3[], int[]>(COMPLETE_BOX.Item1, reversed);
 
 
