@@ -88,7 +88,7 @@ public class ExportShape : MonoBehaviour
         // writes nothing.
         if (Path.GetExtension(path) == ".stl")
         {
-            byte[] stl = exportBinaryStl(mesh.vertices, mesh.triangles, mesh.normals, "");
+            byte[] stl = exportBinaryStl(mesh.vertices, mesh.triangles, MeshOp.UnityToStandardRepere(mesh.normals), "");
             File.WriteAllBytes(path, stl);
             return;
         }
@@ -267,7 +267,7 @@ public class ExportShape : MonoBehaviour
             // This recalculates normals on the shared mesh itself, not on a copy.
             shape.Value.RecalculateNormals();
             Transform shapeTransform = SharedShapes._shapesGo[shape.Key].transform;
-            byte[] stl = exportBinaryStl(MeshOp.UnityToStandardRepere(MeshOp.moveTo(MeshOp.rotateTo(shape.Value.vertices, shapeTransform.rotation), shapeTransform.position)), MeshOp.reverseNormals(shape.Value.triangles), shape.Value.normals, "");
+            byte[] stl = exportBinaryStl(MeshOp.UnityToStandardRepere(MeshOp.moveTo(MeshOp.rotateTo(shape.Value.vertices, shapeTransform.rotation), shapeTransform.position)), MeshOp.reverseNormals(shape.Value.triangles), MeshOp.UnityToStandardRepere(MeshOp.rotateTo(shape.Value.normals, shapeTransform.rotation)), "");
             files.Add(new Tuple<string, byte[]>(name, stl));
         }
         return files.ToArray();

@@ -97,7 +97,7 @@ public class Actions
     {
         Run.Start();
         Run.Import(Run.Stl("a.stl", 10), Run.Stl("b.stl", 10, new Vector3(0, 0, 30)));
-        Run.Cmd("click li_b.stl/Name", "click Fall");
+        Run.Cmd("click li_b.stl/Name", "type RotY 90", "click Fall");
         string stl = Path.Combine(Run.Dir, "out.stl"), mf = Path.Combine(Run.Dir, "out.3mf"), sep = Path.Combine(Run.Dir, "Print.separate_files");
         foreach (string path in new[] { stl, mf, sep, sep })
         {
@@ -107,6 +107,13 @@ public class Actions
         Assert.Equal(84 + 24 * 50, new FileInfo(stl).Length);
         Assert.Equal(2, Directory.GetFiles(Path.Combine(Run.Dir, "Print")).Length);
         Assert.True(Directory.Exists(Path.Combine(Run.Dir, "Print(1)")));
+        // each facet's normal points out of its face in the file's axes, the turned shape's too
+        foreach (byte[] d in new[] { stl, Path.Combine(Run.Dir, "Print", "b.stl") }.Select(File.ReadAllBytes))
+            for (int i = 84; i < d.Length; i += 50)
+            {
+                Vector3 F(int k) => new Vector3(System.BitConverter.ToSingle(d, i + 12 * k), System.BitConverter.ToSingle(d, i + 12 * k + 4), System.BitConverter.ToSingle(d, i + 12 * k + 8));
+                Assert.True(Vector3.Dot(F(0).normalized, Vector3.Cross(F(2) - F(1), F(3) - F(1)).normalized) > 0.5f);
+            }
         // every export imports back to where the shapes stood
         Bounds b = Run.World("b.stl");
         Run.Import(stl, mf, Path.Combine(Run.Dir, "Print", "b.stl"));
