@@ -512,6 +512,7 @@ public class ImportShape : MonoBehaviour
                 _linesMax++;
             }
 
+            _sr.Close();
             _sr = new StreamReader(path);
             _line = _sr.ReadLine();
 
@@ -525,9 +526,9 @@ public class ImportShape : MonoBehaviour
                     switch (FpLightWave)
                     {
                         case "v":
-                            // Only lines starting with "v" other than "vn" are taken as positions.
-                            // This means "vt" lines are also parsed as positions.
-                            if (_line.Substring(1, 1) != "n")
+                            // Only "v " lines are taken as positions; "vn", "vt" and "vp" lines are
+                            // skipped.
+                            if (_line.Substring(1, 1) == " ")
                             {
                                 string[] _v = _line.Replace("//", " ").Replace(',', '.').Trim().Split(' ');
                                 double v1 = double.Parse(_v[1], NumberStyles.Any, CultureInfo.InvariantCulture);
@@ -541,8 +542,8 @@ public class ImportShape : MonoBehaviour
                         case "f":
                             var curLine = _line.Substring(2, _line.Length - 2);
                             // Every "//normal" suffix is cut off up to the next space, so "1//4
-                            // 2//5 3//6" becomes "1 2 3". Faces in "v/vt" form are not stripped,
-                            // and int.Parse then throws.
+                            // 2//5 3//6" becomes "1 2 3". Faces in "v/vt" or "v/vt/vn" form keep
+                            // the part before the first "/".
                             int slashIndex = curLine.IndexOf("//", StringComparison.Ordinal);
                             while (slashIndex > -1)
                             {
@@ -553,14 +554,14 @@ public class ImportShape : MonoBehaviour
                             }
 
                             string[] allFaces = curLine.Trim().Split(' ');
-                            // Only triangular faces are kept, and quads and larger polygons are
-                            // skipped. The second and third indices are swapped to reverse the
-                            // winding.
-                            if (allFaces.Length == 3)
+                            // A quad or larger polygon is cut into a fan of triangles from its
+                            // first vertex. The second and third indices are swapped to reverse
+                            // the winding.
+                            for (int k = 2; k < allFaces.Length; k++)
                             {
-                                int index1 = int.Parse(allFaces[0]);
-                                int index2 = int.Parse(allFaces[2]);
-                                int index3 = int.Parse(allFaces[1]);
+                                int index1 = int.Parse(allFaces[0].Split('/')[0]);
+                                int index2 = int.Parse(allFaces[k].Split('/')[0]);
+                                int index3 = int.Parse(allFaces[k - 1].Split('/')[0]);
 
                                 if (_firstFace)
                                 {
@@ -604,6 +605,7 @@ public class ImportShape : MonoBehaviour
         }
         catch (Exception)
         {
+            _sr.Close();
             done(new Vector3[] { }, new int[] { });
         }
     }
@@ -616,7 +618,7 @@ public class ImportShape : MonoBehaviour
         Dictionary<Vector3, int> _vertIndex = new Dictionary<Vector3, int>();
         List<int> _tris = new List<int>();
 
-        Stream _file = new FileStream(path, FileMode.Open);
+        Stream _file = new FileStream(path, FileMode.Open, FileAccess.Read);
         BinaryReader _binReader = new BinaryReader(_file);
         try
         {
@@ -642,6 +644,7 @@ public class ImportShape : MonoBehaviour
         }
         catch (Exception)
         {
+            _file.Close();
             done(new Vector3[] { }, new int[] { });
         }
     }
@@ -654,7 +657,7 @@ public class ImportShape : MonoBehaviour
         List<int> _tris = new List<int>();
         int _vertCount = 0;
 
-        Stream _file = new FileStream(path, FileMode.Open);
+        Stream _file = new FileStream(path, FileMode.Open, FileAccess.Read);
         BinaryReader _binReader = new BinaryReader(_file);
         try
         {
@@ -842,7 +845,7 @@ public class ImportShape : MonoBehaviour
 
         // Only entries named 3dmodel.model, in any folder, are parsed. Every other entry in the
         // archive is opened and ignored.
-        using (ZipArchive _archive = new ZipArchive(new FileStream(path, FileMode.Open)))
+        using (ZipArchive _archive = new ZipArchive(new FileStream(path, FileMode.Open, FileAccess.Read)))
         {
             foreach (ZipArchiveEntry _entry in _archive.Entries)
             {

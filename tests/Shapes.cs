@@ -35,6 +35,15 @@ public class Shapes
         Run.Import(Path.Combine(Run.Dir, "cube.stl"));
         Assert.NotNull(Run.Find("Items/li_cube.stl(1)"));
         Assert.Equal(6, SharedShapes._shapes.Count);
+        // a read-only STL, and box.obj again as quads in v/vt/vn form with texture coordinates
+        string ro = Run.Stl("ro.stl", 10);
+        File.SetAttributes(ro, FileAttributes.ReadOnly);
+        string uv = Run.Write("uv.obj", string.Concat(Run.Corners(10, Vector3.zero).Select(p => $"v {p.x} {p.y} {p.z}\nvt 0 1\n")) + "vn 0 0 1\n"
+            + string.Concat("1 4 3 2,5 6 7 8,1 2 6 5,3 4 8 7,2 3 7 6,1 5 8 4".Split(',').Select(f => "f " + string.Join(" ", f.Split(' ').Select(i => i + "/" + i + "/1")) + "\n")));
+        Run.Import(ro, uv);
+        Assert.Equal(8, SharedShapes._shapes.Count);
+        Assert.Equal(36, SharedShapes._shapes.First(s => s.Key.EndsWith("uv.obj")).Value.triangles.Length);
+        Assert.True(Run.World("uv.obj").min == Run.World("box.obj").min && Run.World("uv.obj").max == Run.World("box.obj").max);
     }
 
     [Fact]
