@@ -17,11 +17,11 @@ public class MainGenetic
 	private static int tournamentSize = 5;
 
 	/// <summary>
-	/// These callbacks are static, so every instance shares them. A later constructor or setter
-	/// replaces them for all running searches.
+	/// Each search keeps its own callbacks, so a later search does not replace those of one
+	/// already running.
 	/// </summary>
-	private static Action<Vector3[], string> _callback_onPopulationEvole;
-	private static Action<Vector3[], string> _callback_onGeneticDone;
+	private Action<Vector3[], string> _callback_onPopulationEvole;
+	private Action<Vector3[], string> _callback_onGeneticDone;
 	public string ThreadKey;
 
 	public MainGenetic(int popSize, int nbIteration, double txMutation, double txCroisement)
@@ -86,9 +86,9 @@ public class MainGenetic
 	private Individual crossover(Individual indiv1, Individual indiv2, double uniformRate) {
 		Individual newSol = new Individual();
 
-		// A new Random is seeded from the clock on each call. Calls made very close together can
-		// get the same sequence.
-		System.Random rdm123 = new System.Random ();
+		// A new Random is seeded from a new Guid on each call, not from the clock, so calls made
+		// very close together get different sequences.
+		System.Random rdm123 = new System.Random (Guid.NewGuid ().GetHashCode ());
 
 		for (int i = 0; i < indiv1.size(); i++) {
 			// uniformRate is the chance that each gene comes from indiv1.
@@ -104,7 +104,7 @@ public class MainGenetic
 
 	// Mutate an individual
 	private Individual mutate(Individual indiv, double mutationRate) {
-		System.Random rdm2 = new System.Random ();
+		System.Random rdm2 = new System.Random (Guid.NewGuid ().GetHashCode ());
 
 		// Loop through genes
 		for (int i = 0; i < indiv.size(); i++) {
@@ -120,7 +120,7 @@ public class MainGenetic
 
 	// Select individuals for crossover
 	private Individual tournamentSelection(Population pop) {
-		System.Random rdm123 = new System.Random ();
+		System.Random rdm123 = new System.Random (Guid.NewGuid ().GetHashCode ());
 
 		// Create a tournament population
 		Population tournament = new Population(tournamentSize, false, this);

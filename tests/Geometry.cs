@@ -76,8 +76,16 @@ public class Geometry
         var done = new ManualResetEventSlim();
         genetic.onPopulationEvovle((v, key) => { lock (progress) progress.Add(key); });
         genetic.onGeneticDone((v, key) => { best = v; doneKey = key; done.Set(); });
+        // a second search, for another shape, set up before the first runs keeps its own callbacks
+        var other = new MainGenetic(20, 15, 0.1, 0.5) { ThreadKey = "shape-2" };
+        other.setObjectToMinimise(upright);
+        var otherDone = new ManualResetEventSlim();
+        other.onPopulationEvovle((v, key) => { });
+        other.onGeneticDone((v, key) => otherDone.Set());
         genetic.launchGenetic();
+        other.launchGenetic();
         Assert.True(done.Wait(60000));
+        Assert.True(otherDone.Wait(60000));
         Assert.Equal(15, progress.Count);
         Assert.All(progress, k => Assert.Equal("shape-1", k));
         Assert.Equal("shape-1", doneKey);
