@@ -26,7 +26,7 @@ public class Individual : MonoBehaviour
 	/// </summary>
 	public void generateIndividual() 
 	{
-		System.Random rdm = new System.Random ();
+		System.Random rdm = new System.Random (Guid.NewGuid ().GetHashCode ());
 
 		rdm.NextBytes (genes);
 	}
