@@ -15,6 +15,7 @@ public class DensityDisplay : MonoBehaviour
     public Thread computeThread;
     public Tuple<Vector3[], int[]>[] ThreadData;
     private readonly object threadDataLock = new object();
+    private volatile bool stopped = false;
 
     private void Start()
     {
@@ -61,20 +62,24 @@ public class DensityDisplay : MonoBehaviour
 
     private void computeJob()
     {
-        while (true)
+        while (!stopped)
         {
             int width = OptionsManager._printerWidth;
             int depth = OptionsManager._printerDepth;
             float printerVolume = width * depth * HeightDisplay._heightValue;
             float shapesVolume = 0f;
+            // The filled snapshot is taken under the lock and summed outside it, so the supervisor
+            // does not wait on the sum.
+            Tuple<Vector3[], int[]>[] data;
             lock (threadDataLock)
             {
-                for (int i = 0; i < ThreadData.Length; i++)
-                {
-                    Vector3[] vertices = ThreadData[i].Item1;
-                    int[] triangles = ThreadData[i].Item2;
-                    shapesVolume += VolumeOfMesh(vertices, triangles);
-                }
+                data = ThreadData;
+            }
+            for (int i = 0; i < data.Length; i++)
+            {
+                Vector3[] vertices = data[i].Item1;
+                int[] triangles = data[i].Item2;
+                shapesVolume += VolumeOfMesh(vertices, triangles);
             }
             // Percentage of the build volume. For example, 200 x 200 x 100 is 4,000,000, and
             // shapes of 1,000,000 give 25. NaN, such as 0/0, infinity, such as 1/0 before the
@@ -95,6 +100,13 @@ public class DensityDisplay : MonoBehaviour
             {
             }
         }
+    }
+
+    private void OnDestroy()
+    {
+        // Wakes the worker so it leaves its loop and does not outlive the display.
+        stopped = true;
+        computeThread?.Interrupt();
     }
 
     /// <summary>

@@ -15,6 +15,8 @@ public class HeightDisplay : MonoBehaviour
 	public System.Threading.Thread computeThread;
 
 	public Tuple<Vector3[], Vector3, Quaternion>[] ThreadData;
+	private readonly object threadDataLock = new object();
+	private volatile bool stopped = false;
 
 	// Use this for initialization
 	void Start()
@@ -34,11 +36,10 @@ public class HeightDisplay : MonoBehaviour
 	{
 		while (true)
 		{
-			lock (ThreadData)
+			lock (threadDataLock)
 			{ 
-				// A fresh array is assigned while holding the lock on the previous one, so the
-				// worker may lock a different array; vertex copies are taken here because Unity
-				// objects may only be read on the main thread.
+				// A fresh array is filled under the lock the worker takes to read it; vertex copies
+				// are taken here because Unity objects may only be read on the main thread.
 				ThreadData = new Tuple<Vector3[], Vector3, Quaternion>[SharedShapes._shapes.Count];
 				int i = 0;
 				foreach (var item in SharedShapes._shapes)
@@ -56,25 +57,29 @@ public class HeightDisplay : MonoBehaviour
 	}
 	private void computeJob()
 	{
-		while (true)
+		while (!stopped)
 		{
 			float min_pos_y = float.MaxValue;
 			float max_pos_y = float.MinValue;
 
-			lock (ThreadData)
+			// The filled snapshot is taken under the lock and read outside it, so the supervisor
+			// does not wait on the computation.
+			Tuple<Vector3[], Vector3, Quaternion>[] data;
+			lock (threadDataLock)
 			{
-				for (int j = 0; j < ThreadData.Length; j++)
+				data = ThreadData;
+			}
+			for (int j = 0; j < data.Length; j++)
+			{
+				Vector3[] vertices = data[j].Item1;
+				vertices = MeshOp.rotateTo(vertices, data[j].Item3);
+				vertices = MeshOp.moveTo(vertices, data[j].Item2);
+				for (int v = 0; v < vertices.Length; v++)
 				{
-					Vector3[] vertices = ThreadData[j].Item1;
-					vertices = MeshOp.rotateTo(vertices, ThreadData[j].Item3);
-					vertices = MeshOp.moveTo(vertices, ThreadData[j].Item2);
-					for (int v = 0; v < vertices.Length; v++)
-					{
-						if (vertices[v].y < min_pos_y)
-							min_pos_y = vertices[v].y;
-						if (vertices[v].y > max_pos_y)
-							max_pos_y = vertices[v].y;
-					}
+					if (vertices[v].y < min_pos_y)
+						min_pos_y = vertices[v].y;
+					if (vertices[v].y > max_pos_y)
+						max_pos_y = vertices[v].y;
 				}
 			}
 					// Height is measured from the floor at -printerHeight/2; with no shapes
@@ -102,6 +107,13 @@ public class HeightDisplay : MonoBehaviour
 
 
 		}
+	}
+
+	void OnDestroy()
+	{
+		// Wakes the worker so it leaves its loop and does not outlive the display.
+		stopped = true;
+		computeThread?.Interrupt();
 	}
 
 	IEnumerator coroutineCompute()
