@@ -130,7 +130,12 @@ public class DensityGraph : MonoBehaviour
             // Copying the index gives each closure its own value rather than the shared loop
             // variable.
             int jobId = i;
-            var t = new Thread(() => { SiliceJob(step, jobId); });
+            // Each worker keeps this run's data, so after a stop and a new start it neither slices
+            // with the new run's dissectors nor writes into its planes.
+            List<Tuple<Mesh, BzMeshDataDissector[]>> meshToSlice = _MeshToSlice;
+            SortedDictionary<float, List<Tuple<Vector3[], int[]>>> slices = _slices;
+            Dictionary<float, bool> slicesError = _slices_Error;
+            var t = new Thread(() => { SiliceJob(step, jobId, meshToSlice, slices, slicesError); });
             t.IsBackground = true;
             t.Start();
         }
@@ -247,16 +252,17 @@ public class DensityGraph : MonoBehaviour
         _quad.transform.position = pos;
     }
 
-    void SiliceJob(float step, int jobId)
+    void SiliceJob(float step, int jobId, List<Tuple<Mesh, BzMeshDataDissector[]>> meshToSlice, SortedDictionary<float, List<Tuple<Vector3[], int[]>>> slices, Dictionary<float, bool> slicesError)
     {
         bool goon = true;
-        // Workers also stop when StopComputeDensity clears _isActive.
-        while (goon && _isActive)
+        // Workers also stop when StopComputeDensity clears _isActive, or a new start replaces
+        // their run's planes.
+        while (goon && _isActive && slices == _slices)
         {
             float currentPlaneHeight = float.MinValue;
-            lock (_slices)
+            lock (slices)
             {
-                foreach (KeyValuePair<float, List<Tuple<Vector3[], int[]>>> plane in _slices)
+                foreach (KeyValuePair<float, List<Tuple<Vector3[], int[]>>> plane in slices)
                 {
                     if (plane.Value == null)
                     {
@@ -270,7 +276,7 @@ public class DensityGraph : MonoBehaviour
                 {
                     // Setting an empty list claims the plane. Other workers skip it because it is
                     // no longer null, and Update waits on it because its count is zero.
-                    _slices[currentPlaneHeight] = new List<Tuple<Vector3[], int[]>>();
+                    slices[currentPlaneHeight] = new List<Tuple<Vector3[], int[]>>();
                 }
             }
 
@@ -279,16 +285,16 @@ public class DensityGraph : MonoBehaviour
                 List<Tuple<Vector3[], int[]>> planeList = new List<Tuple<Vector3[], int[]>>();
 
                 bool thisPlaneIsMalformed = false;
-                for (int i = 0; i < _MeshToSlice.Count; i++)
+                for (int i = 0; i < meshToSlice.Count; i++)
                 {
                     try
                     {
                         Plane p = new Plane(new Vector3(0, 1, 0), new Vector3(0, currentPlaneHeight, 0));
                         // Each worker only uses the dissector at its own jobId, so no two threads
                         // share one.
-                        _MeshToSlice[i].Item2[jobId].UpdatePlane(p);
-                        _MeshToSlice[i].Item2[jobId].Slice(step);
-                        Tuple<Vector3[], int[]> item = _MeshToSlice[i].Item2[jobId].SliceResultPos.GenerateMeshTuple();
+                        meshToSlice[i].Item2[jobId].UpdatePlane(p);
+                        meshToSlice[i].Item2[jobId].Slice(step);
+                        Tuple<Vector3[], int[]> item = meshToSlice[i].Item2[jobId].SliceResultPos.GenerateMeshTuple();
                         planeList.Add(item);
                     }
                     catch(Exception e)
@@ -303,14 +309,16 @@ public class DensityGraph : MonoBehaviour
 
                 }
 
-                lock (_slices)
+                // The error flag is set before the list is published, so Update never reads a
+                // finished plane with its flag still unset.
+                lock (slicesError)
                 {
-                    _slices[currentPlaneHeight] = planeList;
+                    slicesError[currentPlaneHeight] = thisPlaneIsMalformed;
                 }
 
-                lock (_slices_Error)
+                lock (slices)
                 {
-                    _slices_Error[currentPlaneHeight] = thisPlaneIsMalformed;
+                    slices[currentPlaneHeight] = planeList;
                 }
 
             }
