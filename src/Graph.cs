@@ -17,6 +17,8 @@ public class Graph : MonoBehaviour
     private GameObject _GraphContainer;
 
     private List<GameObject> _drawedGameObjects;
+    // A mesh is not destroyed with the object that shows it, so the polygon's is kept to destroy.
+    private Mesh _polygonMesh = null;
 
     private GameObject _drawerGameObjectCursor = null;
     private GameObject _drawerGameObjectCursorLine = null;
@@ -267,12 +269,18 @@ public class Graph : MonoBehaviour
             }
             _drawedGameObjects.Clear();
         }
+        Destroy(_polygonMesh);
+        _polygonMesh = null;
 
         // Always ends with a fresh list, which also makes clearGraph safe to call before
         // configureGraph.
         _drawedGameObjects = new List<GameObject>();
 
         this.clearCursor();
+    }
+    private void OnDestroy()
+    {
+        Destroy(_polygonMesh);
     }
     private void clearCursor()
     {
@@ -416,6 +424,7 @@ public class Graph : MonoBehaviour
         }
 
         Mesh mesh = new Mesh();
+        _polygonMesh = mesh;
         List<Vector3> vertices = new List<Vector3>();
         List<int> triangles = new List<int>();
         List<Color> colors = new List<Color>();

@@ -123,7 +123,10 @@ public class Checks
         Assert.Equal("6.25", Run.Text("Graph/graph_container/TextValue"));
         Assert.Equal(-75f, Run.Find("DensityHeight").transform.position.y, 2);
 
+        // the plotted area's mesh goes with the graph it was drawn for
+        Mesh plotted = Run.Find("Graph/graph_container/polygon").GetComponent<CanvasRenderer>().mesh;
         Run.Cmd("click DensityGraph", "type PrinterHeight 40", "click DensityGraph");
+        Assert.True(plotted == null);
         Assert.False(On("DensityGraph"));
         Assert.Equal(1, Alerts("Somme shapes are outise de volume"));
         Assert.DoesNotContain(Engine.AllObjects(), g => g.name == "dot" || g.name == "DensityHeight");
