@@ -23,6 +23,8 @@ public class Collision : MonoBehaviour
     public List<GameObject> _displayedBoxCollisions;
 
     bool _isActive = false;
+    // Counts the starts, so a run stopped and followed by a new one shows nothing.
+    int _run = 0;
 
     
     // Start is called before the first frame update
@@ -58,6 +60,7 @@ public class Collision : MonoBehaviour
             _loading.loadInfinite();
 
             _isActive = true;
+            int run = ++_run;
 
             // Boxes from an earlier run are removed before new ones are added.
             clearBoxCollisions();
@@ -73,7 +76,7 @@ public class Collision : MonoBehaviour
             preparerModel(meshes,
                    translations,
                    pivtos,
-                    performCheckCollision
+                    items => performCheckCollision(items, run)
                 );
         }
 
@@ -186,7 +189,7 @@ public class Collision : MonoBehaviour
     /// Pairs whose root trees overlap get a narrow-phase test. Each pair yields at most one box, so
     /// the reported count is the number of overlapping pairs.
     /// </summary>
-    void performCheckCollision(packing3D.Model.Item[] items)
+    void performCheckCollision(packing3D.Model.Item[] items, int run)
     {
         List<HashSet<int>> passed = new List<HashSet<int>>();
 
@@ -254,14 +257,16 @@ public class Collision : MonoBehaviour
         }
 
         // If the user stopped during the run, the stop path already cleared the boxes and the
-        // loading, so nothing is shown.
-        if (_isActive == false)
+        // loading, so nothing is shown; the queued action checks again on the main thread.
+        if (_isActive == false || run != _run)
             return;
 
         // Alerts and drawn boxes are created in the ThreadDispatch queue rather than directly
         // here.
         ThreadDispatch.Instance().Enqueue(
             () => {
+                if (_isActive == false || run != _run)
+                    return;
                 // With collisions the check stays active, so the boxes remain until the next
                 // press. With none it turns itself off.
                 if (colisionFoud)
