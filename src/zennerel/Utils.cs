@@ -114,29 +114,28 @@ namespace zennerel
                     t3 = triangleArray[i + 2];
                     define1 = true; define2 = true; define3 = true;
                 }
-                // Each triangle adds at most one directed link, from the first matching pair in
-                // this order.
+                // Each pair of kept corners is linked both ways.
                 if ((define1 && define2))
                 {
                     dict_vertvoisins[t1].Add(t2);
                 }
-                else if ((define1 && define3))
+                if ((define1 && define3))
                 {
                     dict_vertvoisins[t1].Add(t3);
                 }
-                else if ((define2 && define1))
+                if ((define2 && define1))
                 {
                     dict_vertvoisins[t2].Add(t1);
                 }
-                else if ((define3 && define1))
+                if ((define3 && define1))
                 {
                     dict_vertvoisins[t3].Add(t1);
                 }
-                else if ((define3 && define2))
+                if ((define3 && define2))
                 {
                     dict_vertvoisins[t3].Add(t2);
                 }
-                else if ((define2 && define3))
+                if ((define2 && define3))
                 {
                     dict_vertvoisins[t2].Add(t3);
                 }
@@ -190,8 +189,8 @@ namespace zennerel
         }
 
         /// <summary>
-        /// Returns each open border loop as a list of edges, with a flag telling whether its last
-        /// reached vertex links back to its first.
+        /// Returns each open border loop as a list of edges, with a flag telling whether it has no
+        /// loose end.
         /// </summary>
         public static List<Tuple<List<Edge>, bool>> getLoops(Vector3[] v, int[] t)
         {
@@ -231,8 +230,9 @@ namespace zennerel
                     unfilled.Remove(item);
                 }
                 bool isFilled = false;
-                // If the last reached vertex has a link to the first, the loop counts as closed.
-                if (dict_vertvoisins[fineSelect.Last()].Contains(fineSelect.First()))
+                // If every vertex reached links to two others, no walk ends at a loose end and the
+                // loop counts as closed.
+                if (fineSelect.All(n => dict_vertvoisins[n].Count >= 2))
                 {
                     isFilled = true;
                 }
@@ -242,19 +242,22 @@ namespace zennerel
                 int V = fineSelect.First();
                 while (!isFinished)
                 {
-                    // The walk follows the first neighbour of each vertex and removes it from
-                    // fineSelect until none are left.
+                    // The walk follows a neighbour of each vertex and removes it from fineSelect
+                    // until none are left or it comes back to a walked vertex.
                     if (fineSelect.Count > 0)
                     {
                         int From_V = V;
                         int Next_V = -1;
                         if (dict_vertvoisins[From_V].Count > 0)
                         {
-                            Next_V = dict_vertvoisins[From_V].First();
+                            // A neighbour not walked yet comes first, then the first vertex, which
+                            // closes the loop.
+                            Next_V = dict_vertvoisins[From_V].OrderBy(n => !fineSelect.Contains(n)).ThenBy(n => n != first).First();
                             path.Add(new Edge(From_V, Next_V, v[From_V], v[Next_V]));
                             fineSelect.Remove(From_V);
                             V = Next_V;
-                            isFinished = fineSelect.Count() <= 0 ? true : false;
+                            // Stepping back onto a walked vertex ends the walk.
+                            isFinished = fineSelect.Count() <= 0 || !fineSelect.Contains(V) ? true : false;
                         }
                         else
                         {
