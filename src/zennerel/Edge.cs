@@ -175,9 +175,9 @@ namespace zennerel
                 var c1 = Vector3.zero;
                 var c2 = Vector3.zero;
                 var c3 = Vector3.zero;
-                var e1 = new Edge(p1, p2);
-                var e2 = new Edge(p2, p3);
-                var e3 = new Edge(p3, p1);
+                var e1 = new Edge(triangleArray[cds], triangleArray[cds + 1]);
+                var e2 = new Edge(triangleArray[cds + 1], triangleArray[cds + 2]);
+                var e3 = new Edge(triangleArray[cds + 2], triangleArray[cds]);
                 bool e1FineSelected = false;
                 bool e2FineSelected = false;
                 bool e3FineSelected = false;
@@ -219,23 +219,23 @@ namespace zennerel
                 {
                     e1.Coord1 = c1;
                 } 
-                else if (e1FineSelected & e2FineSelected)
+                if (e1FineSelected & e2FineSelected)
                 {
                     e1.Coord2 = c2;
                 }
-                else if (e2FineSelected)
+                if (e2FineSelected)
                 {
                     e2.Coord1 = c2;
                 }
-                else if(e2FineSelected & e3FineSelected)
+                if(e2FineSelected & e3FineSelected)
                 {
                     e2.Coord2 = c3;
                 }
-                else if(e3FineSelected)
+                if(e3FineSelected)
                 {
                     e3.Coord1 = c3;
                 }
-                else if(e3FineSelected & e1FineSelected)
+                if(e3FineSelected & e1FineSelected)
                 {
                     e3.Coord2 = c1;
                 }
