@@ -188,9 +188,14 @@ namespace zennerel
             List<int[]> OpenPolygonsBottom = null;
             Tuple<Vector3[], int[]> resBottom = cutter.getBottom(from + thinckness, out OpenPolygonsBottom, flatFill);
 
-            // The loops from the first cut index resTop's vertices, while those from the second
-            // cut index resBottom's vertices. Index values in the merged list therefore do not all
-            // refer to the returned mesh.
+            // The loops from the first cut index resTop's vertices: they are moved to the same
+            // positions in resBottom, so every loop in the merged list refers to the returned mesh.
+            Dictionary<Vector3, int> indexBottom = new Dictionary<Vector3, int>();
+            for (int i = 0; i < resBottom.Item1.Length; i++)
+            {
+                indexBottom[resBottom.Item1[i]] = i;
+            }
+            OpenPolygonsTop = OpenPolygonsTop.Select(l => l.Select(p => indexBottom[resTop.Item1[p]]).ToArray()).ToList();
             OpenPolygonsTop.AddRange(OpenPolygonsBottom);
             out_OpenPolygons = OpenPolygonsTop;
 
