@@ -99,9 +99,9 @@ namespace zennerel
             // open run instead of closing a trapezoid.
             HashSet<Vector3> previousPtScanCoord = new HashSet<Vector3>();
             float maxY = float.MaxValue;
-            // The last sorted vertex is never used as a scan origin. If fewer than two distinct
-            // vertices are given, no trapezoid comes out.
-            for (int i = 0; i < this._sortedVerticesY.Length - 1; i++)
+            // Every level is scanned, the lowest one included. If fewer than two distinct levels
+            // are given, no trapezoid comes out.
+            for (int i = 0; i < this._sortedVerticesY.Length; i++)
             {
                 // Vertices are ordered from high z to low z, so this condition processes each
                 // distinct z level once. Later vertices at the same z are skipped because their
