@@ -356,13 +356,14 @@ public class LoopAnalyser
 		}
 
 		Edge reference;
-		// Walks back from the child's last edge until more than 0.5 units of length are covered.
+		// Walks back from the child's last edge until more than 0.5 units of length are covered,
+		// or the whole child.
 		// The reference edge joins that point to the P2 end of the parent's edge.
 		int p = childEdges.Count - 2;
 		reference = new Edge (childEdges[p].P2, parentEdges [index].P2, childEdges[p].Coord2, parentEdges [index].Coord2);
 
 		float mag = childEdges.Last ().magnitude ();
-		while (mag <= 0.5) {
+		while (mag <= 0.5 && p >= 0) {
 			mag += childEdges [p].magnitude ();
 			reference = new Edge (childEdges[p].P2, parentEdges [index].P2, childEdges[p].Coord2, parentEdges [index].Coord2);
 			p--;

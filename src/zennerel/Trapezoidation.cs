@@ -1047,12 +1047,13 @@ namespace zennerel
                                     Edge mid2;
                                     // This starts at the second-to-last edge of the hole. It then
                                     // walks back until at least 0.5 of hole length has been
-                                    // passed, so the second bridge stays clear of the first.
+                                    // passed, or the whole hole, so the second bridge stays clear
+                                    // of the first.
                                     int ic = loops[j].Count - 1 - 1;
                                     mid2 = new Edge(loops[j][ic].P2, l1[inb].P2, loops[j][ic].Coord2, l1[inb].Coord2);
                                     var dist = loops[j].Last().magnitude();
 
-                                    while (dist <= .5)
+                                    while (dist <= .5 && ic >= 0)
                                     {
                                         var ta = loops[j][ic].magnitude();
                                         dist += ta;
