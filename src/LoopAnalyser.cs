@@ -338,7 +338,8 @@ public class LoopAnalyser
 	}
 
 	/// <summary>
-	/// Edits the edge lists of both loops in place, and the returned loop shares the parent's list.
+	/// Edits the parent's edge list in place (and the child's, unless the child is walked the other
+	/// way), and the returned loop shares the parent's list.
 	/// </summary>
 	private Loop includeLoop (Loop parent, Loop child) {
 		List<Edge> parentEdges = parent._edges;
@@ -371,15 +372,16 @@ public class LoopAnalyser
 
 		bool isCrossing = Utils2D.Intersect (new V2 (longestLink.Coord1.x, longestLink.Coord1.z), new V2 (longestLink.Coord2.x, longestLink.Coord2.z),
 			new V2 (reference.Coord1.x, reference.Coord1.z), new V2 (reference.Coord2.x, reference.Coord2.z));
-		// When the bridge crosses the reference, the child's edges are reversed before splicing.
+		// When the bridge crosses the reference, the child is walked the other way before splicing.
 		if (isCrossing) {
-			childEdges.Reverse ();
+			childEdges = childEdges.Select (e => e.inverted ()).Reverse ().ToList ();
 		}
 
-		// The bridge comes first, and the child's edges are placed before the parent edge at
-		// index.
+		// The bridge comes first and is walked back after the child's edges; they are placed
+		// at the parent's vertex the bridge leaves from.
 		childEdges.Insert (0, longestLink);
-		parentEdges.InsertRange (index, childEdges);
+		childEdges.Add (longestLink.inverted ());
+		parentEdges.InsertRange (isP1 ? index : index + 1, childEdges);
 		return new Loop (parentEdges, parent._key);
 	}
 

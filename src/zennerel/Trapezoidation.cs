@@ -1062,15 +1062,15 @@ namespace zennerel
                                         Debug.Log("TRY 1 " + ic + " : " + dist);
                                     }
 
-                                    // If the two bridges cross, the hole is reversed so its
-                                    // direction matches the outer loop before it is spliced in.
+                                    // If the two bridges cross, the hole is walked the other way
+                                    // so its direction matches the outer loop before it is spliced in.
                                     if (mattatz.Triangulation2DSystem.Utils2D.Intersect(
                                         new V2(mid.Coord1.x, mid.Coord1.z),
                                         new V2(mid.Coord2.x, mid.Coord2.z),
                                         new V2(mid2.Coord1.x, mid2.Coord1.z),
                                         new V2(mid2.Coord2.x, mid2.Coord2.z)))
                                     {
-                                        loops[j].Reverse();
+                                        loops[j] = loops[j].Select(e => e.inverted()).Reverse().ToList();
                                     }
                                     else
                                     {
@@ -1078,10 +1078,12 @@ namespace zennerel
                                     }
 
                                     loops[j].Insert(0, mid);
-                                    // The bridge and the hole are inserted before edge inb. The
-                                    // list stays a single sequence, with the hole entered and left
-                                    // through the bridges.
-                                    l1.InsertRange(inb, loops[j]);
+                                    loops[j].Add(mid.inverted());
+                                    // The bridge, the hole and the bridge back are inserted at the
+                                    // end of edge inb the bridge leaves from. The list stays a
+                                    // single sequence, with the hole entered and left through the
+                                    // bridge.
+                                    l1.InsertRange(isp1 ? inb : inb + 1, loops[j]);
                                     indexToDelete.Add(j);
                                     exchangeTurn = true;
                                 }
