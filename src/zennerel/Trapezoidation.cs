@@ -991,15 +991,17 @@ namespace zennerel
                     if (!indexToDelete.Contains(item.Key))
                     {
                         r.Add(item.Value);
-                        // The dictionaries are kept index-aligned with the surviving loops. When
-                        // dico is null this line throws once a merge pass has run, because it
-                        // indexes into dico.
-                        nDico.Add(dico[item.Key]);
+                        // The dictionaries are kept index-aligned with the surviving loops. A null
+                        // dico stays null.
+                        if (dico != null)
+                        {
+                            nDico.Add(dico[item.Key]);
+                        }
                     }
                 }
 
                 loops = r;
-                dico = nDico;
+                dico = dico != null ? nDico : null;
             }
 
             Debug.Log("output : " + hrs.Count);
