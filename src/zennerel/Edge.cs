@@ -69,7 +69,7 @@ namespace zennerel
 
         public static bool operator ==(Edge left, Edge right)
         {
-            return left.Equals(right);
+            return ReferenceEquals(left, null) ? ReferenceEquals(right, null) : left.Equals((object)right);
         }
 
         public static bool operator !=(Edge left, Edge right)

@@ -85,7 +85,7 @@ namespace zennerel
         }
         public static bool operator ==(Triangle left, Triangle right)
         {
-            return left.Equals(right);
+            return ReferenceEquals(left, null) ? ReferenceEquals(right, null) : left.Equals((object)right);
         }
 
         public static bool operator !=(Triangle left, Triangle right)
@@ -97,13 +97,13 @@ namespace zennerel
         {
             return new Triangle(P1 + i, P2 + i, P3 + i)
             {
-                hsPoints = hsPoints,
+                hsPoints = new HashSet<int>() { P1 + i, P2 + i, P3 + i },
                 Coord1 = Coord1,
                 Coord2 = Coord2,
                 Coord3 = Coord3,
-                e1 = e1,
-                e2 = e2,
-                e3 = e3
+                e1 = new Edge(e1.P1 + i, e1.P2 + i, e1.Coord1, e1.Coord2),
+                e2 = new Edge(e2.P1 + i, e2.P2 + i, e2.Coord1, e2.Coord2),
+                e3 = new Edge(e3.P1 + i, e3.P2 + i, e3.Coord1, e3.Coord2)
             };
         }
 
