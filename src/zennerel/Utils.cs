@@ -341,8 +341,9 @@ namespace zennerel
                 Vector3 normal = normals[i];
 
                 // Multiplying by 1/length gives a unit vector. For example, (3, 0, 4) becomes
-                // (0.6, 0, 0.8).
-                float divisor = 1f / (float)System.Math.Sqrt(normal.x * normal.x + normal.y * normal.y + normal.z * normal.z);
+                // (0.6, 0, 0.8). A vertex with no face area keeps a zero normal.
+                float length = (float)System.Math.Sqrt(normal.x * normal.x + normal.y * normal.y + normal.z * normal.z);
+                float divisor = length > 0 ? 1f / length : 0f;
 
                 normals[i].x = normal.x * divisor;
                 normals[i].y = normal.y * divisor;
