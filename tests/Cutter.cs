@@ -43,6 +43,11 @@ public class Cutter
     // Area enclosed by a ring of points, seen from above.
     static float RingArea(IList<Vector3> r) => Mathf.Abs(Enumerable.Range(0, r.Count).Sum(i => r[i].x * r[(i + 1) % r.Count].z - r[(i + 1) % r.Count].x * r[i].z) / 2);
 
+    // A closed ring of edges through the points, numbered from k.
+    static List<Edge> Ring(int k, params Vector3[] p) => Enumerable.Range(0, p.Length).Select(i => new Edge(k + i, k + (i + 1) % p.Length, p[i], p[(i + 1) % p.Length])).ToList();
+
+    static bool Chained(List<Edge> l) => Enumerable.Range(0, l.Count).All(i => l[i].P2 == l[(i + 1) % l.Count].P1);
+
     [Fact]
     public void CutsACubeAndARingAtAHeight()
     {
@@ -53,7 +58,7 @@ public class Cutter
             float area = hole ? 84 : 100;
             var top = Cut(block).getTop(4.5f, out List<int[]> loops, true);
             var bottom = Cut(block).getBottom(4.5f, out _, true);
-            var slice = Cut(block).getSlice(2.5f, 4f, out _, true);
+            var slice = Cut(block).getSlice(2.5f, 4f, out List<int[]> sliceLoops, true);
             // closed parts on their side of the cut, capped flat at the height with the hole left open
             Assert.Equal(area * 5.5f, Volume(top), 1);
             Assert.Equal(area * 4.5f, Volume(bottom), 1);
@@ -64,6 +69,14 @@ public class Cutter
             Assert.Equal(area, CapArea(bottom, 4.5f), 2);
             Assert.Equal(area, CapArea(slice, 2.5f), 2);
             Assert.Equal(area, CapArea(slice, 6.5f), 2);
+            // the slice's open polygons point at its own vertices, each at one of its two heights
+            Assert.All(sliceLoops, l => Assert.Single(l.Select(i => slice.Item1[i].y).Distinct()));
+            Assert.Equal(new[] { 2.5f, 6.5f }, sliceLoops.Select(l => slice.Item1[l[0]].y).Distinct().OrderBy(y => y));
+
+            // every side of the block once, with its corners
+            var connected = Edge.toConnectedEdges(block.Item2, block.Item1);
+            Assert.Equal(Triangle.toConnectedTriangle(block.Item2, block.Item1).Count, connected.Count);
+            Assert.All(connected.Keys, e => Assert.True(e.Coord1 == block.Item1[e.P1] && e.Coord2 == block.Item1[e.P2]));
 
             // the rings at the height: closed, with every corner of the block (and of the hole)
             var lines = Cut(block).getCutLines(4.5f);
@@ -83,5 +96,40 @@ public class Cutter
             if (hole) Assert.All(Assert.Single(outer._holes)._edges, e => Assert.True(e.Coord1.x >= 3 && e.Coord1.x <= 7 && e.Coord1.z >= 3 && e.Coord1.z <= 7));
             else Assert.Null(outer._holes);
         }
+
+        // the rim of a pyramid without its base, its sides given from different corners
+        Vector3[] pv = { new Vector3(0, 0, 0), new Vector3(10, 0, 0), new Vector3(10, 0, 10), new Vector3(0, 0, 10), new Vector3(5, 10, 5) };
+        var rim = Assert.Single(Utils.getLoops(pv, new[] { 4, 1, 0, 2, 1, 4, 2, 4, 3, 0, 3, 4 }));
+        Assert.True(rim.Item2);
+        Assert.Equal(4, rim.Item1.Count);
+        Assert.True(Chained(rim.Item1));
+
+        // a diamond is cut into its upper and lower triangles
+        var diamond = new Trapezoidation(Ring(0, new Vector3(5, 0, 0), new Vector3(10, 0, 5), new Vector3(5, 0, 10), new Vector3(0, 0, 5))).trapezoid();
+        Assert.Equal(50f, diamond.Sum(t => RingArea(new[] { t.P1.Coord, t.P2.Coord, t.P3.Coord, t.P4.Coord })), 3);
+
+        // a hole, large or tiny, joined into its outline: one closed sequence, in and out by a bridge
+        Vector3[] square = { new Vector3(0, 0, 0), new Vector3(10, 0, 0), new Vector3(10, 0, 10), new Vector3(0, 0, 10) };
+        foreach (float side in new[] { 4f, 0.1f })
+        {
+            Vector3[] hole = { new Vector3(3, 0, 3), new Vector3(3, 0, 3 + side), new Vector3(3 + side, 0, 3 + side), new Vector3(3 + side, 0, 3) };
+            var joined = Assert.Single(Trapezoidation.TestIncludeLoopV2(new List<List<Edge>> { Ring(0, square), Ring(4, hole) }));
+            Assert.Equal(10, joined.Count);
+            Assert.True(Chained(joined));
+            var linker = new LoopAnalyser(new List<List<Edge>> { Ring(0, square), Ring(4, hole) });
+            linker.link();
+            var linked = Assert.Single(linker._output_loops_edged);
+            Assert.Equal(10, linked.Count);
+            Assert.True(Chained(linked));
+        }
+        List<Dictionary<int, Tuple<Triangle, bool>[]>> none = null;
+        Assert.Equal(8, Assert.Single(Trapezoidation.TestIncludeLoop(new List<List<Edge>> { Ring(0, square), Ring(4, square.Select(p => p * 0.4f + new Vector3(3, 0, 3)).ToArray()) }, ref none)).Count);
+
+        // comparing with null, and a triangle moved along the indices
+        Assert.False(new Edge(0, 1) == null);
+        Assert.True(new Triangle(0, 1, 2) != null);
+        var moved = new Triangle(0, 1, 2).increment(3);
+        Assert.True(moved.containEdge(new Edge(4, 5)));
+        Assert.Equal(new Edge(3, 4), moved.e1);
     }
 }
