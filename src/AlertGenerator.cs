@@ -39,7 +39,7 @@ public class AlertGenerator : SingletonUI<AlertGenerator>
     }
 
     private int titleFontSize = 21;
-    private int conrentFrontSize = 20;
+    private int contentFontSize = 20;
     private float _screenWidth;
     private float _screenHeight;
     public GameObject Generate(string title, string content, AlertType type = AlertType.INFO){
@@ -68,9 +68,6 @@ public class AlertGenerator : SingletonUI<AlertGenerator>
         var buttons = alertContainer.GetComponentsInChildren<Button>();
         var deleteButton = buttons[0];
         deleteButton.onClick.AddListener(()=>{ deleteButton.interactable = false; destroyAlert(alertContainer,id); });
-
-        int titleLength = titleField.text.Length;
-        int contentLength = contentField.text.Length;
 
         // Layout groups size the alert only on a rebuild. Without this, rect still holds the
         // prefab's size and not the new text's.
@@ -107,10 +104,7 @@ public class AlertGenerator : SingletonUI<AlertGenerator>
 
         _displayedAlerts.Add(id, go);
 
-        float sizeX = x;
-        float sizeY = y;
-        var fromAnchor = _beginAnchor;
-        var move = new Vector2(- sizeX, 0);
+        var move = new Vector2(- x, 0);
         StartCoroutine(animate(0.3f, go, move, callback));
 
     }
@@ -120,12 +114,8 @@ public class AlertGenerator : SingletonUI<AlertGenerator>
         RefreshLayout(alert);
         
         float x = alert.GetComponent<RectTransform>().rect.width;
-        float y = alert.GetComponent<RectTransform>().rect.height;
 
-        float sizeX = x;
-        float sizeY = y;
-        var fromAnchor = _beginAnchor;
-        var move = new Vector2(sizeX, 0);
+        var move = new Vector2(x, 0);
         // The alert stays in _displayedAlerts until its slide-out ends, so the re-stack below must
         // skip it by id.
         StartCoroutine(animate(0.3f, alert, move, ()=>
@@ -134,20 +124,20 @@ public class AlertGenerator : SingletonUI<AlertGenerator>
             _displayedAlerts.Remove(id);
         }));
 
-        HashSet<Guid> HS = new HashSet<Guid>();
-        HS.Add(id);
-        reagengeAlert(HS);
+        HashSet<Guid> ignored = new HashSet<Guid>();
+        ignored.Add(id);
+        rearrangeAlerts(ignored);
     }
 
     /// <summary>
     /// Any gap larger than _seperationHeight, including the one below the start slot, is removed by
     /// raising every lower alert by the excess.
     /// </summary>
-    private void reagengeAlert(HashSet<Guid> AlertAignorer){
+    private void rearrangeAlerts(HashSet<Guid> AlertAignorer){
 
         SortedDictionary<float, Guid> Sorted = new SortedDictionary<float, Guid>();
         Dictionary<Guid, Vector2> MoveAlert = new Dictionary<Guid, Vector2>();
-        Dictionary<Guid, float> DebugYpositions = new Dictionary<Guid, float>();
+        Dictionary<Guid, float> yPositions = new Dictionary<Guid, float>();
 
         foreach(var kvp in _displayedAlerts){
             
@@ -156,7 +146,7 @@ public class AlertGenerator : SingletonUI<AlertGenerator>
                 // Alerts with equal y share one key, so only the last one is ordered and the
                 // others get a zero move.
                 Sorted[yPosition] = kvp.Key;
-                DebugYpositions[kvp.Key] = yPosition;
+                yPositions[kvp.Key] = yPosition;
                 MoveAlert[kvp.Key] = Vector2.zero;
             }
         }
@@ -170,7 +160,7 @@ public class AlertGenerator : SingletonUI<AlertGenerator>
             Guid id1 = Guid.Empty;
             Guid id2 = orderList[i+1];
             float HeightId1 = 0;
-            float SeparationID = 0;
+            float separation = 0;
 
             if(i != -1){
                 id1 = orderList[i];
@@ -178,16 +168,16 @@ public class AlertGenerator : SingletonUI<AlertGenerator>
                 // Gap between the bottom edge of the alert above and the top of this one. For
                 // example, y -10 with height 50 over y -80 gives -60 - -80 = 20, and with a
                 // separation of 10 the rest move up by 10. An overlap is a negative gap.
-                SeparationID = (DebugYpositions[id1] - HeightId1) - DebugYpositions[id2];
+                separation = (yPositions[id1] - HeightId1) - yPositions[id2];
             }else{
-                SeparationID = -(DebugYpositions[id2] + _beginPosition.y);
+                separation = -(yPositions[id2] + _beginPosition.y);
             }
 
-            if(SeparationID > _seperationHeight){
+            if(separation > _seperationHeight){
                 for(int j = i + 1; j < orderList.Count; j++){
-                    Vector2 v11 = MoveAlert[orderList[j]];
-                    v11.y += SeparationID - _seperationHeight;
-                    MoveAlert[orderList[j]] = v11;
+                    Vector2 move = MoveAlert[orderList[j]];
+                    move.y += separation - _seperationHeight;
+                    MoveAlert[orderList[j]] = move;
                 }
             }
         }
@@ -256,15 +246,15 @@ public class AlertGenerator : SingletonUI<AlertGenerator>
     public GameObject getPrefab(AlertType t){
         switch(t){
             case AlertType.INFO:
-                return (GameObject)Instantiate(prefab_info, new Vector3(0, 0, 0), Quaternion.identity);
+                return Instantiate(prefab_info, new Vector3(0, 0, 0), Quaternion.identity);
             case AlertType.WANRING:
-                return (GameObject)Instantiate(prefab_warning, new Vector3(0, 0, 0), Quaternion.identity);
+                return Instantiate(prefab_warning, new Vector3(0, 0, 0), Quaternion.identity);
             case AlertType.ALERT:
-                return (GameObject)Instantiate(prefab_alert, new Vector3(0, 0, 0), Quaternion.identity);
+                return Instantiate(prefab_alert, new Vector3(0, 0, 0), Quaternion.identity);
             case AlertType.CHECK:
-                return (GameObject)Instantiate(prefab_check, new Vector3(0, 0, 0), Quaternion.identity);
+                return Instantiate(prefab_check, new Vector3(0, 0, 0), Quaternion.identity);
             default:
-                return (GameObject)Instantiate(prefab_info, new Vector3(0, 0, 0), Quaternion.identity);
+                return Instantiate(prefab_info, new Vector3(0, 0, 0), Quaternion.identity);
         }
     }
     private string splitLongString(string inputString, int length)
@@ -277,11 +267,8 @@ public class AlertGenerator : SingletonUI<AlertGenerator>
 
         // Regex.Split returns the captured pieces mixed with empty separators, which are dropped
         // here.
-        List<string> result2 = result.Where(x=> x.Length > 0).ToList();
+        List<string> pieces = result.Where(x=> x.Length > 0).ToList();
 
-        
-        String splittedString = string.Join("\n", result2);
-
-        return splittedString;
+        return string.Join("\n", pieces);
     }
 }
