@@ -42,10 +42,8 @@ public class AlertUpgradeToPro : SingletonUI<AlertUpgradeToPro>
     public IEnumerator coroutineSmoothShade(float time, Image image, float from, float to, Action callback)
     {
         float elapsedTime = 0f;
-        float startOpacity = from;
-        float endOpacirty = to;
 
-        float opacity = startOpacity;
+        float opacity = from;
         Color newColor = image.color;
 
         newColor.a = opacity;
@@ -54,7 +52,7 @@ public class AlertUpgradeToPro : SingletonUI<AlertUpgradeToPro>
         while (elapsedTime < time)
         {
 
-            opacity = Mathf.Lerp(startOpacity, endOpacirty, elapsedTime / time);
+            opacity = Mathf.Lerp(from, to, elapsedTime / time);
             newColor = image.color;
             newColor.a = opacity;
             image.color = newColor;
@@ -79,11 +77,9 @@ public class AlertUpgradeToPro : SingletonUI<AlertUpgradeToPro>
     public IEnumerator coroutineSmoothPop(float time, RectTransform panel, Vector2 from, Vector2 to, Action callback)
     {
         float elapsedTime = 0f;
-        Vector2 startSize = from;
-        Vector2 endSize = to;
 
-        panel.anchorMin = new Vector2(startSize.x, startSize.x);
-        panel.anchorMax = new Vector2(startSize.y, startSize.y);
+        panel.anchorMin = new Vector2(from.x, from.x);
+        panel.anchorMax = new Vector2(from.y, from.y);
 
         while (elapsedTime < time)
         {
@@ -98,8 +94,8 @@ public class AlertUpgradeToPro : SingletonUI<AlertUpgradeToPro>
         }
 
         // Frame steps stop short of the target, so the anchors are set to it exactly here.
-        panel.anchorMin = new Vector2(endSize.x, endSize.x);
-        panel.anchorMax = new Vector2(endSize.y, endSize.y);
+        panel.anchorMin = new Vector2(to.x, to.x);
+        panel.anchorMax = new Vector2(to.y, to.y);
         if (callback != null)
         {
             callback();

@@ -74,17 +74,15 @@ public class AlertUpgradeToProInfo : SingletonUI<AlertUpgradeToProInfo>
     private IEnumerator coroutineSmoothShade(float time, Image image, float from, float to, Action callback)
     {
         float elapsedTime = 0f;
-        float startOpacity = from;
-        float endOpacirty = to;
 
         Color newAlpha;
-        float currentAlpha = startOpacity;
+        float currentAlpha = from;
         newAlpha = image.color;
         newAlpha.a = currentAlpha;
         image.color = newAlpha;
         while (elapsedTime < time)
         {
-            currentAlpha = Mathf.Lerp(startOpacity, endOpacirty, elapsedTime / time);
+            currentAlpha = Mathf.Lerp(from, to, elapsedTime / time);
             newAlpha = image.color;
             newAlpha.a = currentAlpha;
             image.color = newAlpha;
@@ -103,11 +101,9 @@ public class AlertUpgradeToProInfo : SingletonUI<AlertUpgradeToProInfo>
     private IEnumerator coroutineSmoothPop(float time, RectTransform panel, Vector2 from, Vector2 to, Action callback)
     {
         float elapsedTime = 0f;
-        Vector2 startSize = from;
-        Vector2 endSize = to;
 
-        panel.anchorMin = new Vector2(startSize.x, startSize.x);
-        panel.anchorMax = new Vector2(startSize.y, startSize.y);
+        panel.anchorMin = new Vector2(from.x, from.x);
+        panel.anchorMax = new Vector2(from.y, from.y);
         while (elapsedTime < time)
         {
             float newXmin = Mathf.Lerp(from.x, to.x, elapsedTime / time);
@@ -118,8 +114,8 @@ public class AlertUpgradeToProInfo : SingletonUI<AlertUpgradeToProInfo>
             yield return new WaitForEndOfFrame();
         }
 
-        panel.anchorMin = new Vector2(endSize.x, endSize.x);
-        panel.anchorMax = new Vector2(endSize.y, endSize.y);
+        panel.anchorMin = new Vector2(to.x, to.x);
+        panel.anchorMax = new Vector2(to.y, to.y);
         callback?.Invoke();
     }
 
