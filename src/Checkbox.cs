@@ -35,18 +35,18 @@ public class Checkbox : MonoBehaviour
         {
             // Starting in Awake or Start chooses whether the initial state and its callbacks run
             // before or after other scripts' Start.
-            inialise();
+            initialise();
         }
     }
     void Start()
     {
         if (!_activeOnAwake)
         {
-            inialise();
+            initialise();
         }
     }
 
-    void inialise(){
+    void initialise(){
         _isActive = true;
         
         if (isChecked)

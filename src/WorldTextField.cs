@@ -23,9 +23,9 @@ public class WorldTextField : MonoBehaviour
         _if.onValueChanged.AddListener(inputValueChanged);
     }
 
-    public void OnValueChange(Action<float> functiuon)
+    public void OnValueChange(Action<float> function)
     {
-        _functionOnValueChange = functiuon;
+        _functionOnValueChange = function;
     }
 
     public void setTitle(string title)

@@ -8,12 +8,12 @@ public class WorldTextFieldManager : SingletonUI<WorldTextFieldManager>
     public GameObject _prefabWorldTextField;
 
 
-    bool TextFieldDidsplayed;
+    bool TextFieldDisplayed;
     GameObject TextField;
     WorldTextField wtf;
     public WorldTextFieldManager()
     {
-        TextFieldDidsplayed = false;
+        TextFieldDisplayed = false;
         TextField = null;
     }
 
