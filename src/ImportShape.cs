@@ -91,14 +91,14 @@ public class ImportShape : MonoBehaviour
         // Get the file extention
         try
         {
-            String _extention = Path.GetExtension(_file).ToLower();
+            String _extension = Path.GetExtension(_file).ToLower();
             bool _isRightFile = false;
 
             foreach(string _s in EXTENSION)
             {
                 // The match uses Contains on the extension, not equality, so an extension such as
                 // ".stlx" is also accepted.
-                if (_extention.Contains(_s))
+                if (_extension.Contains(_s))
                 {
                     _isRightFile = true;
                     break;
