@@ -624,7 +624,7 @@ public class ImportShape : MonoBehaviour
         {
             _binReader.ReadBytes(80);
             float trisCount = System.BitConverter.ToInt32(_binReader.ReadBytes(4), 0);
-            float fileLenght = _file.Length;
+            float fileLength = _file.Length;
 
             // The header stream is closed before either reader reopens the file. Both readers open
             // it again with their own FileStream.
@@ -633,7 +633,7 @@ public class ImportShape : MonoBehaviour
             // A binary STL is exactly 80 header bytes, a 4-byte triangle count and 50 bytes per
             // triangle, so a file whose length matches 84 + count * 50 is read as binary. Anything
             // else goes to the text parser. Example: 12 triangles give 84 + 600 = 684 bytes.
-            if (fileLenght == 84 + trisCount * 50)
+            if (fileLength == 84 + trisCount * 50)
             {
                 openBinaryStl(path, progress, done);
             }
