@@ -615,9 +615,6 @@ public class ImportShape : MonoBehaviour
         if (string.IsNullOrEmpty(path))
             return;
 
-        Dictionary<Vector3, int> _vertIndex = new Dictionary<Vector3, int>();
-        List<int> _tris = new List<int>();
-
         Stream _file = new FileStream(path, FileMode.Open, FileAccess.Read);
         BinaryReader _binReader = new BinaryReader(_file);
         try
