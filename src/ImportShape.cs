@@ -492,7 +492,6 @@ public class ImportShape : MonoBehaviour
             return;
 
         List<int> _listTriangle = new List<int>();
-        List<Vector3> _listVertices = new List<Vector3>();
 
         string FpLightWave;
         bool _firstFace = true;
@@ -600,8 +599,7 @@ public class ImportShape : MonoBehaviour
             }
             _sr.Close();
 
-            _listVertices = _currentV;
-            done(_listVertices.ToArray(), _listTriangle.ToArray());
+            done(_currentV.ToArray(), _listTriangle.ToArray());
         }
         catch (Exception)
         {
