@@ -493,7 +493,7 @@ public class ImportShape : MonoBehaviour
 
         List<int> _listTriangle = new List<int>();
 
-        string FpLightWave;
+        string _lineType;
         bool _firstFace = true;
         int _facesOffset = 0;
         StreamReader _sr = new StreamReader(path);
@@ -521,8 +521,8 @@ public class ImportShape : MonoBehaviour
             {
                 if (_line.Length > 2)
                 {
-                    FpLightWave = _line.Substring(0, 1);
-                    switch (FpLightWave)
+                    _lineType = _line.Substring(0, 1);
+                    switch (_lineType)
                     {
                         case "v":
                             // Only "v " lines are taken as positions; "vn", "vt" and "vp" lines are
