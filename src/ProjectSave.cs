@@ -1,5 +1,5 @@
 /// <summary>
-/// The folder of the last opened project files.
+/// The path of the last opened project file (a 3MF).
 /// </summary>
 public static class ProjectSave
 {
