@@ -76,18 +76,6 @@ public class Button3D : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        _clickBegin = _clickBegin;
-        _mouseOver = _mouseOver;
-        _clickFunction_defined = _clickFunction_defined;
-        _overFunctionDefined = _overFunctionDefined;
-        _dragFunction_defined = _dragFunction_defined;
-        _dragCWFunction_defined = _dragCWFunction_defined;
-        _dragCCWFunction_defined = _dragCCWFunction_defined;
-        _mouseDownFunctionDefined = _mouseDownFunctionDefined;
-        _dragUpFunction_defined = _dragUpFunction_defined;
-        _dragDownFunction_defined = _dragDownFunction_defined;
-
-
         // Each queue holds at most two samples, previous and current, so a drag reports only the
         // step since the last frame.
         _dragPosition = new Queue<Vector3>(3);
