@@ -347,8 +347,7 @@ public class Button3D : MonoBehaviour
             // Pixel mouse coordinates are passed as viewport coordinates here, so the resulting
             // world deltas are much larger than a true pointer move. The gizmo's scale factors are
             // tuned to these values.
-            Vector3 tmpDrag = Camera.main.ViewportToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, Camera.main.nearClipPlane));
-            _dragPosition.Enqueue(tmpDrag);
+            _dragPosition.Enqueue(Camera.main.ViewportToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, Camera.main.nearClipPlane)));
             while (_dragPosition.Count > 2)
             {
                 _dragPosition.Dequeue();
@@ -427,8 +426,7 @@ public class Button3D : MonoBehaviour
 
         if (mousePositionInWorldSpace.HasValue)
         {
-            Vector3 tmpLinearDrag = Input.mousePosition;
-            _dragLinearPosition.Enqueue(tmpLinearDrag);
+            _dragLinearPosition.Enqueue(Input.mousePosition);
             while (_dragLinearPosition.Count > 2)
             {
                 _dragLinearPosition.Dequeue();
