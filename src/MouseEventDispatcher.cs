@@ -146,42 +146,42 @@ public class MouseEventDispatcher : MonoBehaviour
         _isTrigged = true;
         // Picks the Button3D with the lowest zOrder among all hits, not the nearest by distance.
         // If that one is unregistered, nothing fires; the next button is not tried.
-        GameObject gameObject = (from i in Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition)).AsEnumerable()
+        GameObject target = (from i in Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition)).AsEnumerable()
                                     select i.collider.gameObject.GetComponent<Button3D>() into i
                                     where i != null
                                     orderby i.zOrder
                                     select i.gameObject).FirstOrDefault();
-        if (gameObject != null && mouseActionItems.Contains(gameObject))
+        if (target != null && mouseActionItems.Contains(target))
         {
-            gameObject.gameObject.GetComponent<Button3D>().OverrideOnMouseDown();
+            target.gameObject.GetComponent<Button3D>().OverrideOnMouseDown();
         }
     }
 
     internal void TriggerMouseEnter(Button3D caller)
     {
-        GameObject gameObject = (from i in Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition)).AsEnumerable()
+        GameObject target = (from i in Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition)).AsEnumerable()
                                  select i.collider.gameObject.GetComponent<Button3D>() into i
                                  where i != null
                                  orderby i.zOrder
                                  select i.gameObject).FirstOrDefault();
-        if (gameObject != null && mouseActionItems.Contains(gameObject)) 
+        if (target != null && mouseActionItems.Contains(target)) 
         {
-            gameObject.GetComponent<Button3D>().OverrideOnMouseEnter();
+            target.GetComponent<Button3D>().OverrideOnMouseEnter();
         }
     }
 
     internal void TriggerMouseExit(Button3D caller)
     {
-        GameObject gameObject = (from i in Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition)).AsEnumerable()
+        GameObject target = (from i in Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition)).AsEnumerable()
                                     select i.collider.gameObject.GetComponent<Button3D>() into i
                                     where i != null
                                     orderby i.zOrder
                                     select i.gameObject).FirstOrDefault();
         // When no registered button is under the cursor, the caller still gets its exit, so it can
         // reset itself.
-        if (gameObject != null && mouseActionItems.Contains(gameObject))
+        if (target != null && mouseActionItems.Contains(target))
         {
-            gameObject.GetComponent<Button3D>().OverrideOnMouseExit();
+            target.GetComponent<Button3D>().OverrideOnMouseExit();
         }
         else 
         {
@@ -191,14 +191,14 @@ public class MouseEventDispatcher : MonoBehaviour
 
     internal void TriggerMouseOver(Button3D caller)
     {
-        GameObject gameObject = (from i in Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition)).AsEnumerable()
+        GameObject target = (from i in Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition)).AsEnumerable()
                                     select i.collider.gameObject.GetComponent<Button3D>() into i
                                     where i != null
                                     orderby i.zOrder
                                     select i.gameObject).FirstOrDefault();
-        if (gameObject != null && mouseActionItems.Contains(gameObject))
+        if (target != null && mouseActionItems.Contains(target))
         {
-            gameObject.GetComponent<Button3D>().OverrideOnMouseOver();
+            target.GetComponent<Button3D>().OverrideOnMouseOver();
         }
     }
 
@@ -214,18 +214,18 @@ public class MouseEventDispatcher : MonoBehaviour
 
 
 
-        GameObject gameObject = (from i in Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition)).AsEnumerable()
+        GameObject target = (from i in Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition)).AsEnumerable()
                                     select i.collider.gameObject.GetComponent<Button3D>() into i
                                     where i != null
                                     orderby i.zOrder
                                     select i.gameObject).FirstOrDefault();
-        if (gameObject != null && mouseActionItems.Contains(gameObject))
+        if (target != null && mouseActionItems.Contains(target))
         {
-            gameObject.gameObject.GetComponent<Button3D>().OverrideOnMouseUp();
+            target.gameObject.GetComponent<Button3D>().OverrideOnMouseUp();
         }
 
         // The dragged button gets a release even if the cursor has moved off it.
-        if(LastButton3DDraged != null && LastButton3DDraged != gameObject && mouseActionItems.Contains(LastButton3DDraged)) 
+        if(LastButton3DDraged != null && LastButton3DDraged != target && mouseActionItems.Contains(LastButton3DDraged)) 
         {
             
             LastButton3DDraged.gameObject.GetComponent<Button3D>().OverrideOnMouseUp();
@@ -239,7 +239,7 @@ public class MouseEventDispatcher : MonoBehaviour
     internal void TriggerOnMouseDrag(Button3D button3D)
     {
         
-        GameObject gameObject = (from i in Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition)).AsEnumerable()
+        GameObject target = (from i in Physics.RaycastAll(Camera.main.ScreenPointToRay(Input.mousePosition)).AsEnumerable()
                                  select i.collider.gameObject.GetComponent<Button3D>() into i
                                  where i != null
                                  orderby i.zOrder
@@ -255,19 +255,19 @@ public class MouseEventDispatcher : MonoBehaviour
         }
 
 
-        if (gameObject != null && mouseActionItems.Contains(gameObject))
+        if (target != null && mouseActionItems.Contains(target))
         {
            
 
             // Only a button with at least one drag function can become the drag target.
-            if (gameObject.gameObject.GetComponent<Button3D>()._dragCCWFunction_defined || 
-                gameObject.gameObject.GetComponent<Button3D>()._dragCWFunction_defined || 
-                gameObject.gameObject.GetComponent<Button3D>()._dragDownFunction_defined || 
-                gameObject.gameObject.GetComponent<Button3D>()._dragUpFunction_defined || 
-                gameObject.gameObject.GetComponent<Button3D>()._dragFunction_defined)
+            if (target.gameObject.GetComponent<Button3D>()._dragCCWFunction_defined || 
+                target.gameObject.GetComponent<Button3D>()._dragCWFunction_defined || 
+                target.gameObject.GetComponent<Button3D>()._dragDownFunction_defined || 
+                target.gameObject.GetComponent<Button3D>()._dragUpFunction_defined || 
+                target.gameObject.GetComponent<Button3D>()._dragFunction_defined)
             {
-                gameObject.gameObject.GetComponent<Button3D>().OverrideOnMouseDrag();
-                LastButton3DDraged = gameObject;
+                target.gameObject.GetComponent<Button3D>().OverrideOnMouseDrag();
+                LastButton3DDraged = target;
             }
 
         }
