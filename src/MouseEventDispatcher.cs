@@ -153,7 +153,7 @@ public class MouseEventDispatcher : MonoBehaviour
                                     select i.gameObject).FirstOrDefault();
         if (target != null && mouseActionItems.Contains(target))
         {
-            target.gameObject.GetComponent<Button3D>().OverrideOnMouseDown();
+            target.GetComponent<Button3D>().OverrideOnMouseDown();
         }
     }
 
@@ -221,14 +221,14 @@ public class MouseEventDispatcher : MonoBehaviour
                                     select i.gameObject).FirstOrDefault();
         if (target != null && mouseActionItems.Contains(target))
         {
-            target.gameObject.GetComponent<Button3D>().OverrideOnMouseUp();
+            target.GetComponent<Button3D>().OverrideOnMouseUp();
         }
 
         // The dragged button gets a release even if the cursor has moved off it.
         if(LastButton3DDraged != null && LastButton3DDraged != target && mouseActionItems.Contains(LastButton3DDraged)) 
         {
             
-            LastButton3DDraged.gameObject.GetComponent<Button3D>().OverrideOnMouseUp();
+            LastButton3DDraged.GetComponent<Button3D>().OverrideOnMouseUp();
         }
 
         // The drag always ends on release.
@@ -250,7 +250,7 @@ public class MouseEventDispatcher : MonoBehaviour
         if (LastButton3DDraged != null && mouseActionItems.Contains(LastButton3DDraged)) // Dragable doit gagner la priorité lors d'un mouvement en cours
         {
 
-            LastButton3DDraged.gameObject.GetComponent<Button3D>().OverrideOnMouseDrag();
+            LastButton3DDraged.GetComponent<Button3D>().OverrideOnMouseDrag();
             return;
         }
 
@@ -260,13 +260,13 @@ public class MouseEventDispatcher : MonoBehaviour
            
 
             // Only a button with at least one drag function can become the drag target.
-            if (target.gameObject.GetComponent<Button3D>()._dragCCWFunction_defined || 
-                target.gameObject.GetComponent<Button3D>()._dragCWFunction_defined || 
-                target.gameObject.GetComponent<Button3D>()._dragDownFunction_defined || 
-                target.gameObject.GetComponent<Button3D>()._dragUpFunction_defined || 
-                target.gameObject.GetComponent<Button3D>()._dragFunction_defined)
+            if (target.GetComponent<Button3D>()._dragCCWFunction_defined || 
+                target.GetComponent<Button3D>()._dragCWFunction_defined || 
+                target.GetComponent<Button3D>()._dragDownFunction_defined || 
+                target.GetComponent<Button3D>()._dragUpFunction_defined || 
+                target.GetComponent<Button3D>()._dragFunction_defined)
             {
-                target.gameObject.GetComponent<Button3D>().OverrideOnMouseDrag();
+                target.GetComponent<Button3D>().OverrideOnMouseDrag();
                 LastButton3DDraged = target;
             }
 
