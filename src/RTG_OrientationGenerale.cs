@@ -106,27 +106,27 @@ public class RTG_OrientationGenerale : MonoBehaviour
             if (bbtn._targetGraphic != null && bbtn._targetGraphic.Length > 1)
             {
                 GameObject go = bbtn._targetGraphic[1];
-                if (go.gameObject.name.ToLower().Contains("front"))
+                if (go.name.ToLower().Contains("front"))
                 {
                     _sortedTrianglesMarker["front"] = go;
                 }
-                else if (go.gameObject.name.ToLower().Contains("back"))
+                else if (go.name.ToLower().Contains("back"))
                 {
                     _sortedTrianglesMarker["back"] = go;
                 }
-                else if (go.gameObject.name.ToLower().Contains("left"))
+                else if (go.name.ToLower().Contains("left"))
                 {
                     _sortedTrianglesMarker["left"] = go;
                 }
-                else if (go.gameObject.name.ToLower().Contains("right"))
+                else if (go.name.ToLower().Contains("right"))
                 {
                     _sortedTrianglesMarker["right"] = go;
                 }
-                else if (go.gameObject.name.ToLower().Contains("top"))
+                else if (go.name.ToLower().Contains("top"))
                 {
                     _sortedTrianglesMarker["top"] = go;
                 }
-                else if (go.gameObject.name.ToLower().Contains("bottom"))
+                else if (go.name.ToLower().Contains("bottom"))
                 {
                     _sortedTrianglesMarker["bottom"] = go;
                 }
