@@ -133,7 +133,7 @@ public class RTG_OrientationGenerale : MonoBehaviour
                 else
                 {
                     // A marker whose name has no side word is left out of the dictionary, and
-                    // displayDisplayed lookups of that side would then throw.
+                    // displayTrianglesMarkers lookups of that side would then throw.
                     Debug.Log("Triangles marker wrong names");
                 }
             }
