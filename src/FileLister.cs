@@ -228,7 +228,7 @@ public class FileLister : MonoBehaviour
 			}
 		}
 		if (max_pos.z > OptionsManager._printerDepth / 2 || min_pos.z < -OptionsManager._printerDepth / 2)
-		{;
+		{
 			if (System.Math.Abs(max_pos.z) > System.Math.Abs(min_pos.z))
 			{
 				forMove.z = (OptionsManager._printerDepth / 2) - max_pos.z;
@@ -605,7 +605,7 @@ public class FileLister : MonoBehaviour
 	private void sortList(string sortType)
 	{
 		// Volumes are computed for every shape before any list row is destroyed.
-		Dictionary<string, float> unsort_list = new Dictionary<string, float>(); ;
+		Dictionary<string, float> unsort_list = new Dictionary<string, float>();
 
 		//Build unsort list
 		foreach (var item in SharedShapes._shapes)
