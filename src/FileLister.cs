@@ -242,15 +242,15 @@ public class FileLister : MonoBehaviour
 		//Compute methods
 
 		List<string> shapeNames = new List<string>();
-		List<Vector3> shapePostions = new List<Vector3>();
-		List<Vector3> shapePostionsChanged = new List<Vector3>();
+		List<Vector3> shapePositions = new List<Vector3>();
+		List<Vector3> shapePositionsChanged = new List<Vector3>();
 
 		for (int i = 0; i < SharedShapes.countSelectedShape(); i++)
 		{
 			shapeNames.Add(SharedShapes.getCurrentShapeName()[i]);
-			shapePostions.Add(SharedShapes.getCurrnetShapeGo()[i].transform.position);
+			shapePositions.Add(SharedShapes.getCurrnetShapeGo()[i].transform.position);
 			SharedShapes.getCurrnetShapeGo()[i].transform.position += forMove;
-			shapePostionsChanged.Add(SharedShapes.getCurrnetShapeGo()[i].transform.position);
+			shapePositionsChanged.Add(SharedShapes.getCurrnetShapeGo()[i].transform.position);
 		}
 
 		Vector3 gizmoBefore = SharedShapes.getGizmoPosition();
@@ -259,7 +259,7 @@ public class FileLister : MonoBehaviour
 		Tuple<Vector3, Vector3> newGizmoUISettings = SingletonUI<GuizmoUIPositionManager>.instance.getValues();
 
 		//History
-		SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateMoveRotate(shapeNames.ToArray(), shapePostions.ToArray(), shapePostionsChanged.ToArray(), null, null,
+		SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateMoveRotate(shapeNames.ToArray(), shapePositions.ToArray(), shapePositionsChanged.ToArray(), null, null,
 			gizmoBefore, SharedShapes.getGizmoPosition(), oldGizmoUISettings.Item1, oldGizmoUISettings.Item2, newGizmoUISettings.Item1, newGizmoUISettings.Item2));
 
 	}
@@ -560,7 +560,7 @@ public class FileLister : MonoBehaviour
 		//History 
 		List<string> shapesToHistoryName = new List<string>();
 		List<Mesh> shapesToHistoryMesh = new List<Mesh>();
-		List<Vector3> shapesToHistoryPostions = new List<Vector3>();
+		List<Vector3> shapesToHistoryPositions = new List<Vector3>();
 		List<Quaternion> shapesToHistoryRotation = new List<Quaternion>();
 
 		foreach (string filepath in SharedShapes.getCurrentShapeName())
@@ -568,7 +568,7 @@ public class FileLister : MonoBehaviour
 			//Store values for history if required
 			shapesToHistoryName.Add(filepath);
 			shapesToHistoryMesh.Add( SharedShapes._shapes[filepath]);
-			shapesToHistoryPostions.Add(SharedShapes._shapesGo[filepath].transform.position);
+			shapesToHistoryPositions.Add(SharedShapes._shapesGo[filepath].transform.position);
 			shapesToHistoryRotation.Add(SharedShapes._shapesGo[filepath].transform.rotation);
 
 			//Remove from shapes
@@ -595,7 +595,7 @@ public class FileLister : MonoBehaviour
 		if (storeHistorique)
 		{
 			SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateRemove(shapesToHistoryName.ToArray(),shapesToHistoryMesh.ToArray(),
-				shapesToHistoryPostions.ToArray(),shapesToHistoryRotation.ToArray()));
+				shapesToHistoryPositions.ToArray(),shapesToHistoryRotation.ToArray()));
 		}
 	}
 
