@@ -342,9 +342,8 @@ public class FileLister : MonoBehaviour
 
 
 			//Create id
-			System.Guid guid = System.Guid.NewGuid();
 			// A new GUID makes the key unique even when the same shape is copied repeatedly.
-			string filepath = guid.ToString() + "/duplicated";
+			string filepath = System.Guid.NewGuid().ToString() + "/duplicated";
 			//Set the button
 			button.setIdKey(filepath);
 			button.onClick((string sPath) => {
