@@ -50,19 +50,16 @@ public class HistoriqueState {
         HistoriqueState state                   = new HistoriqueState();
         for (int i = 0; i < path.Length; i++) {
             if (lastPositions != null && newPositions != null) {
-                HistoriqueEventMove state1      = new HistoriqueEventMove(path[i], lastPositions[i], newPositions[i]);
-                state.addEvent(state1);
+                state.addEvent(new HistoriqueEventMove(path[i], lastPositions[i], newPositions[i]));
             }
             if (lastRotations != null && newRotation != null) {
-                HistoriqueEventRotate state2    = new HistoriqueEventRotate(path[i], lastRotations[i], newRotation[i]);
-                state.addEvent(state2);
+                state.addEvent(new HistoriqueEventRotate(path[i], lastRotations[i], newRotation[i]));
             }
         }
 
         // The gizmo event is added only when both positions are given.
         if (gizmoPrevPosition != null && gizmoNewPosition != null) {
-            HistoriqueEventGizmo state4        = new HistoriqueEventGizmo((Vector3)gizmoPrevPosition, (Vector3)gizmoNewPosition);
-            state.addEvent(state4);
+            state.addEvent(new HistoriqueEventGizmo((Vector3)gizmoPrevPosition, (Vector3)gizmoNewPosition));
         }
 
         // The UI gizmo event needs all four values.
@@ -73,8 +70,7 @@ public class HistoriqueState {
             Debug.Log("new pos : " + uiGizmoPrevRotation);
             Debug.Log("new rot : " + uiGizmoNewRotation);
 
-            HistoriqueEventUIGizmo state3       = new HistoriqueEventUIGizmo((Vector3)uiGizmoPrevPosition, (Vector3)uiGizmoNewPosition, (Vector3)uiGizmoPrevRotation, (Vector3)uiGizmoNewRotation);
-            state.addEvent(state3);
+            state.addEvent(new HistoriqueEventUIGizmo((Vector3)uiGizmoPrevPosition, (Vector3)uiGizmoNewPosition, (Vector3)uiGizmoPrevRotation, (Vector3)uiGizmoNewRotation));
         }
 
         return state;
@@ -91,14 +87,12 @@ public class HistoriqueState {
         {
             Vector3 pos = (position == null || position.Length <= pathId) ? Vector3.zero : position[pathId];
             Quaternion rot = (rotation == null || rotation.Length <= pathId) ? Quaternion.identity : rotation[pathId];
-            HistoriqueEventCreate nstate = new HistoriqueEventCreate(path[pathId], newMesh[pathId], pos, rot);
-            state.addEvent(nstate);
+            state.addEvent(new HistoriqueEventCreate(path[pathId], newMesh[pathId], pos, rot));
         }
         
         // Selecting the new paths is recorded only when a previous selection is given.
         if (prevPath != null) {
-            HistoriqueEventSelect state1        = new HistoriqueEventSelect(prevPath, path);
-            state.addEvent(state1);
+            state.addEvent(new HistoriqueEventSelect(prevPath, path));
         }
 
         return state;
@@ -111,14 +105,12 @@ public class HistoriqueState {
         {
             Vector3 pos = (position == null || position.Length <= pathId) ? Vector3.zero : position[pathId];
             Quaternion rot = (rotation == null || rotation.Length <= pathId) ? Quaternion.identity : rotation[pathId];
-            HistoriqueEventDelete nstate        = new HistoriqueEventDelete(path[pathId], removedMesh[pathId], pos, rot);
-            state.addEvent(nstate);
+            state.addEvent(new HistoriqueEventDelete(path[pathId], removedMesh[pathId], pos, rot));
         }
 
         if (prevPath != null) {
             // After removal, redo selects prevPath and undo reselects the removed paths.
-            HistoriqueEventSelect state1        = new HistoriqueEventSelect(path, prevPath);
-            state.addEvent(state1);
+            state.addEvent(new HistoriqueEventSelect(path, prevPath));
         }
         
         return state;
@@ -137,13 +129,11 @@ public class HistoriqueState {
             Quaternion prevRot = (prevRotation == null || prevRotation.Length <= pathId) ? Quaternion.identity : prevRotation[pathId];
             Vector3 nextTras = (nextTranslationn == null || nextTranslationn.Length <= pathId) ? Vector3.zero : nextTranslationn[pathId];
             Quaternion nextRot = (nextRotation == null || nextRotation.Length <= pathId) ? Quaternion.identity : nextRotation[pathId];
-            HistoriqueEventReplace nstate = new HistoriqueEventReplace(path[pathId], prevMesh[pathId], prevTrans, prevRot, nextMesh[pathId], nextTras, nextRot);
-            state.addEvent(nstate);
+            state.addEvent(new HistoriqueEventReplace(path[pathId], prevMesh[pathId], prevTrans, prevRot, nextMesh[pathId], nextTras, nextRot));
         }
 
         if (prevSelection != null && nextSelection != null) {
-            HistoriqueEventSelect state1        = new HistoriqueEventSelect(prevSelection, nextSelection);
-            state.addEvent(state1);
+            state.addEvent(new HistoriqueEventSelect(prevSelection, nextSelection));
         }
 
         return state;
@@ -154,15 +144,12 @@ public class HistoriqueState {
         // The new shape is created first, then the sources are deleted, and the selection moves
         // from the sources to the new shape. All prev arrays must be the same length.
         HistoriqueState state                   = new HistoriqueState();
-        HistoriqueEventCreate state1            = new HistoriqueEventCreate(newPath, newMesh, newPosition, newRotation);
-        state.addEvent(state1);
+        state.addEvent(new HistoriqueEventCreate(newPath, newMesh, newPosition, newRotation));
         for (int pathId = 0; pathId < prevPath.Length; pathId++)
         {
-            HistoriqueEventDelete state2        = new HistoriqueEventDelete(prevPath[pathId], prevMesh[pathId], prevPosition[pathId], prevRotation[pathId]);
-            state.addEvent(state2);
+            state.addEvent(new HistoriqueEventDelete(prevPath[pathId], prevMesh[pathId], prevPosition[pathId], prevRotation[pathId]));
         }
-        HistoriqueEventSelect state3            = new HistoriqueEventSelect(prevPath, new string[] { newPath });
-        state.addEvent(state3);
+        state.addEvent(new HistoriqueEventSelect(prevPath, new string[] { newPath }));
 
         return state;
     }
@@ -173,8 +160,7 @@ public class HistoriqueState {
             return null;
 
         HistoriqueState state                   = new HistoriqueState();
-        HistoriqueEventSelect state1            = new HistoriqueEventSelect(prevPath, newPath);
-        state.addEvent(state1);
+        state.addEvent(new HistoriqueEventSelect(prevPath, newPath));
         return state;
     }
 }
