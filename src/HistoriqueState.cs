@@ -17,18 +17,18 @@ public class HistoriqueState {
         if (events == null)
             return;
 
-        foreach (HistoriqueEvent state in events) {
-            Debug.Log("undo : " + state.name);
-            state.undo(sharedShapes, fileLister);
+        foreach (HistoriqueEvent e in events) {
+            Debug.Log("undo : " + e.name);
+            e.undo(sharedShapes, fileLister);
         }
     }
     public void redo(SharedShapes sharedShapes, FileLister fileLister) {
         if (events == null)
             return;
 
-        foreach (HistoriqueEvent state in events) {
-            Debug.Log("redo : " + state.name);
-            state.redo(sharedShapes, fileLister);
+        foreach (HistoriqueEvent e in events) {
+            Debug.Log("redo : " + e.name);
+            e.redo(sharedShapes, fileLister);
         }
     }
 
