@@ -117,7 +117,7 @@ public class HistoriqueState {
     }
 
     static public HistoriqueState GenerateReplace(string[] path, Mesh[] prevMesh, Vector3[] prevTranslation, Quaternion[] prevRotation,
-                                                   Mesh[] nextMesh, Vector3[] nextTranslationn, Quaternion[] nextRotation,
+                                                   Mesh[] nextMesh, Vector3[] nextTranslation, Quaternion[] nextRotation,
                                                    string[] prevSelection = null, string[] nextSelection = null) {
         // Missing transforms default to zero or identity, so shorter arrays still replace every
         // path.
@@ -127,9 +127,9 @@ public class HistoriqueState {
         {
             Vector3 prevTrans = (prevTranslation == null || prevTranslation.Length <= pathId) ? Vector3.zero : prevTranslation[pathId];
             Quaternion prevRot = (prevRotation == null || prevRotation.Length <= pathId) ? Quaternion.identity : prevRotation[pathId];
-            Vector3 nextTras = (nextTranslationn == null || nextTranslationn.Length <= pathId) ? Vector3.zero : nextTranslationn[pathId];
+            Vector3 nextTrans = (nextTranslation == null || nextTranslation.Length <= pathId) ? Vector3.zero : nextTranslation[pathId];
             Quaternion nextRot = (nextRotation == null || nextRotation.Length <= pathId) ? Quaternion.identity : nextRotation[pathId];
-            state.addEvent(new HistoriqueEventReplace(path[pathId], prevMesh[pathId], prevTrans, prevRot, nextMesh[pathId], nextTras, nextRot));
+            state.addEvent(new HistoriqueEventReplace(path[pathId], prevMesh[pathId], prevTrans, prevRot, nextMesh[pathId], nextTrans, nextRot));
         }
 
         if (prevSelection != null && nextSelection != null) {
