@@ -13,12 +13,12 @@ public class Historique : SingletonUI<Historique>
     public FileLister _fileLister;
 
     private LinkedList<HistoriqueState> historyStack;
-    private Stack<HistoriqueState> tmpHistoryStack;
+    private Stack<HistoriqueState> redoStack;
 
     // Use this for initialization
     void Start() {
         historyStack        = new LinkedList<HistoriqueState>();
-        tmpHistoryStack     = new Stack<HistoriqueState>();
+        redoStack           = new Stack<HistoriqueState>();
     }
 
     public void goPreviousState() {
@@ -27,12 +27,12 @@ public class Historique : SingletonUI<Historique>
             HistoriqueState state = historyStack.First<HistoriqueState>();
             historyStack.RemoveFirst();
             state.undo(this._sharedShapes, this._fileLister);
-            tmpHistoryStack.Push(state);
+            redoStack.Push(state);
         }
     }
     public void goNextState() {
-        if (tmpHistoryStack.Count > 0) {
-            HistoriqueState state = tmpHistoryStack.Pop();
+        if (redoStack.Count > 0) {
+            HistoriqueState state = redoStack.Pop();
             state.redo(this._sharedShapes, this._fileLister);
             historyStack.AddFirst(state);
         }
@@ -43,8 +43,8 @@ public class Historique : SingletonUI<Historique>
     /// </summary>
     public void addState(HistoriqueState state) {
         if (state != null) {
-            tmpHistoryStack.Clear();
-            tmpHistoryStack                     = new Stack<HistoriqueState>();
+            redoStack.Clear();
+            redoStack                           = new Stack<HistoriqueState>();
             historyStack.AddFirst(state);
             // The oldest states are dropped once there are more than 200.
             while (historyStack.Count > _historiqueLimit)
