@@ -67,15 +67,15 @@ public class Collision : MonoBehaviour
 
 
             List<Vector3> translations = new List<Vector3>();
-            List<Vector3> pivtos = new List<Vector3>();
+            List<Vector3> pivots = new List<Vector3>();
 
             // The three lists come out in the same order, so index i in meshes, translations and
-            // pivtos refers to the same shape.
-            List<Tuple<Vector3[], int[], String>> meshes = PrepareMesh(out translations, out pivtos );
+            // pivots refers to the same shape.
+            List<Tuple<Vector3[], int[], String>> meshes = PrepareMesh(out translations, out pivots );
 
             preparerModel(meshes,
                    translations,
-                   pivtos,
+                   pivots,
                     items => performCheckCollision(items, run)
                 );
         }
@@ -134,7 +134,7 @@ public class Collision : MonoBehaviour
     /// Builds packing3D items from the meshes and passes them to callback once the builder reports
     /// done.
     /// </summary>
-    void preparerModel(List<Tuple<Vector3[], int[], String>> meshes, List<Vector3> translations, List<Vector3> pivtos, Action<packing3D.Model.Item[]> callback)
+    void preparerModel(List<Tuple<Vector3[], int[], String>> meshes, List<Vector3> translations, List<Vector3> pivots, Action<packing3D.Model.Item[]> callback)
     {
         packing3D.Model model = new packing3D.Model();
 
@@ -158,7 +158,7 @@ public class Collision : MonoBehaviour
             // Converted in place, so the build callback below reads these values by index in the
             // packing3D representation.
             translations[ite] = packing3D.Mesh.toRepClasique(translations[ite]);
-            pivtos[ite] = packing3D.Mesh.toRepClasique(pivtos[ite]);
+            pivots[ite] = packing3D.Mesh.toRepClasique(pivots[ite]);
 
             _meshs[ite] = packing3D.Mesh.FromUnity(meshes[ite].Item1, meshes[ite].Item2, meshes[ite].Item3);
         }
@@ -171,7 +171,7 @@ public class Collision : MonoBehaviour
             for (int i = 0; i < _items.Length; ++i)
             {
                 _items[i].Translation = translations[i];
-                _items[i].Pivot = pivtos[i]; 
+                _items[i].Pivot = pivots[i]; 
                 _items[i].Mesh = _meshs[i];
             }
 
