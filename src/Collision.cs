@@ -193,7 +193,7 @@ public class Collision : MonoBehaviour
     {
         List<HashSet<int>> passed = new List<HashSet<int>>();
 
-        bool colisionFoud = false;
+        bool collisionFound = false;
 
         List<Tuple<int, int, packing3D.Box, packing3D.Box>> CollisionA = new List<Tuple<int, int, packing3D.Box, packing3D.Box>>();
 
@@ -248,7 +248,7 @@ public class Collision : MonoBehaviour
 
             if (B != null)
             {
-                colisionFoud = true;
+                collisionFound = true;
                 CollisionBox.Add(B);
             }
 
@@ -269,7 +269,7 @@ public class Collision : MonoBehaviour
                     return;
                 // With collisions the check stays active, so the boxes remain until the next
                 // press. With none it turns itself off.
-                if (colisionFoud)
+                if (collisionFound)
                 {
                     SingletonUI<AlertGenerator>.instance.Generate("Colision", CollisionBox.Count + " collision found", AlertGenerator.AlertType.ALERT);
                 }
