@@ -195,7 +195,7 @@ public class Collision : MonoBehaviour
 
         bool collisionFound = false;
 
-        List<Tuple<int, int, packing3D.Box, packing3D.Box>> CollisionA = new List<Tuple<int, int, packing3D.Box, packing3D.Box>>();
+        List<Tuple<int, int, packing3D.Box, packing3D.Box>> overlappingPairs = new List<Tuple<int, int, packing3D.Box, packing3D.Box>>();
 
         List<packing3D.Box> CollisionBox = new List<packing3D.Box>();
 
@@ -227,7 +227,7 @@ public class Collision : MonoBehaviour
                         if (TreeIntersection.Intersects(t1, t2, items[i].Translation, items[j].Translation,
                                                         out collision1, out collision2))
                         {
-                            CollisionA.Add(new Tuple<int, int, packing3D.Box, packing3D.Box>(i, j, collision1, collision2));
+                            overlappingPairs.Add(new Tuple<int, int, packing3D.Box, packing3D.Box>(i, j, collision1, collision2));
                         }
 
                     }
@@ -235,14 +235,14 @@ public class Collision : MonoBehaviour
             }
         }
 
-        for(int i = 0; i < CollisionA.Count; i++)
+        for(int i = 0; i < overlappingPairs.Count; i++)
         {
-            packing3D.Model.Item item1 = items[CollisionA[i].Item1];
-            packing3D.Model.Item item2 = items[CollisionA[i].Item2];
+            packing3D.Model.Item item1 = items[overlappingPairs[i].Item1];
+            packing3D.Model.Item item2 = items[overlappingPairs[i].Item2];
 
             packing3D.Box b1, b2;
-            b1 = CollisionA[i].Item3;
-            b2 = CollisionA[i].Item4;
+            b1 = overlappingPairs[i].Item3;
+            b2 = overlappingPairs[i].Item4;
 
             packing3D.Box B = CheckCollisionPointsExist(item1, item2, b1, b2);
 
