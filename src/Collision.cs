@@ -627,17 +627,17 @@ public class Collision : MonoBehaviour
         Vector3 rayInv = new Vector3(rayDir.x == 0 ? Mathf.Infinity : 1.0f / rayDir.x,
                                      rayDir.y == 0 ? Mathf.Infinity : 1.0f / rayDir.y,
                                      rayDir.z == 0 ? Mathf.Infinity : 1.0f / rayDir.z);
-        float lo = (min.x - p1.x) * rayInv.x;
-        float hi = (max.x - p1.x) * rayInv.x;
+        float loX = (min.x - p1.x) * rayInv.x;
+        float hiX = (max.x - p1.x) * rayInv.x;
 
-        float lo1 = (min.y - p1.y) * rayInv.y;
-        float hi1 = (max.y - p1.y) * rayInv.y;
+        float loY = (min.y - p1.y) * rayInv.y;
+        float hiY = (max.y - p1.y) * rayInv.y;
 
-        float lo2 = (min.z - p1.z) * rayInv.z;
-        float hi2 = (max.z - p1.z) * rayInv.z;
+        float loZ = (min.z - p1.z) * rayInv.z;
+        float hiZ = (max.z - p1.z) * rayInv.z;
 
-        float tmin = Mathf.Max(Mathf.Max(Mathf.Min(lo, hi), Mathf.Min(lo1, hi1)), Mathf.Min(lo2, hi2));
-        float tmax = Mathf.Min(Mathf.Min(Mathf.Max(lo, hi), Mathf.Max(lo1, hi1)), Mathf.Max(lo2, hi2));
+        float tmin = Mathf.Max(Mathf.Max(Mathf.Min(loX, hiX), Mathf.Min(loY, hiY)), Mathf.Min(loZ, hiZ));
+        float tmax = Mathf.Min(Mathf.Min(Mathf.Max(loX, hiX), Mathf.Max(loY, hiY)), Mathf.Max(loZ, hiZ));
         // tmax < 0: the box lies behind p1. tmin > tmax: the line misses. tmin <= 1: the entry
         // point is reached before p2. Example: p1 (0,0,0), p2 (10,0,0), box x 4..6, y and z -1..1
         // gives t 0.4..0.6, a hit.
