@@ -581,7 +581,7 @@ public class Collision : MonoBehaviour
         float totalAire = 0f;
 
 
-        float p1 = airTriangle(T1, T2, T3);
+        float aire = airTriangle(T1, T2, T3);
 
         float sub1 = airTriangle(T1, T2, point);
         float sub2 = airTriangle(T2, T3, point);
@@ -591,9 +591,9 @@ public class Collision : MonoBehaviour
 
         float precision = 4;
 
-        float ecartMax = (p1 * precision) / 100;
+        float ecartMax = (aire * precision) / 100;
 
-        if (Mathf.Abs(totalAire - p1) <= ecartMax && System.Math.Abs(p1) > 0 && System.Math.Abs(totalAire) > 0)
+        if (Mathf.Abs(totalAire - aire) <= ecartMax && System.Math.Abs(aire) > 0 && System.Math.Abs(totalAire) > 0)
             return true;
 
         return false;
