@@ -113,15 +113,11 @@ public class Collision : MonoBehaviour
 
             // Example: position (10, 0, 0) and rotated centre (1, 2, 0) give translation (11, 2,
             // 0).
-            Vector3 translat = SharedShapes._shapesGo[s.Key].transform.position + minmaxC.Item3;
-
-            translations.Add(translat);
+            translations.Add(SharedShapes._shapesGo[s.Key].transform.position + minmaxC.Item3);
             pivots.Add(pivot);
 
 
-            Tuple<Vector3[], int[], String> tuple = new Tuple<Vector3[], int[], String>(vertices, triangles, key);
-
-            meshes.Add(tuple);
+            meshes.Add(new Tuple<Vector3[], int[], String>(vertices, triangles, key));
         }
 
         pivts = pivots;
