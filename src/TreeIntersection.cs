@@ -38,7 +38,7 @@ public class TreeIntersection
     /// </summary>
     public static bool IntersectsV2(packing3D.Tree a, packing3D.Tree b, Vector3 t1, Vector3 t2)
     {
-        // Stack of A LoxID, B LoxID
+        // Stack of A BoxID, B BoxID
         Stack< Tuple<int,int> > actions = new Stack< Tuple<int,int> >();
         //Depart racine A, racine B
         actions.Push( new Tuple<int,int>(0, 0) );
@@ -47,36 +47,36 @@ public class TreeIntersection
         while(actions.Count > 0)
         {
             Tuple<int,int> actual = actions.Pop();
-            // Get A LoxID, B LoxID locally
-            int idLoxinA = actual.Item1;
-            int idLoxinB = actual.Item2;
+            // Get A BoxID, B BoxID locally
+            int idBoxInA = actual.Item1;
+            int idBoxInB = actual.Item2;
 
-            if(boxesIntersect(a[idLoxinA], b[idLoxinB], t1, t2))
+            if(boxesIntersect(a[idBoxInA], b[idBoxInB], t1, t2))
             {
-                int idALeft = idLoxinA*2+1;
-                int idARight = idLoxinA*2+2;
+                int idALeft = idBoxInA*2+1;
+                int idARight = idBoxInA*2+2;
 
 
-                int idBLeft = idLoxinB*2+1;
-                int idBRight = idLoxinB*2+2;
+                int idBLeft = idBoxInB*2+1;
+                int idBRight = idBoxInB*2+2;
 
                 // Check if we are a leaf
                 if (idALeft >= a.tree.Count && idBLeft >= b.tree.Count)
                 {
-                    _intersection1 = _intersection1.ExtendForce(a[idLoxinA]);
-                    _intersection2 = _intersection2.ExtendForce(b[idLoxinB]);
+                    _intersection1 = _intersection1.ExtendForce(a[idBoxInA]);
+                    _intersection2 = _intersection2.ExtendForce(b[idBoxInB]);
 
                     foundIntersection = true;
                 }
                 else if (idALeft >= a.tree.Count)
                 {
-                    actions.Push( new Tuple<int,int>(idLoxinA, idBLeft) );
-                    actions.Push( new Tuple<int,int>(idLoxinA, idBRight) );
+                    actions.Push( new Tuple<int,int>(idBoxInA, idBLeft) );
+                    actions.Push( new Tuple<int,int>(idBoxInA, idBRight) );
                 }
                 else if (idBLeft >= b.tree.Count)
                 {
-                    actions.Push( new Tuple<int,int>(idALeft, idLoxinB) );
-                    actions.Push( new Tuple<int,int>(idARight, idLoxinB) );
+                    actions.Push( new Tuple<int,int>(idALeft, idBoxInB) );
+                    actions.Push( new Tuple<int,int>(idARight, idBoxInB) );
                 }
                 else
                 {
