@@ -10,7 +10,7 @@ public class test3mf : MonoBehaviour
 
 
 
-        Vector3[] verticies = new Vector3[] { };
+        Vector3[] vertices = new Vector3[] { };
         int[] triangles = new int[] { };
 
         // Progress is logged as it arrives; each mesh is built from vertex and triangle lists of
