@@ -114,7 +114,7 @@ public class CrossSection : MonoBehaviour
             // is Unity's Default layer.
             item.Value.GetComponent<MeshRenderer>().material = Material_manager.getDefault();
             Destroy(item.Value.GetComponent<CrossSectionMesh>());
-            item.Value.layer = 0;
+            item.Value.layer = Layers.DEFAULT;
         }
         
         Destroy(_quad1);
