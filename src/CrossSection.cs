@@ -18,8 +18,8 @@ public class CrossSection : MonoBehaviour
     public FileLister _fileLister;
 
 
-    private GameObject _quad1;
-    private GameObject _quad2;
+    private GameObject _cutterQuad;
+    private GameObject _maskQuad;
 
     private bool _isActive;
 
@@ -71,26 +71,26 @@ public class CrossSection : MonoBehaviour
             new Vector3(OptionsManager._printerWidth/2, OptionsManager._printerDepth/2, 0)
         };
 
-        _quad1 = GameObject.CreatePrimitive(PrimitiveType.Quad);
-        _quad2 = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        _cutterQuad = GameObject.CreatePrimitive(PrimitiveType.Quad);
+        _maskQuad = GameObject.CreatePrimitive(PrimitiveType.Quad);
 
-        _quad1.name = "CrossSectionCutter";
-        _quad2.name = "CrossSectionMask";
-        _quad1.GetComponent<MeshFilter>().mesh.vertices = vec;
-        _quad2.GetComponent<MeshFilter>().mesh.vertices = vec;
+        _cutterQuad.name = "CrossSectionCutter";
+        _maskQuad.name = "CrossSectionMask";
+        _cutterQuad.GetComponent<MeshFilter>().mesh.vertices = vec;
+        _maskQuad.GetComponent<MeshFilter>().mesh.vertices = vec;
         // The mask is parented to the cutter so it follows its height.
-        _quad2.transform.parent = _quad1.transform;
-        _quad1.transform.position = new Vector3(0, 0, 0);
+        _maskQuad.transform.parent = _cutterQuad.transform;
+        _cutterQuad.transform.position = new Vector3(0, 0, 0);
 
-        _quad1.transform.rotation = Quaternion.AngleAxis(90, new Vector3(1, 0, 0));
+        _cutterQuad.transform.rotation = Quaternion.AngleAxis(90, new Vector3(1, 0, 0));
 
-        _quad1.GetComponent<MeshRenderer>().material = Material_manager.get("CrossSection/TransparentQuad");
-        _quad2.GetComponent<MeshRenderer>().material = Material_manager.get("CrossSection/Mask");
+        _cutterQuad.GetComponent<MeshRenderer>().material = Material_manager.get("CrossSection/TransparentQuad");
+        _maskQuad.GetComponent<MeshRenderer>().material = Material_manager.get("CrossSection/Mask");
         foreach (var item in SharedShapes._shapesGo)
         {
             item.Value.GetComponent<MeshRenderer>().material = Material_manager.get("CrossSection/MeshCrossSection");
             item.Value.AddComponent<CrossSectionMesh>();
-            item.Value.GetComponent<CrossSectionMesh>().plane = _quad1;
+            item.Value.GetComponent<CrossSectionMesh>().plane = _cutterQuad;
             item.Value.GetComponent<CrossSectionMesh>().rend = item.Value.GetComponent<MeshRenderer>();
             item.Value.layer = Layers.COUPEVIEW;
         }
@@ -117,10 +117,10 @@ public class CrossSection : MonoBehaviour
             item.Value.layer = Layers.DEFAULT;
         }
         
-        Destroy(_quad1);
-        Destroy(_quad2);
-        _quad1 = null;
-        _quad2 = null;
+        Destroy(_cutterQuad);
+        Destroy(_maskQuad);
+        _cutterQuad = null;
+        _maskQuad = null;
     }
 
     void updateCrossSection(float value)
@@ -133,7 +133,7 @@ public class CrossSection : MonoBehaviour
             // The quad is centred, so y runs from -H/2 to H/2. H = 200 and value 0.5 give y 0 and
             // the label "100 mm", which is the height above the bottom, truncated.
             pos.y = OptionsManager._printerHeight * value - OptionsManager._printerHeight / 2;
-            _quad1.transform.position = pos;
+            _cutterQuad.transform.position = pos;
             _sliderText.text = ((int)(OptionsManager._printerHeight * value)) + " mm";
         }
     }
