@@ -25,10 +25,10 @@ public class DensityDisplay : MonoBehaviour
         computeThread.IsBackground = true;
         computeThread.Priority = System.Threading.ThreadPriority.Lowest;
         computeThread.Start();
-        StartCoroutine(CoutineThreadSupervisor());
+        StartCoroutine(CoroutineThreadSupervisor());
     }
 
-    private IEnumerator CoutineThreadSupervisor()
+    private IEnumerator CoroutineThreadSupervisor()
     {
         while (true)
         {
