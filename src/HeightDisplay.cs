@@ -29,10 +29,10 @@ public class HeightDisplay : MonoBehaviour
 		computeThread.Priority = System.Threading.ThreadPriority.Lowest;
 		computeThread.Start();
 
-		StartCoroutine(CoutineThreadSupervisor());
+		StartCoroutine(CoroutineThreadSupervisor());
 	}
 
-	private IEnumerator CoutineThreadSupervisor()
+	private IEnumerator CoroutineThreadSupervisor()
 	{
 		while (true)
 		{
