@@ -135,7 +135,7 @@ public class DensityGraph : MonoBehaviour
             List<Tuple<Mesh, BzMeshDataDissector[]>> meshToSlice = _MeshToSlice;
             SortedDictionary<float, List<Tuple<Vector3[], int[]>>> slices = _slices;
             Dictionary<float, bool> slicesError = _slices_Error;
-            var t = new Thread(() => { SiliceJob(step, jobId, meshToSlice, slices, slicesError); });
+            var t = new Thread(() => { SliceJob(step, jobId, meshToSlice, slices, slicesError); });
             t.IsBackground = true;
             t.Start();
         }
@@ -252,7 +252,7 @@ public class DensityGraph : MonoBehaviour
         _quad.transform.position = pos;
     }
 
-    void SiliceJob(float step, int jobId, List<Tuple<Mesh, BzMeshDataDissector[]>> meshToSlice, SortedDictionary<float, List<Tuple<Vector3[], int[]>>> slices, Dictionary<float, bool> slicesError)
+    void SliceJob(float step, int jobId, List<Tuple<Mesh, BzMeshDataDissector[]>> meshToSlice, SortedDictionary<float, List<Tuple<Vector3[], int[]>>> slices, Dictionary<float, bool> slicesError)
     {
         bool goon = true;
         // Workers also stop when StopComputeDensity clears _isActive, or a new start replaces
