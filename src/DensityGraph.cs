@@ -105,8 +105,7 @@ public class DensityGraph : MonoBehaviour
             {
                 dissectors[i] = new BzMeshDataDissector(m, p, null, adapter, null);
             }
-            Tuple<Mesh, BzMeshDataDissector[]> t = new Tuple<Mesh, BzMeshDataDissector[]>(m, dissectors);
-            _MeshToSlice.Add(t);
+            _MeshToSlice.Add(new Tuple<Mesh, BzMeshDataDissector[]>(m, dissectors));
         }
 
         int height = OptionsManager._printerHeight;
@@ -294,8 +293,7 @@ public class DensityGraph : MonoBehaviour
                         // share one.
                         meshToSlice[i].Item2[jobId].UpdatePlane(p);
                         meshToSlice[i].Item2[jobId].Slice(step);
-                        Tuple<Vector3[], int[]> item = meshToSlice[i].Item2[jobId].SliceResultPos.GenerateMeshTuple();
-                        planeList.Add(item);
+                        planeList.Add(meshToSlice[i].Item2[jobId].SliceResultPos.GenerateMeshTuple());
                     }
                     catch(Exception e)
                     {
