@@ -114,7 +114,7 @@ public class Graph : MonoBehaviour
                 vMousePosOnGraph *= _yAxisScale;
             }
 
-            drawCrusor(vMousePosOnGraph);
+            drawCursor(vMousePosOnGraph);
 
             if (_onMouseOverFunction != null)
             {
@@ -508,7 +508,7 @@ public class Graph : MonoBehaviour
 
         return gameObject;
     }
-    private void drawCrusor(float position)
+    private void drawCursor(float position)
     {
 
         // The position is in data units on the main axis; the value is on the other axis.
