@@ -89,7 +89,7 @@ public class Graph : MonoBehaviour
             _windowHeight = rect.rect.height;
 
             this.clearGraph();
-            this.updateGraphDispay();
+            this.updateGraphDisplay();
             return;
         }
 
@@ -232,9 +232,9 @@ public class Graph : MonoBehaviour
         }
 
         clearGraph();
-        updateGraphDispay();
+        updateGraphDisplay();
     }
-    private void updateGraphDispay()
+    private void updateGraphDisplay()
     {
         // ToArray copies the values, which matters because CreatePolygon overwrites this array in
         // place with pixel positions after dots and lines used the data units.
