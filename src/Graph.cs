@@ -596,7 +596,7 @@ public class Graph : MonoBehaviour
     {
 
         Vector2 lower_bound = new Vector2(-1, -1);
-        Vector2 hightest_bound = new Vector2(-1, -1);
+        Vector2 highest_bound = new Vector2(-1, -1);
 
         float[] shown_coords = _coords.Keys.ToArray();
         for (int i = 0; i < shown_coords.Length - 1; i++)
@@ -604,14 +604,14 @@ public class Graph : MonoBehaviour
             if (shown_coords[i] <= position && shown_coords[i + 1] >= position)
             {
                 lower_bound = _coords[shown_coords[i]];
-                hightest_bound = _coords[shown_coords[i + 1]];
+                highest_bound = _coords[shown_coords[i + 1]];
                 break;
             }
         }
 
         // Uses stored x and y, e.g. (0,0) and (10,20) give slope 2 and intercept 0; for Y
         // orientations x is interpolated along y, which also holds on a vertical run (equal x).
-        float slope = (hightest_bound.y - lower_bound.y) / (hightest_bound.x - lower_bound.x);
+        float slope = (highest_bound.y - lower_bound.y) / (highest_bound.x - lower_bound.x);
         float intercept = lower_bound.y - (slope * lower_bound.x);
 
         float value = 0;
@@ -621,7 +621,7 @@ public class Graph : MonoBehaviour
         }
         else if (_orientation == Orientation.Y || _orientation == Orientation.InvertY)
         {
-            value = lower_bound.x + (position - lower_bound.y) * (hightest_bound.x - lower_bound.x) / (hightest_bound.y - lower_bound.y);
+            value = lower_bound.x + (position - lower_bound.y) * (highest_bound.x - lower_bound.x) / (highest_bound.y - lower_bound.y);
         }
 
         return value;
