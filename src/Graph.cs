@@ -248,8 +248,8 @@ public class Graph : MonoBehaviour
 
             if (i < shownCoords.Length - 1)
             {
-                GameObject connextion_instance = createDotConnexion(shownCoords[i], shownCoords[i + 1], 2.0f);
-                _drawedGameObjects.Add(connextion_instance);
+                GameObject connexion_instance = createDotConnexion(shownCoords[i], shownCoords[i + 1], 2.0f);
+                _drawedGameObjects.Add(connexion_instance);
             }
         }
 
