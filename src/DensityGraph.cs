@@ -72,7 +72,7 @@ public class DensityGraph : MonoBehaviour
 
         _graph.clearGraph();
         // The Y axis runs over the printer height, so graph positions map directly to bed height.
-        _graph.configureGraph(30 /* Keep fixed the percent */, OptionsManager._printerHeight /* The height of the build volume */, 2/*Number of Horizontal Ticks*/, 0.5f/*Number of Vertical Ticks */, Graph.Orientation.InvertY);
+        _graph.configureGraph(30 /* Keep fixed the percent */, OptionsManager._printerHeight /* The height of the build volume */, 2 /* Dot size */, 0.5f /* Line thickness */, Graph.Orientation.InvertY);
         _graph.onMouseOver(MouseOverGraph);
 
         // create mesh to slice
