@@ -879,7 +879,7 @@ namespace zennerel
                     {
                         // devision du triangle en plusieurs
                         int nTri = (int)(distance / edgeSize) + 1;
-                        Vector3 dir = (v2 - v1) * (1.0f / (float)nTri);
+                        Vector3 dir = (v2 - v1) * (1.0f / nTri);
 
                         Vector3 prec = v1;
 
@@ -898,7 +898,7 @@ namespace zennerel
 
                         for (int i=1; i< nTri; i++)
                         {
-                            newVert = v1 + (float)i * dir;
+                            newVert = v1 + i * dir;
 
                             newIndexVert = remainVertices.Count();
                             remainVertices.Add(newVert);
