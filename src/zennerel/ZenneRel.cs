@@ -374,8 +374,7 @@ namespace zennerel
                 }
             }
                        // Convertion des edges en liste triéé
-            List<Tuple<List<Edge>, bool>> borderRings = sortCuttedEdges(borderEdges, borderVertices);
-            out_rings = borderRings;
+            out_rings = sortCuttedEdges(borderEdges, borderVertices);
             out_dicoCuttedMesh = dicoCuttedMesh;
 
             time.Stop();
@@ -596,13 +595,10 @@ namespace zennerel
                 SortedDictionary<int, HashSet<Point>> old_dico_pts = new SortedDictionary<int, HashSet<Point>>(dico_pts_to_add);
                 foreach (KeyValuePair<int, HashSet<Point>> it in dico_pts_to_add)
                 {
-                    HashSet<Point> setPoints = it.Value;
-
                     // Copies the unchanged border edges that come before the edge being split.
                     for (int i = index_current_edge; i < it.Key; i++)
                     {
-                        Edge existed_edge = new_borders[i];
-                        re_ordered_edges.Add(existed_edge);
+                        re_ordered_edges.Add(new_borders[i]);
                     }
                     // Border edges after the last split edge are not copied by this loop.
                     index_current_edge = it.Key + 1;
