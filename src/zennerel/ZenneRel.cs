@@ -976,7 +976,6 @@ namespace zennerel
                 List<int> remainingTriangles = builder.Item2.ToList();
                 List<int> mapperIndex = builder.Item3.ToList();
                 List<Vector3> verticeOrigin = remainVertices.ToList();
-                int[] remaining = remainTriangles.ToArray();
                     
 
                 for (int i =0; i < mapperIndex.Count; i++)
@@ -1204,7 +1203,7 @@ namespace zennerel
 
                         int indexTriCenter = dico_cuttedMesh[prev];
 
-                        int indexCenterTri = -1; ;
+                        int indexCenterTri = -1;
                         Vector3 centerMedian_coord = Vector3.zero;
                         bool findOnOriginal = false;
                         if (edgeToTriangleIndex.TryGetValue(new Edge(previousIndex, currIndex, prev, current), out indexCenterTri ))
