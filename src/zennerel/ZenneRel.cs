@@ -949,8 +949,8 @@ namespace zennerel
 
             for (int l=0; l < la._output_loops.Count; l ++)
             {
-                Stopwatch sheep = new Stopwatch();
-                sheep.Start();
+                Stopwatch stopwatch = new Stopwatch();
+                stopwatch.Start();
 
                 Poly2Mesh.Polygon p = new Poly2Mesh.Polygon();
                 p.outside = la._output_loops[l].toPoints();
@@ -1065,11 +1065,11 @@ namespace zennerel
                     {
 
                         Edge newEdge = new Edge(previousIndex, currIndex, prev, current);
-                        Tuple<int,int> epsilontri;
+                        Tuple<int,int> rimTriangle;
 
-                        if (edgedictio.TryGetValue(newEdge, out epsilontri))
+                        if (edgedictio.TryGetValue(newEdge, out rimTriangle))
                         {
-                            Vector3 median = newVert[epsilontri.Item1];
+                            Vector3 median = newVert[rimTriangle.Item1];
 
                             // When the opposite vertex of this rim triangle lies on the previous
                             // rim edge, the triangle is replaced by two triangles around a new
@@ -1077,7 +1077,7 @@ namespace zennerel
                             if (!first && previousEdge.containsCoord(median))
                             {
 
-                                int index_to_remove = epsilontri.Item2;
+                                int index_to_remove = rimTriangle.Item2;
                                 remainingTriangles[index_to_remove] = -1;
                                 remainingTriangles[index_to_remove + 1] = -1;
                                 remainingTriangles[index_to_remove + 2] = -1;
@@ -1167,7 +1167,7 @@ namespace zennerel
                 currIndex = -1;
                 set1 = false;
                 set2 = false;
-                List<Vector3> trinity = new List<Vector3>();
+                List<Vector3> intermediatePoints = new List<Vector3>();
 
 
                 for (int e = 0; e < newBorderRings[l].Count; e++)
@@ -1193,7 +1193,7 @@ namespace zennerel
                     {
                         // Ring points that the cap does not use are collected, so they can be
                         // fanned between the two cap points on either side of them.
-                        trinity.Add(currEdge.Coord1);
+                        intermediatePoints.Add(currEdge.Coord1);
 
                     }
 
@@ -1227,11 +1227,11 @@ namespace zennerel
                             ignoredTriangles.Add(new Triangle(dico_cuttedMesh[prev], indexCenterTri, dico_cuttedMesh[current]));
 
                             // On relie en éventail les points intermédiaires au centre
-                            for (int tr = 0; tr < trinity.Count; tr++)
+                            for (int tr = 0; tr < intermediatePoints.Count; tr++)
                             {
-                                int indexTrinity = dico_cuttedMesh[trinity[tr]];
-                                trianglesLoopIndices.AddRange(new int[] { indexTriCenter, indexCenterTri, indexTrinity });
-                                indexTriCenter = indexTrinity;
+                                int indexIntermediate = dico_cuttedMesh[intermediatePoints[tr]];
+                                trianglesLoopIndices.AddRange(new int[] { indexTriCenter, indexCenterTri, indexIntermediate });
+                                indexTriCenter = indexIntermediate;
                             }
                             // The closing triangle is skipped when the centre is the end point
                             // itself, since it would be degenerate.
@@ -1248,8 +1248,8 @@ namespace zennerel
                         set2 = false;
                         currIndex = -1;
 
-                        trinity.Clear();
-                        trinity = new List<Vector3>();
+                        intermediatePoints.Clear();
+                        intermediatePoints = new List<Vector3>();
                     }
 
                 }
