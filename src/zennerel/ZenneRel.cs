@@ -616,16 +616,16 @@ namespace zennerel
                             index = remainVertices.ToList().IndexOf(it.Value.First().Coord);
                         }
 
-                        Edge emergency_edge_qui_connect_bord_1 = new Edge(new_borders[it.Key].P1, index,
+                        Edge sub_edge_qui_connect_bord_1 = new Edge(new_borders[it.Key].P1, index,
                             new_borders[it.Key].Coord1, it.Value.First().Coord);
-                        Edge emergency_edge_qui_connect_bord_2 = new Edge(index, new_borders[it.Key].P2,
+                        Edge sub_edge_qui_connect_bord_2 = new Edge(index, new_borders[it.Key].P2,
                             it.Value.First().Coord, new_borders[it.Key].Coord2);
                         old_dico_pts[it.Key].First().VerticeIndex = index;
                         dico_cuttedMesh[it.Value.First().Coord] = index;
 
                         // On ajoute les edge au bords
-                        re_ordered_edges.Add(emergency_edge_qui_connect_bord_1);
-                        re_ordered_edges.Add(emergency_edge_qui_connect_bord_2);
+                        re_ordered_edges.Add(sub_edge_qui_connect_bord_1);
+                        re_ordered_edges.Add(sub_edge_qui_connect_bord_2);
                     }
                     else if (it.Value.Count > 1)
                     {
@@ -644,11 +644,11 @@ namespace zennerel
                         {
                             index = remainVertices.ToList().IndexOf(m_reordered_point[0].Coord);
                         }
-                        Edge emergency_edge_create_line = new Edge(p.VerticeIndex, index, p.Coord, m_reordered_point[0].Coord);
+                        Edge sub_edge_create_line = new Edge(p.VerticeIndex, index, p.Coord, m_reordered_point[0].Coord);
                         dico_cuttedMesh[m_reordered_point[0].Coord] = index;
                         m_reordered_point[0].VerticeIndex = index;
                         new_hash_pt.Add(m_reordered_point[0]);
-                        re_ordered_edges.Add(emergency_edge_create_line);
+                        re_ordered_edges.Add(sub_edge_create_line);
 
                         for (int i = 1; i < m_reordered_point.Count; i++)
                         {
@@ -657,19 +657,19 @@ namespace zennerel
                             {
                                 index = remainVertices.ToList().IndexOf(m_reordered_point[i].Coord);
                             }
-                            Edge emergency_edge = new Edge(emergency_edge_create_line.P2, index,
-                                emergency_edge_create_line.Coord2, m_reordered_point[i].Coord);
+                            Edge sub_edge = new Edge(sub_edge_create_line.P2, index,
+                                sub_edge_create_line.Coord2, m_reordered_point[i].Coord);
                             dico_cuttedMesh[m_reordered_point[i].Coord] = index;
                             m_reordered_point[i].VerticeIndex = index;
                             new_hash_pt.Add(m_reordered_point[i]);
-                            re_ordered_edges.Add(emergency_edge);
+                            re_ordered_edges.Add(sub_edge);
                             // Copies the sub-edge so that the next one starts at its end point.
-                            emergency_edge_create_line = new Edge(emergency_edge.P1, emergency_edge.P2, emergency_edge.Coord1, emergency_edge.Coord2);
+                            sub_edge_create_line = new Edge(sub_edge.P1, sub_edge.P2, sub_edge.Coord1, sub_edge.Coord2);
                         }
 
-                        Edge emergency_edge_qui_connect_bord = new Edge(emergency_edge_create_line.P2, new_borders[it.Key].P2,
-                            emergency_edge_create_line.Coord2, new_borders[it.Key].Coord2);
-                        re_ordered_edges.Add(emergency_edge_qui_connect_bord);
+                        Edge sub_edge_qui_connect_bord = new Edge(sub_edge_create_line.P2, new_borders[it.Key].P2,
+                            sub_edge_create_line.Coord2, new_borders[it.Key].Coord2);
+                        re_ordered_edges.Add(sub_edge_qui_connect_bord);
 
                         old_dico_pts[it.Key] = new_hash_pt;
                     }
