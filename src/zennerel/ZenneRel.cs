@@ -1512,16 +1512,16 @@ namespace zennerel
                             sb1.Append("[ "+i+" , "+ lstCountSti.Count + " ] , ");
 
 
-                            int intcc = lstCountSti.Count();
+                            int count = lstCountSti.Count();
 
-                            if (intcc > maxCountSti)
+                            if (count > maxCountSti)
                             {
                                 indexSTM = i;
-                                maxCountSti = intcc;
+                                maxCountSti = count;
                                 listPossibleIndexSelected.Clear();
 
                             }
-                            if (intcc == maxCountSti)
+                            if (count == maxCountSti)
                             {
                                 listPossibleIndexSelected.Add(new Tuple<int, List<Edge>>(i, lstCountSti));
                             }
@@ -1573,17 +1573,17 @@ namespace zennerel
                                     }
                                 }
 
-                                int scc = setCountSti.Count;
+                                int count = setCountSti.Count;
 
-                                sb2.Append("[ " + indexSelected.Item1 + " : " + scc + " ] , ");
+                                sb2.Append("[ " + indexSelected.Item1 + " : " + count + " ] , ");
 
-                                if (scc > maxCountSti)
+                                if (count > maxCountSti)
                                 {
                                     indexSTM = indexSelected.Item1;
-                                    maxCountSti = scc;
+                                    maxCountSti = count;
                                     choices.Clear();
                                 }
-                                if (scc == maxCountSti)
+                                if (count == maxCountSti)
                                 {
                                     choices.Add(new Tuple<int, List<Edge>>(indexSelected.Item1, setCountSti.ToList()));
                                 }
