@@ -174,9 +174,9 @@ namespace zennerel
         /// Get a portion of the 3D Mesh
         /// </summary>
         /// <param name="from"></param>
-        /// <param name="thinckness"></param>
+        /// <param name="thickness"></param>
         /// <returns></returns>
-        public Tuple<Vector3[], int[]> getSlice(float from, float thinckness, out List<int[]> out_OpenPolygons, bool flatFill = false)
+        public Tuple<Vector3[], int[]> getSlice(float from, float thickness, out List<int[]> out_OpenPolygons, bool flatFill = false)
         {
             List<int[]> OpenPolygonsTop = null;
             Tuple<Vector3[], int[]> resTop = getTop(from, out OpenPolygonsTop, flatFill);
@@ -186,7 +186,7 @@ namespace zennerel
             // order.
             ZenneRel cutter = new ZenneRel(resTop.Item1, resTop.Item2, Utils.calculateNormals(resTop.Item1, resTop.Item2));
             List<int[]> OpenPolygonsBottom = null;
-            Tuple<Vector3[], int[]> resBottom = cutter.getBottom(from + thinckness, out OpenPolygonsBottom, flatFill);
+            Tuple<Vector3[], int[]> resBottom = cutter.getBottom(from + thickness, out OpenPolygonsBottom, flatFill);
 
             // The loops from the first cut index resTop's vertices: they are moved to the same
             // positions in resBottom, so every loop in the merged list refers to the returned mesh.
