@@ -26,18 +26,18 @@ namespace zennerel
 		/// The out array is always filled, even when false.
 		/// </summary>
 		public bool isTriangle(out Point[] triangle) {
-            int unigueP = 0;
+            int uniqueP = 0;
 
             List<Point> verifyTriangleP = new List<Point>();
             HashSet<Vector3> verifyTriangleV = new HashSet<Vector3>();
             verifyTriangleV.Add(P1.Coord);
-            if (verifyTriangleV.Count > unigueP) { unigueP++; verifyTriangleP.Add(P1); }
+            if (verifyTriangleV.Count > uniqueP) { uniqueP++; verifyTriangleP.Add(P1); }
             verifyTriangleV.Add(P2.Coord);
-            if (verifyTriangleV.Count > unigueP) { unigueP++; verifyTriangleP.Add(P2); }
+            if (verifyTriangleV.Count > uniqueP) { uniqueP++; verifyTriangleP.Add(P2); }
             verifyTriangleV.Add(P3.Coord);
-            if (verifyTriangleV.Count > unigueP) { unigueP++; verifyTriangleP.Add(P3); }
+            if (verifyTriangleV.Count > uniqueP) { uniqueP++; verifyTriangleP.Add(P3); }
             verifyTriangleV.Add(P4.Coord);
-            if (verifyTriangleV.Count > unigueP) { unigueP++; verifyTriangleP.Add(P4); }
+            if (verifyTriangleV.Count > uniqueP) { uniqueP++; verifyTriangleP.Add(P4); }
 
             triangle = verifyTriangleP.ToArray();
             if (verifyTriangleP.Count == 3) { return true; }
