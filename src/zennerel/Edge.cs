@@ -18,7 +18,7 @@ namespace zennerel
         private Vector3 intersection;
 
         private bool isIntersected;
-        private bool ingnore;
+        private bool ignore;
 
         public HashSet<Triangle> parentTriangle;
         public Dictionary<Vector3, bool> _isAproximation1;
@@ -322,13 +322,13 @@ namespace zennerel
 
         public bool isIgnore()
         {
-            return ingnore;
+            return ignore;
         }
 
-        public void Ingnore()
+        public void Ignore()
         {
             // One-way: nothing here resets the flag.
-            ingnore = true;
+            ignore = true;
         }
 
         public Vector3 getApprox1(Vector3 from)
