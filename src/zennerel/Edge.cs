@@ -167,7 +167,7 @@ namespace zennerel
             Dictionary<Edge, HashSet<Edge>> _connectedEdges = new Dictionary<Edge, HashSet<Edge>>();
 
 
-            for (var cds = 0; cds < triangleArray.Length; cds += 3)
+            for (var i = 0; i < triangleArray.Length; i += 3)
             {
                 var p1 = -1;
                 var p2 = -1;
@@ -175,9 +175,9 @@ namespace zennerel
                 var c1 = Vector3.zero;
                 var c2 = Vector3.zero;
                 var c3 = Vector3.zero;
-                var e1 = new Edge(triangleArray[cds], triangleArray[cds + 1]);
-                var e2 = new Edge(triangleArray[cds + 1], triangleArray[cds + 2]);
-                var e3 = new Edge(triangleArray[cds + 2], triangleArray[cds]);
+                var e1 = new Edge(triangleArray[i], triangleArray[i + 1]);
+                var e2 = new Edge(triangleArray[i + 1], triangleArray[i + 2]);
+                var e3 = new Edge(triangleArray[i + 2], triangleArray[i]);
                 bool e1FineSelected = false;
                 bool e2FineSelected = false;
                 bool e3FineSelected = false;
@@ -185,19 +185,19 @@ namespace zennerel
                 {
                     if (precalculedEdges.Contains(e1))
                     {
-                        p1 = triangleArray[cds];
+                        p1 = triangleArray[i];
                         c1 = vertices[p1];
                         e1FineSelected = true;
                     }
                     if (precalculedEdges.Contains(e2))
                     {
-                        p2 = triangleArray[cds + 1];
+                        p2 = triangleArray[i + 1];
                         c2 = vertices[p2];
                         e2FineSelected = true;
                     }
                     if (precalculedEdges.Contains(e3))
                     {
-                        p3 = triangleArray[cds + 2];
+                        p3 = triangleArray[i + 2];
                         c3 = vertices[p3];
                         e3FineSelected = true;
                     }
@@ -207,11 +207,11 @@ namespace zennerel
                     e1FineSelected = true;
                     e2FineSelected = true;
                     e3FineSelected = true;
-                    p1 = triangleArray[cds];
+                    p1 = triangleArray[i];
                     c1 = vertices[p1];
-                    p2 = triangleArray[cds + 1];
+                    p2 = triangleArray[i + 1];
                     c2 = vertices[p2];
-                    p3 = triangleArray[cds + 2];
+                    p3 = triangleArray[i + 2];
                     c3 = vertices[p3];
                 }
 
