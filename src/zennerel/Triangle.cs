@@ -120,14 +120,14 @@ namespace zennerel
         /// </summary>
         public int oposite(Edge e)
         {
-            var arrayTri = new HashSet<int>();
-            arrayTri.Add(e.P1); arrayTri.Add(e.P2);
+            var edgeEnds = new HashSet<int>();
+            edgeEnds.Add(e.P1); edgeEnds.Add(e.P2);
 
-            if (!arrayTri.Contains(P1))
+            if (!edgeEnds.Contains(P1))
                 return P1;
-            if (!arrayTri.Contains(P2))
+            if (!edgeEnds.Contains(P2))
                 return P2;
-            if (!arrayTri.Contains(P3))
+            if (!edgeEnds.Contains(P3))
                 return P3;
 
             return -1;
@@ -148,23 +148,23 @@ namespace zennerel
         /// </summary>
         public static Dictionary<Edge, HashSet<Triangle>> toConnectedTriangle(int[] triangleArray, Vector3[] vertices)
         {
-            var uv2tri = new Dictionary<Edge, HashSet<Triangle>>();
+            var edgeTriangles = new Dictionary<Edge, HashSet<Triangle>>();
 
             for (int i = 0; i < triangleArray.Length; i += 3)
             {
-                int uv1 = triangleArray[i];
-                int uv2 = triangleArray[i + 1];
-                int uv3 = triangleArray[i + 2];
+                int index1 = triangleArray[i];
+                int index2 = triangleArray[i + 1];
+                int index3 = triangleArray[i + 2];
 
 
 
-                Vector3 p1 = vertices[uv1];
-                Vector3 p2 = vertices[uv2];
-                Vector3 p3 = vertices[uv3];
+                Vector3 p1 = vertices[index1];
+                Vector3 p2 = vertices[index2];
+                Vector3 p3 = vertices[index3];
 
 
                 var center = (p1 + p2 + p3) / 3.0f;
-                Triangle tri = new Triangle(uv1, uv2, uv3);
+                Triangle tri = new Triangle(index1, index2, index3);
                 {
                     tri.Coord1 = p1;
                     tri.Coord2 = p2;
@@ -172,35 +172,35 @@ namespace zennerel
                     tri.normal = center;
                 }
 
-                Edge e1 = new Edge(uv1, uv2);
+                Edge e1 = new Edge(index1, index2);
                 {
                     e1.Coord1 = p1;
                     e1.Coord2 = p2;
                 }
-                Edge e2 = new Edge(uv2, uv3);
+                Edge e2 = new Edge(index2, index3);
                 {
                     e2.Coord1 = p2;
                     e2.Coord2 = p3;
                 }
-                Edge e3 = new Edge(uv3, uv1);
+                Edge e3 = new Edge(index3, index1);
                 {
                     e3.Coord1 = p3;
                     e3.Coord2 = p1;
                 }
 
-                if (!uv2tri.ContainsKey(e1))
-                    uv2tri[e1] = new HashSet<Triangle>();
-                if (!uv2tri.ContainsKey(e2))
-                    uv2tri[e2] = new HashSet<Triangle>();
-                if (!uv2tri.ContainsKey(e3))
-                    uv2tri[e3] = new HashSet<Triangle>();
+                if (!edgeTriangles.ContainsKey(e1))
+                    edgeTriangles[e1] = new HashSet<Triangle>();
+                if (!edgeTriangles.ContainsKey(e2))
+                    edgeTriangles[e2] = new HashSet<Triangle>();
+                if (!edgeTriangles.ContainsKey(e3))
+                    edgeTriangles[e3] = new HashSet<Triangle>();
                 // Each triangle is filed under all three edges, so an edge key collects every
                 // triangle using it; triangles with the same corners in any order are kept once.
-                uv2tri[e1].Add(tri);
-                uv2tri[e2].Add(tri);
-                uv2tri[e3].Add(tri);
+                edgeTriangles[e1].Add(tri);
+                edgeTriangles[e2].Add(tri);
+                edgeTriangles[e3].Add(tri);
             }
-            return uv2tri;
+            return edgeTriangles;
         }
 
 
