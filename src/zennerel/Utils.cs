@@ -67,7 +67,7 @@ namespace zennerel
         /// </summary>
         /// <param name="triangleArray"> liste des triangles </param>
         /// <param name="Vertices"> liste des vertices</param>
-        public static Dictionary<int, HashSet<int>> toConnextedList(int[] triangleArray, Vector3[] Vertices, int[] _fineSelection = null)
+        public static Dictionary<int, HashSet<int>> toConnectedList(int[] triangleArray, Vector3[] Vertices, int[] _fineSelection = null)
         {
             // With a selection, only vertices in this set may take part in a neighbour link.
             HashSet<int> _verticesIndex = new HashSet<int>();
@@ -208,7 +208,7 @@ namespace zennerel
             }
 
             // Links are restricted to border vertices, so the walks below follow only the borders.
-            Dictionary<int, HashSet<int>> dict_vertvoisins = toConnextedList(t, v, unfilled.ToArray());
+            Dictionary<int, HashSet<int>> dict_vertvoisins = toConnectedList(t, v, unfilled.ToArray());
 
             bool goon = unfilled.Count > 0;
             while (goon)
