@@ -84,8 +84,7 @@ namespace zennerel
             {
                 dict_vertvoisins.Add(i, new HashSet<int>());
             }
-            int tricount = triangleArray.Length;
-            for (int i = 0; i < tricount; i += 3)
+            for (int i = 0; i < triangleArray.Length; i += 3)
             {
                 bool define1 = false, define2 = false, define3 = false;
                 int t1 = -1, t2 = -1, t3 = -1;
