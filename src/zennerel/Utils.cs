@@ -256,7 +256,7 @@ namespace zennerel
                             fineSelect.Remove(From_V);
                             V = Next_V;
                             // Stepping back onto a walked vertex ends the walk.
-                            isFinished = fineSelect.Count() <= 0 || !fineSelect.Contains(V) ? true : false;
+                            isFinished = fineSelect.Count() <= 0 || !fineSelect.Contains(V);
                         }
                         else
                         {
