@@ -425,10 +425,9 @@ namespace zennerel
 
             // The scan segment runs horizontally through p from x minus twice the bounding width
             // to x plus twice the bounding width, so it crosses every edge whose z range contains
-            // p's z. With a width of 3 and p.x = 1 it spans x = -5 to 7. The names are swapped:
-            // xmax holds the left end and xmin the right end.
-            float xmax = p.Coord.x - (2 * this._carreEnglobantDimensions.x);
-            float xmin = p.Coord.x + (2 * this._carreEnglobantDimensions.x);
+            // p's z. With a width of 3 and p.x = 1 it spans x = -5 to 7.
+            float xmin = p.Coord.x - (2 * this._carreEnglobantDimensions.x);
+            float xmax = p.Coord.x + (2 * this._carreEnglobantDimensions.x);
             float zmax = p.Coord.z;
             float zmin = p.Coord.z;
 
@@ -463,9 +462,9 @@ namespace zennerel
 
                 bool horiz = false;
                 Vector2 interPt = lines2DIntersection(
-                    xmax,
-                    zmax,
                     xmin,
+                    zmax,
+                    xmax,
                     zmin,
                     ax,
                     ay,
