@@ -915,11 +915,10 @@ namespace zennerel
         /// <returns>return the value rounded</returns>
         private static float RoundUp(float val, int precision)
         {
-            var value = val;
             // precision is offset by one, so precision 3 scales by 100. For example, 1.231 becomes
             // 1.24.
             var roundPrecision = (float)Math.Pow(10, precision - 1);
-            return (float)Math.Ceiling(value * roundPrecision) / roundPrecision;
+            return (float)Math.Ceiling(val * roundPrecision) / roundPrecision;
         }
 
         /// <summary>
