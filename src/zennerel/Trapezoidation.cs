@@ -1055,8 +1055,7 @@ namespace zennerel
 
                                     while (dist <= .5 && ic >= 0)
                                     {
-                                        var ta = loops[j][ic].magnitude();
-                                        dist += ta;
+                                        dist += loops[j][ic].magnitude();
                                         mid2 = new Edge(loops[j][ic].P2, l1[inb].P2, loops[j][ic].Coord2, l1[inb].Coord2);
                                         ic--;
                                         Debug.Log("TRY 1 " + ic + " : " + dist);
