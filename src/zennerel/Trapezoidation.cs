@@ -775,8 +775,6 @@ namespace zennerel
                 appE2 = edge1.getApprox2(scanReference);
                 e1c1 = edge1.Coord1;
                 e1c2 = edge1.Coord2;
-                int e1Edge1 = p.EdgeIndex.First();
-                int e1Edge2 = p.EdgeIndex.First();
                 equalCheck = false;
             }
             else
@@ -807,8 +805,6 @@ namespace zennerel
                     e1c2 = edge2.Coord2;
                 }
 
-                int e1Edge1 = p.EdgeIndex.First();
-                int e1Edge2 = p.EdgeIndex.Last();
                 equalCheck = true;
             }
 
