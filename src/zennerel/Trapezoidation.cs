@@ -930,12 +930,12 @@ namespace zennerel
             Debug.Log("input : " + loops.Count);
             bool exchangeTurn = true;
             HashSet<int> indexToDelete = new HashSet<int>();
-            Dictionary<int, List<Edge>> hrs = new Dictionary<int, List<Edge>>();
+            Dictionary<int, List<Edge>> loopsByIndex = new Dictionary<int, List<Edge>>();
             // Merging repeats until a full pass joins nothing, so containment nested several
             // levels deep collapses fully.
             while (exchangeTurn)
             {
-                hrs = new Dictionary<int, List<Edge>>();
+                loopsByIndex = new Dictionary<int, List<Edge>>();
                 indexToDelete = new HashSet<int>();
                 exchangeTurn = false;
                 for (int i = 0; i < loops.Count; i++)
@@ -972,7 +972,7 @@ namespace zennerel
                             }
                         }
 
-                        hrs[i] = l1;
+                        loopsByIndex[i] = l1;
                     }
                 }
 
@@ -980,7 +980,7 @@ namespace zennerel
                 List<List<Edge>> r = new List<List<Edge>>();
                 List<Dictionary<int, Tuple<Triangle, bool>[]>> nDico = new List<Dictionary<int, Tuple<Triangle, bool>[]>>();
 
-                foreach (var item in hrs)
+                foreach (var item in loopsByIndex)
                 {
                     if (!indexToDelete.Contains(item.Key))
                     {
@@ -998,7 +998,7 @@ namespace zennerel
                 dico = dico != null ? nDico : null;
             }
 
-            Debug.Log("output : " + hrs.Count);
+            Debug.Log("output : " + loopsByIndex.Count);
             return loops;
         }
 
@@ -1007,10 +1007,10 @@ namespace zennerel
             Debug.Log("input : " + loops.Count);
             bool exchangeTurn = true;
             HashSet<int> indexToDelete = new HashSet<int>();
-            Dictionary<int, List<Edge>> hrs = new Dictionary<int, List<Edge>>();
+            Dictionary<int, List<Edge>> loopsByIndex = new Dictionary<int, List<Edge>>();
             while (exchangeTurn)
             {
-                hrs = new Dictionary<int, List<Edge>>();
+                loopsByIndex = new Dictionary<int, List<Edge>>();
                 indexToDelete = new HashSet<int>();
                 exchangeTurn = false;
                 for (int i = 0; i < loops.Count; i++)
@@ -1085,7 +1085,7 @@ namespace zennerel
                             }
                         }
 
-                        hrs[i] = l1;
+                        loopsByIndex[i] = l1;
                     }
                 }
 
@@ -1093,7 +1093,7 @@ namespace zennerel
                 List<List<Edge>> r = new List<List<Edge>>();
                 List<Dictionary<int, Tuple<Triangle, bool>[]>> nDico = new List<Dictionary<int, Tuple<Triangle, bool>[]>>();
 
-                foreach (var item in hrs)
+                foreach (var item in loopsByIndex)
                 {
                     if (!indexToDelete.Contains(item.Key))
                     {
@@ -1104,7 +1104,7 @@ namespace zennerel
                 loops = r;
             }
 
-            Debug.Log("output : " + hrs.Count);
+            Debug.Log("output : " + loopsByIndex.Count);
             return loops;
         }
 
