@@ -190,16 +190,14 @@ public class sinterBox : MonoBehaviour
 
 
         // Back face File
-        Tuple<Vector3[], int[]> BackSurface = new Tuple<Vector3[], int[]>(COMPLETE_BOX.Item1, COMPLETE_BOX.Item2);
-        BackSurface = new Tuple<Vector3[], int[]>(MeshOp.scaleMesh(BackSurface.Item1, BackSurface.Item2, thickness), COMPLETE_BOX.Item2);
+        Tuple<Vector3[], int[]> BackSurface = new Tuple<Vector3[], int[]>(MeshOp.scaleMesh(COMPLETE_BOX.Item1, COMPLETE_BOX.Item2, thickness), COMPLETE_BOX.Item2);
 
         //Frontt Face file
         int[] reversed = MeshOp.reverseNormals(COMPLETE_BOX.Item2);
         COMPLETE_BOX = new Tuple<Vector3[], int[]>(COMPLETE_BOX.Item1, reversed);
 
 
-        var ShellMeshFile = joinShell(COMPLETE_BOX.Item1, COMPLETE_BOX.Item2, BackSurface.Item1, BackSurface.Item2);
-        return ShellMeshFile;
+        return joinShell(COMPLETE_BOX.Item1, COMPLETE_BOX.Item2, BackSurface.Item1, BackSurface.Item2);
 
     }
 
