@@ -228,7 +228,7 @@ public class sinterBox : MonoBehaviour
         float translationY = 0f;
 
         bool initLineEmpty = false;
-        bool isNotEmpty = false;
+        bool isEmpty = false;
         for (int i = 0; i < NB_VERTICES_LINES; i++)
         {
             List<Vector3> currentLine = new List<Vector3>();
@@ -238,7 +238,7 @@ public class sinterBox : MonoBehaviour
                 // Even quad rows are fully filled. Odd quad rows fill only their even columns.
                 // This leaves nbLines × nbCols open holes of one cell each, framed by filled bars
                 // and the margins.
-                if (!isNotEmpty)
+                if (!isEmpty)
                 {
                     if ((i < (NB_VERTICES_LINES - 1)) && (j < (NB_VERTICES_COLS - 1)))
                     {
@@ -257,15 +257,15 @@ public class sinterBox : MonoBehaviour
                     translationX += translationWCell;
                 }
 
-                // isNotEmpty only toggles on odd rows, and each row has an even vertex count, so
+                // isEmpty only toggles on odd rows, and each row has an even vertex count, so
                 // every row ends with it false.
                 if (initLineEmpty)
                 {
-                    isNotEmpty = !isNotEmpty;
+                    isEmpty = !isEmpty;
                 }
                 else
                 {
-                    isNotEmpty = false;
+                    isEmpty = false;
                 }
 
             }
