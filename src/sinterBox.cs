@@ -42,7 +42,7 @@ public class sinterBox : MonoBehaviour
     /// <param name="out_w">Largeur du conteneur</param>
     /// <param name="out_h">Hauteur du conteneur</param>
     /// <param name="out_d">Profondeur du conteneur</param>
-    /// <param name="out_wc">World "Cells" du conteneur</param>
+    /// <param name="out_wc">Width "Cells" du conteneur</param>
     /// <param name="out_hc">Height "Cells" du conteneur</param>
     /// <returns>Maillage généré</returns>
     public Tuple<Vector3[], int[]> generateAround(Vector3[] v, Vector3 relativePosition, float tck, out float out_w, out float out_h, out float out_d, out float out_wc, out float out_hc)
@@ -77,12 +77,12 @@ public class sinterBox : MonoBehaviour
         float containerWidth = max.x - min.x + offset * 2;
         float containerHeight = max.y - min.y + offset * 2;
         float containerDepth = max.z - min.z + offset * 2;
-        float WorldCells = Mathf.Min(Mathf.Min(containerWidth, containerDepth), containerHeight) / 5;
-        WorldCells = WorldCells > 10 ? 10 : WorldCells;
+        float WidthCells = Mathf.Min(Mathf.Min(containerWidth, containerDepth), containerHeight) / 5;
+        WidthCells = WidthCells > 10 ? 10 : WidthCells;
         // Square cells: the height cell equals the width cell.
-        float HeightCells = WorldCells;
+        float HeightCells = WidthCells;
 
-        Tuple<Vector3[], int[]> box = generate(containerWidth, containerHeight, containerDepth, tck, WorldCells, HeightCells);
+        Tuple<Vector3[], int[]> box = generate(containerWidth, containerHeight, containerDepth, tck, WidthCells, HeightCells);
 
         Vector3[] boxVertices = box.Item1;
 
@@ -97,7 +97,7 @@ public class sinterBox : MonoBehaviour
         out_w = containerWidth;
         out_d = containerDepth;
         out_h = containerHeight;
-        out_wc = WorldCells;
+        out_wc = WidthCells;
         out_hc = HeightCells;
         return new Tuple<Vector3[], int[]>(boxVertices, box.Item2);
     }
