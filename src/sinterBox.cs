@@ -467,11 +467,11 @@ public class sinterBox : MonoBehaviour
 
     /// <summary>
     /// Welds vertices that coincide after rounding each coordinate to a step of 1 /
-    /// chiffres_signficaifs. The default 4 gives quarter-millimetre steps: 1.13 rounds to 1.25. -1
+    /// chiffres_significatifs. The default 4 gives quarter-millimetre steps: 1.13 rounds to 1.25. -1
     /// compares exact positions. Both vertices and faces are rewritten in place, and faces must
     /// hold whole triangles.
     /// </summary>
-    static Tuple<Vector3[], int[]> Close_cracks(Vector3[] vertices, int[] faces, float chiffres_signficaifs = 4)
+    static Tuple<Vector3[], int[]> Close_cracks(Vector3[] vertices, int[] faces, float chiffres_significatifs = 4)
     {
         Dictionary<Vector3, int> map = new Dictionary<Vector3, int>(vertices.Length);
 
@@ -480,7 +480,7 @@ public class sinterBox : MonoBehaviour
         Vector3[] new_vertices = new Vector3[vertices.Length];
         int count = 0;
 
-        if (chiffres_signficaifs == -1)
+        if (chiffres_significatifs == -1)
         {
             for (int i = 0; i < vertices.Length; i++)
             {
@@ -509,7 +509,7 @@ public class sinterBox : MonoBehaviour
             for (int i = 0; i < vertices.Length; i++)
             {
                 var old_v = vertices[i];
-                vertices[i] = new Vector3(Mathf.Round(vertices[i].x * chiffres_signficaifs) / chiffres_signficaifs, Mathf.Round(vertices[i].y * chiffres_signficaifs) / chiffres_signficaifs, Mathf.Round(vertices[i].z * chiffres_signficaifs) / chiffres_signficaifs);
+                vertices[i] = new Vector3(Mathf.Round(vertices[i].x * chiffres_significatifs) / chiffres_significatifs, Mathf.Round(vertices[i].y * chiffres_significatifs) / chiffres_significatifs, Mathf.Round(vertices[i].z * chiffres_significatifs) / chiffres_significatifs);
                 var v = vertices[i];
 
                 if (map.ContainsKey(v))
