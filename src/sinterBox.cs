@@ -437,28 +437,28 @@ public class sinterBox : MonoBehaviour
             total_vertices.AddRange(v1);
             total_indices.AddRange(t1);
             offset = total_vertices.Count;
-            var o_t_v = v2.ToList();
-            var o_t_t = t2.ToList();
-            for (var i = 0; i < o_t_t.Count; i++)
+            var other_vertices = v2.ToList();
+            var other_indices = t2.ToList();
+            for (var i = 0; i < other_indices.Count; i++)
             {
-                o_t_t[i] += offset;
+                other_indices[i] += offset;
             }
-            total_vertices.AddRange(o_t_v);
-            total_indices.AddRange(o_t_t);
+            total_vertices.AddRange(other_vertices);
+            total_indices.AddRange(other_indices);
         }
         else
         {
             total_vertices.AddRange(v2);
             total_indices.AddRange(t2);
             offset = total_vertices.Count;
-            var o_t_v = v1.ToList();
-            var o_t_t = t1.ToList();
-            for (var i = 0; i < o_t_t.Count; i++)
+            var other_vertices = v1.ToList();
+            var other_indices = t1.ToList();
+            for (var i = 0; i < other_indices.Count; i++)
             {
-                o_t_t[i] += offset;
+                other_indices[i] += offset;
             }
-            total_vertices.AddRange(o_t_v);
-            total_indices.AddRange(o_t_t);
+            total_vertices.AddRange(other_vertices);
+            total_indices.AddRange(other_indices);
         }
         return new Tuple<Vector3[], int[], int>(total_vertices.ToArray(),
                                                 total_indices.ToArray(),
