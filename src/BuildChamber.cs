@@ -6,7 +6,7 @@ public class BuildChamber : MonoBehaviour
 
     //PLates
     GameObject _bottomPlate;
-    GameObject _fronPlate;
+    GameObject _frontPlate;
     GameObject _backPlate;
     GameObject _leftPlate;
     GameObject _rightPlate;
@@ -19,7 +19,7 @@ public class BuildChamber : MonoBehaviour
     /// <summary>
     /// Replaced in updateVolume before it is read there.
     /// </summary>
-    static int BUILD_CHAMBER_THICKNES = 100;
+    static int BUILD_CHAMBER_THICKNESS = 100;
 
     // Use this for initialization
     void Start()
@@ -33,12 +33,12 @@ public class BuildChamber : MonoBehaviour
         // Plates are as thick as the smallest printer side less one. The printer sizes are ints
         // here, since the Mathf.Min result is stored in an int, so size / 2 truncates: 151 gives
         // 75.
-        BUILD_CHAMBER_THICKNES = Mathf.Min(OptionsManager._printerWidth, Mathf.Min(OptionsManager._printerHeight, OptionsManager._printerDepth)) - 1;
+        BUILD_CHAMBER_THICKNESS = Mathf.Min(OptionsManager._printerWidth, Mathf.Min(OptionsManager._printerHeight, OptionsManager._printerDepth)) - 1;
         // Runs before the new plates are made so the previous set is gone. Destroying _fullBox
         // also removes its children, including _bottomGrid.
         clearBuildChamber();
 
-        float w = BUILD_CHAMBER_THICKNES;
+        float w = BUILD_CHAMBER_THICKNESS;
 
         Vector3 top = Vector3.zero;
         Vector3 bottom = Vector3.zero;
@@ -60,20 +60,20 @@ public class BuildChamber : MonoBehaviour
 
 
 
-        _topPlate = Drawer.create_wallCube(top, "transparent", "topPlate", new Vector3(OptionsManager._printerWidth, BUILD_CHAMBER_THICKNES, OptionsManager._printerDepth));
-        _bottomPlate = Drawer.create_wallCube(bottom, "blanc", "bottomPlate", new Vector3(OptionsManager._printerWidth, BUILD_CHAMBER_THICKNES, OptionsManager._printerDepth));
-        _fronPlate = Drawer.create_wallCube(front, "blanc", "frontPlate", new Vector3(OptionsManager._printerWidth, OptionsManager._printerHeight, BUILD_CHAMBER_THICKNES));
-        _backPlate = Drawer.create_wallCube(back, "blanc", "backPlate", new Vector3(OptionsManager._printerWidth, OptionsManager._printerHeight, BUILD_CHAMBER_THICKNES));
-        _leftPlate = Drawer.create_wallCube(left, "blanc", "leftPlate", new Vector3(BUILD_CHAMBER_THICKNES, OptionsManager._printerHeight, OptionsManager._printerDepth));
-        _rightPlate = Drawer.create_wallCube(right, "blanc", "rightPlate", new Vector3(BUILD_CHAMBER_THICKNES, OptionsManager._printerHeight, OptionsManager._printerDepth));
+        _topPlate = Drawer.create_wallCube(top, "transparent", "topPlate", new Vector3(OptionsManager._printerWidth, BUILD_CHAMBER_THICKNESS, OptionsManager._printerDepth));
+        _bottomPlate = Drawer.create_wallCube(bottom, "blanc", "bottomPlate", new Vector3(OptionsManager._printerWidth, BUILD_CHAMBER_THICKNESS, OptionsManager._printerDepth));
+        _frontPlate = Drawer.create_wallCube(front, "blanc", "frontPlate", new Vector3(OptionsManager._printerWidth, OptionsManager._printerHeight, BUILD_CHAMBER_THICKNESS));
+        _backPlate = Drawer.create_wallCube(back, "blanc", "backPlate", new Vector3(OptionsManager._printerWidth, OptionsManager._printerHeight, BUILD_CHAMBER_THICKNESS));
+        _leftPlate = Drawer.create_wallCube(left, "blanc", "leftPlate", new Vector3(BUILD_CHAMBER_THICKNESS, OptionsManager._printerHeight, OptionsManager._printerDepth));
+        _rightPlate = Drawer.create_wallCube(right, "blanc", "rightPlate", new Vector3(BUILD_CHAMBER_THICKNESS, OptionsManager._printerHeight, OptionsManager._printerDepth));
 
-        _bottomGrid = Drawer.create_WallGrid(bottom, "ecru", "bottomGrid", new Vector3(OptionsManager._printerWidth, BUILD_CHAMBER_THICKNES, OptionsManager._printerDepth));
+        _bottomGrid = Drawer.create_WallGrid(bottom, "ecru", "bottomGrid", new Vector3(OptionsManager._printerWidth, BUILD_CHAMBER_THICKNESS, OptionsManager._printerDepth));
 
         _fullBox = new GameObject();
         _fullBox.name = "Volume";
         _topPlate.transform.parent = _fullBox.transform;
         _bottomPlate.transform.parent = _fullBox.transform;
-        _fronPlate.transform.parent = _fullBox.transform;
+        _frontPlate.transform.parent = _fullBox.transform;
         _backPlate.transform.parent = _fullBox.transform;
         _leftPlate.transform.parent = _fullBox.transform;
         _rightPlate.transform.parent = _fullBox.transform;
@@ -87,7 +87,7 @@ public class BuildChamber : MonoBehaviour
     private void clearBuildChamber()
     {
         Destroy(_bottomPlate);
-        Destroy(_fronPlate);
+        Destroy(_frontPlate);
         Destroy(_backPlate);
         Destroy(_leftPlate);
         Destroy(_rightPlate);
