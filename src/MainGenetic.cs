@@ -88,11 +88,11 @@ public class MainGenetic
 
 		// A new Random is seeded from a new Guid on each call, not from the clock, so calls made
 		// very close together get different sequences.
-		System.Random rdm123 = new System.Random (Guid.NewGuid ().GetHashCode ());
+		System.Random rdm = new System.Random (Guid.NewGuid ().GetHashCode ());
 
 		for (int i = 0; i < indiv1.size(); i++) {
 			// uniformRate is the chance that each gene comes from indiv1.
-			if (rdm123.NextDouble() <= uniformRate) {
+			if (rdm.NextDouble() <= uniformRate) {
 				newSol.setGene(i, indiv1.getGene(i));
 			}
 			else {
@@ -104,14 +104,14 @@ public class MainGenetic
 
 	// Mutate an individual
 	private Individual mutate(Individual indiv, double mutationRate) {
-		System.Random rdm2 = new System.Random (Guid.NewGuid ().GetHashCode ());
+		System.Random rdm = new System.Random (Guid.NewGuid ().GetHashCode ());
 
 		// Loop through genes
 		for (int i = 0; i < indiv.size(); i++) {
 			// A mutated gene gets a completely new random byte, not a small nudge.
-			if (rdm2.NextDouble() <= mutationRate) {
+			if (rdm.NextDouble() <= mutationRate) {
 				byte[] tab = new byte[1];
-				rdm2.NextBytes (tab);
+				rdm.NextBytes (tab);
 				indiv.setGene(i, tab[0]);
 			}
 		}
@@ -120,14 +120,14 @@ public class MainGenetic
 
 	// Select individuals for crossover
 	private Individual tournamentSelection(Population pop) {
-		System.Random rdm123 = new System.Random (Guid.NewGuid ().GetHashCode ());
+		System.Random rdm = new System.Random (Guid.NewGuid ().GetHashCode ());
 
 		// Create a tournament population
 		Population tournament = new Population(tournamentSize, false, this);
 		// For each place in the tournament get a random individual
 		for (int i = 0; i < tournamentSize; i++) { 
 			// NextDouble is below 1, so the index stays within 0 to size-1.
-			int randomId = (int) (rdm123.NextDouble() * pop.size());
+			int randomId = (int) (rdm.NextDouble() * pop.size());
 			tournament.saveIndividual(i, pop.getIndividual(randomId));
 		}
 		// Get the fittest
