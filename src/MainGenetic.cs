@@ -131,8 +131,7 @@ public class MainGenetic
 			tournament.saveIndividual(i, pop.getIndividual(randomId));
 		}
 		// Get the fittest
-		Individual fittest = tournament.getFittest();
-		return fittest;
+		return tournament.getFittest();
 	}
 
 	// Thread implementation
@@ -155,12 +154,11 @@ public class MainGenetic
 			if (MainRun._abortGenetic) { return; }
 			
 			generationCount++;
-			Population tmpPop = myPop;
 
-			tmpPop.getFittest().getFitness(getObjectToMinimise());
+			myPop.getFittest().getFitness(getObjectToMinimise());
 			// The progress callback must be set before launch, because it is invoked without a
 			// null check.
-			_callback_onPopulationEvole(tmpPop.getFittest().getIndividualValues(getObjectToMinimise()), ThreadKey);
+			_callback_onPopulationEvole(myPop.getFittest().getIndividualValues(getObjectToMinimise()), ThreadKey);
 
 			myPop = evolvePopulation (myPop, _txCroisement, _txMutation);
 		}
