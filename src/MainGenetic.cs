@@ -20,7 +20,7 @@ public class MainGenetic
 	/// Each search keeps its own callbacks, so a later search does not replace those of one
 	/// already running.
 	/// </summary>
-	private Action<Vector3[], string> _callback_onPopulationEvole;
+	private Action<Vector3[], string> _callback_onPopulationEvolve;
 	private Action<Vector3[], string> _callback_onGeneticDone;
 	public string ThreadKey;
 
@@ -31,7 +31,7 @@ public class MainGenetic
 		_txMutation = txMutation;
 		_txCroisement = txCroisement;
 
-		_callback_onPopulationEvole = null;
+		_callback_onPopulationEvolve = null;
 		_callback_onGeneticDone = null;
 	}
 
@@ -39,7 +39,7 @@ public class MainGenetic
 
 	public Vector3[] getObjectToMinimise() { return _vertices; }
 
-	public void onPopulationEvovle(Action<Vector3[], string> callback) { _callback_onPopulationEvole = callback; }
+	public void onPopulationEvovle(Action<Vector3[], string> callback) { _callback_onPopulationEvolve = callback; }
 	public void onGeneticDone(Action<Vector3[], string> callback) { _callback_onGeneticDone = callback; }
 
 	/* Public methods */
@@ -158,7 +158,7 @@ public class MainGenetic
 			myPop.getFittest().getFitness(getObjectToMinimise());
 			// The progress callback must be set before launch, because it is invoked without a
 			// null check.
-			_callback_onPopulationEvole(myPop.getFittest().getIndividualValues(getObjectToMinimise()), ThreadKey);
+			_callback_onPopulationEvolve(myPop.getFittest().getIndividualValues(getObjectToMinimise()), ThreadKey);
 
 			myPop = evolvePopulation (myPop, _txCroisement, _txMutation);
 		}
