@@ -51,10 +51,10 @@ public class Individual : MonoBehaviour
 	/// <summary>
 	/// ToUInt16 reads only genes 4 and 5 here.
 	/// </summary>
-	public int getRorationZ() { return Map (System.BitConverter.ToUInt16 (genes.Skip (4).Take (2+4).ToArray(), 0), 0, 65535, 0, 360); }
+	public int getRotationZ() { return Map (System.BitConverter.ToUInt16 (genes.Skip (4).Take (2+4).ToArray(), 0), 0, 65535, 0, 360); }
 
 	public Vector3[] getIndividualValues(Vector3[] vertices) {
-		return MeshOp.rotateTo ((Vector3[])vertices.Clone (), getRotationX (), getRotationY (), getRorationZ ());
+		return MeshOp.rotateTo ((Vector3[])vertices.Clone (), getRotationX (), getRotationY (), getRotationZ ());
 	}
 
 	/// <summary>
@@ -62,7 +62,7 @@ public class Individual : MonoBehaviour
 	/// span of the rotated mesh.
 	/// </summary>
 	public float getFitness(Vector3[] vertices) {
-		Vector3[] rotatedVerts = MeshOp.rotateTo ((Vector3[])vertices.Clone (), getRotationX (), getRotationY (), getRorationZ ());
+		Vector3[] rotatedVerts = MeshOp.rotateTo ((Vector3[])vertices.Clone (), getRotationX (), getRotationY (), getRotationZ ());
 		float minDist = float.MaxValue;
 		float maxY = float.MinValue;
 
