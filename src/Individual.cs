@@ -63,18 +63,18 @@ public class Individual : MonoBehaviour
 	/// </summary>
 	public float getFitness(Vector3[] vertices) {
 		Vector3[] rotatedVerts = MeshOp.rotateTo ((Vector3[])vertices.Clone (), getRotationX (), getRotationY (), getRotationZ ());
-		float minDist = float.MaxValue;
+		float minY = float.MaxValue;
 		float maxY = float.MinValue;
 
 		for (int i = 0; i < rotatedVerts.Length; i++) {
-			if (rotatedVerts [i].y < minDist)
-				minDist = rotatedVerts [i].y;
+			if (rotatedVerts [i].y < minY)
+				minY = rotatedVerts [i].y;
 			
 			if (rotatedVerts [i].y > maxY)
 				maxY = rotatedVerts [i].y;
 		}
 
-		return maxY - minDist;
+		return maxY - minY;
 	}
 
 	/// <summary>
