@@ -348,12 +348,12 @@ public class LoopAnalyser
 		bool isP1 = false;
 		int index = parent.getLink (child, out isP1);
 
-		Edge longestLink;
+		Edge bridge;
 
 		if (isP1) {
-			longestLink = new Edge (parentEdges [index].P1, childEdges.Last ().P2, parentEdges [index].Coord1, childEdges.Last ().Coord2);
+			bridge = new Edge (parentEdges [index].P1, childEdges.Last ().P2, parentEdges [index].Coord1, childEdges.Last ().Coord2);
 		} else {
-			longestLink = new Edge (parentEdges [index].P2, childEdges.Last ().P2, parentEdges [index].Coord2, childEdges.Last ().Coord2);
+			bridge = new Edge (parentEdges [index].P2, childEdges.Last ().P2, parentEdges [index].Coord2, childEdges.Last ().Coord2);
 		}
 
 		Edge reference;
@@ -370,7 +370,7 @@ public class LoopAnalyser
 			p--;
 		}
 
-		bool isCrossing = Utils2D.Intersect (new V2 (longestLink.Coord1.x, longestLink.Coord1.z), new V2 (longestLink.Coord2.x, longestLink.Coord2.z),
+		bool isCrossing = Utils2D.Intersect (new V2 (bridge.Coord1.x, bridge.Coord1.z), new V2 (bridge.Coord2.x, bridge.Coord2.z),
 			new V2 (reference.Coord1.x, reference.Coord1.z), new V2 (reference.Coord2.x, reference.Coord2.z));
 		// When the bridge crosses the reference, the child is walked the other way before splicing.
 		if (isCrossing) {
@@ -379,8 +379,8 @@ public class LoopAnalyser
 
 		// The bridge comes first and is walked back after the child's edges; they are placed
 		// at the parent's vertex the bridge leaves from.
-		childEdges.Insert (0, longestLink);
-		childEdges.Add (longestLink.inverted ());
+		childEdges.Insert (0, bridge);
+		childEdges.Add (bridge.inverted ());
 		parentEdges.InsertRange (isP1 ? index : index + 1, childEdges);
 		return new Loop (parentEdges, parent._key);
 	}
