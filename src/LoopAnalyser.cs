@@ -252,16 +252,16 @@ public class LoopAnalyser
 
 		LoopTree tree = this.buildTree ();
 		tree.goRoot ();
-		List<List<Loop>> p2 = tree.getPair ();
+		List<List<Loop>> pair = tree.getPair ();
 
 		int iter = 1000;
-		while (p2.Count > 0 && iter > 0) {
-			List<Loop> parents = p2 [0];
+		while (pair.Count > 0 && iter > 0) {
+			List<Loop> parents = pair [0];
 				
 			List<Loop> children = null;
 
-			if (p2.Count == 2) {
-				children = p2 [1];
+			if (pair.Count == 2) {
+				children = pair [1];
 			}
 
 			// Each child inside the parent is spliced into the result in turn. A parent with no
@@ -287,7 +287,7 @@ public class LoopAnalyser
 				}
 			}
 
-			p2 = tree.getPair ();
+			pair = tree.getPair ();
 			iter--;
 		}
 		for (int i = 0; i < out_links_tmp.Count; i++) {
@@ -307,16 +307,16 @@ public class LoopAnalyser
 
 		LoopTree tree = this.buildTree ();
 		tree.goRoot ();
-		List<List<Loop>> p2 = tree.getPair ();
+		List<List<Loop>> pair = tree.getPair ();
 
 		int iter = 1000;
-		while (p2.Count > 0 && iter > 0) {
-			List<Loop> parents = p2 [0];
+		while (pair.Count > 0 && iter > 0) {
+			List<Loop> parents = pair [0];
 
 			List<Loop> children = null;
 
-			if (p2.Count == 2) {
-				children = p2 [1];
+			if (pair.Count == 2) {
+				children = pair [1];
 			}
 
 			// Only parent-level loops are output; child-level loops appear only as holes.
@@ -331,7 +331,7 @@ public class LoopAnalyser
 				filledin_holes.Add (parents [i]);
 			}
 
-			p2 = tree.getPair ();
+			pair = tree.getPair ();
 			iter--;
 		}
 		this._output_loops = filledin_holes;
