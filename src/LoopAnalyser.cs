@@ -132,18 +132,18 @@ public class LoopAnalyser
 			p.Coord = this._edges.First ().Coord1;
 			Point[] pp = parentTrapezoid.scanFrom (p);
 
-			bool a = false;
-			bool b = false;
+			bool right = false;
+			bool left = false;
 			for (int i = 0; i < pp.Length; i++) {
 				if (pp [i].Coord.x < p.Coord.x) {
-					b = true;
+					left = true;
 				}
 				if (pp [i].Coord.x > p.Coord.x) {
-					a = true;
+					right = true;
 				}
 			}
 
-			return a && b;
+			return right && left;
 		}
 
 		/// <summary>
