@@ -174,7 +174,7 @@ public class FileLister : MonoBehaviour
 	/// </summary>
 	public void fallItem()
 	{
-		if (SharedShapes.getCurrnetShape() == null)
+		if (SharedShapes.getCurrentShape() == null)
 			return;
 
 		Tuple<Vector3, Vector3> oldGizmoUISettings = SingletonUI<GuizmoUIPositionManager>.instance.getValues();
@@ -186,9 +186,9 @@ public class FileLister : MonoBehaviour
 		// every selected shape, so the whole selection moves as one block.
 		for (int i=0; i<SharedShapes.countSelectedShape();i++)
 		{
-			Vector3[] vertices = SharedShapes.getCurrnetShape()[i].vertices;
-			Vector3 pos = SharedShapes.getCurrnetShapeGo()[i].transform.position;
-			Quaternion rot = SharedShapes.getCurrnetShapeGo()[i].transform.rotation;
+			Vector3[] vertices = SharedShapes.getCurrentShape()[i].vertices;
+			Vector3 pos = SharedShapes.getCurrentShapeGo()[i].transform.position;
+			Quaternion rot = SharedShapes.getCurrentShapeGo()[i].transform.rotation;
 
 			Vector3 v = Vector3.zero;
 			for (int j = 0; j < vertices.Length; j++)
@@ -248,9 +248,9 @@ public class FileLister : MonoBehaviour
 		for (int i = 0; i < SharedShapes.countSelectedShape(); i++)
 		{
 			shapeNames.Add(SharedShapes.getCurrentShapeName()[i]);
-			shapePositions.Add(SharedShapes.getCurrnetShapeGo()[i].transform.position);
-			SharedShapes.getCurrnetShapeGo()[i].transform.position += forMove;
-			shapePositionsChanged.Add(SharedShapes.getCurrnetShapeGo()[i].transform.position);
+			shapePositions.Add(SharedShapes.getCurrentShapeGo()[i].transform.position);
+			SharedShapes.getCurrentShapeGo()[i].transform.position += forMove;
+			shapePositionsChanged.Add(SharedShapes.getCurrentShapeGo()[i].transform.position);
 		}
 
 		Vector3 gizmoBefore = SharedShapes.getGizmoPosition();
@@ -292,19 +292,19 @@ public class FileLister : MonoBehaviour
 		// shapes are duplicated.
 		for (int i = 0; i < itemToDuplicate; i++)
 		{
-			if (SharedShapes.getCurrnetShape() == null)
+			if (SharedShapes.getCurrentShape() == null)
 				return;
 
 			//Create a mesh
 			Mesh newMesh = new Mesh();
 
 			//Large meshes need 32 bit indices
-			if (SharedShapes.getCurrnetShape()[i].vertices.Length > 32767 - 1)
+			if (SharedShapes.getCurrentShape()[i].vertices.Length > 32767 - 1)
 				newMesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
 
 			//Store vertices
-			Vector3[] vertices = SharedShapes.getCurrnetShape()[i].vertices;
-			int[] triangles = SharedShapes.getCurrnetShape()[i].triangles;
+			Vector3[] vertices = SharedShapes.getCurrentShape()[i].vertices;
+			int[] triangles = SharedShapes.getCurrentShape()[i].triangles;
 
 			//Set it
 			newMesh.vertices = vertices;
@@ -331,8 +331,8 @@ public class FileLister : MonoBehaviour
 			go.AddComponent<MeshPivot>().RecalculateBounds();
 
 			//Set position and rotation
-			Vector3 pos = SharedShapes.getCurrnetShapeGo()[i].transform.position;
-			Quaternion rot = SharedShapes.getCurrnetShapeGo()[i].transform.rotation;
+			Vector3 pos = SharedShapes.getCurrentShapeGo()[i].transform.position;
+			Quaternion rot = SharedShapes.getCurrentShapeGo()[i].transform.rotation;
 			// Each copy is lifted by 1.2 times the selection height so it does not overlap its
 			// source.
 			pos.y += 1.20f*(minMax.Item2.y-minMax.Item1.y);
@@ -392,7 +392,7 @@ public class FileLister : MonoBehaviour
 			// The selection state is pushed before the add state so undoing the add can restore
 			// the prior selection.
 			SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateSelection(lst_names, newItemsName.ToArray()));
-			SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateAdd(newItemsName.ToArray(), SharedShapes.getCurrnetShape(), SharedShapes.getCurrentShapePositions(), SharedShapes.getCurrenthShapeRotation()));
+			SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateAdd(newItemsName.ToArray(), SharedShapes.getCurrentShape(), SharedShapes.getCurrentShapePositions(), SharedShapes.getCurrentShapeRotation()));
 		}
 
 	}
@@ -443,20 +443,20 @@ public class FileLister : MonoBehaviour
 		string[] shapesToJoinedNames = SharedShapes.getCurrentShapeName();
 		// Captured before removeItem clears the selection and destroys the sources, so undo can
 		// rebuild them.
-		Mesh[] shapesToJoinedMesh = SharedShapes.getCurrnetShape();
+		Mesh[] shapesToJoinedMesh = SharedShapes.getCurrentShape();
 		Vector3[] shapesToJoinedPositions = SharedShapes.getCurrentShapePositions();
-		Quaternion[] shapesToJoinedrotation = SharedShapes.getCurrenthShapeRotation();
+		Quaternion[] shapesToJoinedrotation = SharedShapes.getCurrentShapeRotation();
 
 		//Parse path to find shape to join
 		for(int i = 0; i<SharedShapes.countSelectedShape();i++) 
 		{
 			//Backup vertices and trianbles
-			Vector3[] objvertices = SharedShapes.getCurrnetShape()[i].vertices;
-			int[] objtriangles = SharedShapes.getCurrnetShape()[i].triangles;
+			Vector3[] objvertices = SharedShapes.getCurrentShape()[i].vertices;
+			int[] objtriangles = SharedShapes.getCurrentShape()[i].triangles;
 
 			//Get their position
-			Vector3 pos = SharedShapes.getCurrnetShapeGo()[i].transform.position;
-			Quaternion rot = SharedShapes.getCurrnetShapeGo()[i].transform.rotation;
+			Vector3 pos = SharedShapes.getCurrentShapeGo()[i].transform.position;
+			Quaternion rot = SharedShapes.getCurrentShapeGo()[i].transform.rotation;
 
 			// Vertices are baked into world space so the merged mesh can sit at the origin with
 			// identity rotation.

@@ -174,7 +174,7 @@ public class GuizmoUIPositionManager : SingletonUI<GuizmoUIPositionManager>
         // edit's before-state start from here, as after show() and addRotation.
         currentEulerValues = rot;
         this._prevPosition = new List<Vector3>(SharedShapes.getCurrentShapePositions());
-        this._prevRotation = new List<Quaternion>(SharedShapes.getCurrenthShapeRotation());
+        this._prevRotation = new List<Quaternion>(SharedShapes.getCurrentShapeRotation());
         this._prevPositionGizmo = SharedShapes.getGizmoPosition();
         this._prevUiGuizmoValues = this.getValues();
     }

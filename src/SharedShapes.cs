@@ -32,7 +32,7 @@ public class SharedShapes : MonoBehaviour
         SingletonUI<GuizmoUIPositionManager>.instance.onPositionMoved((Vector3 position) =>
         {
             Vector3 move = position - getGizmoPosition();
-            foreach (GameObject go in getCurrnetShapeGo() ?? new GameObject[0])
+            foreach (GameObject go in getCurrentShapeGo() ?? new GameObject[0])
             {
                 go.transform.position += move;
             }
@@ -43,7 +43,7 @@ public class SharedShapes : MonoBehaviour
         {
             Quaternion rotation = Quaternion.Euler(angles);
             Vector3 pivot = getGizmoPosition();
-            foreach (GameObject go in getCurrnetShapeGo() ?? new GameObject[0])
+            foreach (GameObject go in getCurrentShapeGo() ?? new GameObject[0])
             {
                 go.transform.position = pivot + rotation * (go.transform.position - pivot);
                 go.transform.rotation = rotation * go.transform.rotation;
@@ -144,12 +144,12 @@ public class SharedShapes : MonoBehaviour
         return _selected.ToArray();
     }
 
-    public static Mesh[] getCurrnetShape()
+    public static Mesh[] getCurrentShape()
     {
         return _selected.Count == 0 ? null : _selected.Select(p => _shapes[p]).ToArray();
     }
 
-    public static GameObject[] getCurrnetShapeGo()
+    public static GameObject[] getCurrentShapeGo()
     {
         return _selected.Count == 0 ? null : _selected.Select(p => _shapesGo[p]).ToArray();
     }
@@ -159,7 +159,7 @@ public class SharedShapes : MonoBehaviour
         return _selected.Select(p => _shapesGo[p].transform.position).ToArray();
     }
 
-    public static Quaternion[] getCurrenthShapeRotation()
+    public static Quaternion[] getCurrentShapeRotation()
     {
         return _selected.Select(p => _shapesGo[p].transform.rotation).ToArray();
     }
@@ -325,7 +325,7 @@ public class SharedShapes : MonoBehaviour
             clearShapesUIGizmo();
             return;
         }
-        _guizmo.setObjectToMove(getCurrnetShapeGo(), getCurrentShapeName());
+        _guizmo.setObjectToMove(getCurrentShapeGo(), getCurrentShapeName());
         Tuple<Vector3, Vector3> minMax = getCurrentShapeMinMax();
         updateGizmoPosition((minMax.Item1 + minMax.Item2) / 2);
     }
