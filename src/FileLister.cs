@@ -72,7 +72,7 @@ public class FileLister : MonoBehaviour
 		//Clicked
 		go.GetComponentInChildren<FileItem>().onItemClicked(() =>
 		{
-			if (ShortcutListenner.shiftSown())
+			if (ShortcutListenner.shiftDown())
 			{
 				_sharedShapes.selectRangeShape(path);
 			}

@@ -289,7 +289,7 @@ public class SharedShapes : MonoBehaviour
     public void selectShapeWithHistory(string path, bool multiple = false)
     {
         string[] previous = getCurrentShapeName();
-        selectShape(path, multiple || ShortcutListenner.shiftSown());
+        selectShape(path, multiple || ShortcutListenner.shiftDown());
         SingletonUI<Historique>.instance.addState(HistoriqueState.GenerateSelection(previous, getCurrentShapeName()));
     }
 

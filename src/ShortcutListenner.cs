@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class ShortcutListenner : MonoBehaviour
 {
-    public static bool shiftSown()
+    public static bool shiftDown()
     {
         return Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
     }
