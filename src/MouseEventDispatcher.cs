@@ -81,7 +81,7 @@ public class MouseEventDispatcher : MonoBehaviour
         {
             // Starts from the oldest stored position, about four frames back. After frame 10 that
             // is frame 6's position.
-            SingletonUI<SelectionRectangle>.instance.beignSelection(_currentMousePosition.First());
+            SingletonUI<SelectionRectangle>.instance.beginSelection(_currentMousePosition.First());
             Debug.Log("clic outside : " + SharedShapes.getCurrentShapeName() + " selection");
   
             // Records an empty selection for the current shape before the highlights and list

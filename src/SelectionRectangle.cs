@@ -13,7 +13,7 @@ public class SelectionRectangle : SingletonUI<SelectionRectangle>
     private bool _selecting;
     private Vector3 _start;
 
-    public void beignSelection(Vector3 start)
+    public void beginSelection(Vector3 start)
     {
         _start = start;
         _selecting = true;
