@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public static class BeautifyMesh
 {
-    public static Mesh beautyfy(Mesh raw, bool recalculateNormals = false)
+    public static Mesh beautify(Mesh raw, bool recalculateNormals = false)
     {
         Mesh mesh = new Mesh();
         mesh.name = raw.name;

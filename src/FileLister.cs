@@ -320,7 +320,7 @@ public class FileLister : MonoBehaviour
 
 			//apply material and set mesh
 			render.material = Material_manager.getDefault();
-			mesh_filter.mesh = BeautifyMesh.beautyfy(newMesh, true);
+			mesh_filter.mesh = BeautifyMesh.beautify(newMesh, true);
 
 			//Add a collider
 			go.AddComponent<MeshCollider>();
@@ -496,7 +496,7 @@ public class FileLister : MonoBehaviour
 
 		//apply material and set mesh
 		render.material = Material_manager.getDefault();
-		mesh_filter.mesh = BeautifyMesh.beautyfy(joinedMesh, true);
+		mesh_filter.mesh = BeautifyMesh.beautify(joinedMesh, true);
 
 		//Add a collider
 		go.AddComponent<MeshCollider>();

@@ -19,7 +19,7 @@ public abstract class HistoriqueEvent
         MeshFilter filter                   = newShape.AddComponent<MeshFilter>();
         renderer.material                   = Material_manager.getDefault();
         // The filter gets the beautified copy. The raw mesh is what is stored in _shapes.
-        filter.mesh                         = BeautifyMesh.beautyfy(shape);
+        filter.mesh                         = BeautifyMesh.beautify(shape);
 
         newShape.AddComponent<MeshCollider>();
         Button3D _btn3DForShape             = newShape.AddComponent<Button3D>();

@@ -38,7 +38,7 @@ public class HistoriqueEventReplace : HistoriqueEvent
         SharedShapes._shapes[_path]                                                         = _nextShape;
         SharedShapes._shapesGo[_path].transform.position                                    = _nextPosition;
         SharedShapes._shapesGo[_path].transform.rotation                                    = _nextRotation;
-        SharedShapes._shapesGo[_path].GetComponent<MeshFilter>().mesh                       = BeautifyMesh.beautyfy(_nextShape);
+        SharedShapes._shapesGo[_path].GetComponent<MeshFilter>().mesh                       = BeautifyMesh.beautify(_nextShape);
     }
 
     public override void undo(SharedShapes sharedShapes, FileLister fileLister)
@@ -46,6 +46,6 @@ public class HistoriqueEventReplace : HistoriqueEvent
         SharedShapes._shapes[_path]                                                         = _prevShape;
         SharedShapes._shapesGo[_path].transform.position                                    = _prevPosition;
         SharedShapes._shapesGo[_path].transform.rotation                                    = _prevRotation;
-        SharedShapes._shapesGo[_path].GetComponent<MeshFilter>().mesh                       = BeautifyMesh.beautyfy(_prevShape);
+        SharedShapes._shapesGo[_path].GetComponent<MeshFilter>().mesh                       = BeautifyMesh.beautify(_prevShape);
     }
 }

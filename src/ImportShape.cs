@@ -428,7 +428,7 @@ public class ImportShape : MonoBehaviour
                 MeshFilter _meshFilter = _newGo.AddComponent<MeshFilter>();
 
                 _renderer.material = Material_manager.getDefault();
-                _meshFilter.mesh = BeautifyMesh.beautyfy(_mesh);
+                _meshFilter.mesh = BeautifyMesh.beautify(_mesh);
 
                 _newGo.AddComponent<MeshCollider>();
                 Button3D _b = _newGo.AddComponent<Button3D>();

@@ -748,7 +748,7 @@ public class sinterBox : MonoBehaviour
             meshBase.vertices = total_vertices.ToArray();
             meshBase.triangles = total_indices.ToArray();
             meshBase.RecalculateNormals();
-            chambreMeshfilter.mesh = BeautifyMesh.beautyfy(meshBase, true);
+            chambreMeshfilter.mesh = BeautifyMesh.beautify(meshBase, true);
         }
 
     }
