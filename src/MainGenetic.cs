@@ -39,7 +39,7 @@ public class MainGenetic
 
 	public Vector3[] getObjectToMinimise() { return _vertices; }
 
-	public void onPopulationEvovle(Action<Vector3[], string> callback) { _callback_onPopulationEvolve = callback; }
+	public void onPopulationEvolve(Action<Vector3[], string> callback) { _callback_onPopulationEvolve = callback; }
 	public void onGeneticDone(Action<Vector3[], string> callback) { _callback_onGeneticDone = callback; }
 
 	/* Public methods */

@@ -74,13 +74,13 @@ public class Geometry
         var progress = new List<string>();
         Vector3[] best = null; string doneKey = null;
         var done = new ManualResetEventSlim();
-        genetic.onPopulationEvovle((v, key) => { lock (progress) progress.Add(key); });
+        genetic.onPopulationEvolve((v, key) => { lock (progress) progress.Add(key); });
         genetic.onGeneticDone((v, key) => { best = v; doneKey = key; done.Set(); });
         // a second search, for another shape, set up before the first runs keeps its own callbacks
         var other = new MainGenetic(20, 15, 0.1, 0.5) { ThreadKey = "shape-2" };
         other.setObjectToMinimise(upright);
         var otherDone = new ManualResetEventSlim();
-        other.onPopulationEvovle((v, key) => { });
+        other.onPopulationEvolve((v, key) => { });
         other.onGeneticDone((v, key) => otherDone.Set());
         genetic.launchGenetic();
         other.launchGenetic();
@@ -96,7 +96,7 @@ public class Geometry
         var aborted = new MainGenetic(20, 1000, 0.1, 0.5);
         aborted.setObjectToMinimise(upright);
         bool finished = false; int steps = 0;
-        aborted.onPopulationEvovle((v, key) => steps++);
+        aborted.onPopulationEvolve((v, key) => steps++);
         aborted.onGeneticDone((v, key) => finished = true);
         aborted.launchGenetic();
         Thread.Sleep(500);
