@@ -111,8 +111,8 @@ namespace zennerel
                     maxY = this._sortedVerticesY[i].Coord.z;
                     // The tolerance is scaled to the size of the coordinate, so larger coordinates
                     // tolerate larger rounding errors.
-                    float ecarty = Utils.getEspilon(this._sortedVerticesY[i].Coord.z);
-                    float ecartx = Utils.getEspilon(this._sortedVerticesY[i].Coord.x);
+                    float ecarty = Utils.getEpsilon(this._sortedVerticesY[i].Coord.z);
+                    float ecartx = Utils.getEpsilon(this._sortedVerticesY[i].Coord.x);
                     ptsScaned = this.scanFrom(this._sortedVerticesY[i], ecartx, ecarty);
 
                     int countEqual = 0;
@@ -445,8 +445,8 @@ namespace zennerel
                 // in the same scan reuses the epsilon taken from the first edge's Coord1.
                 if (float.IsNaN(accuracyX) && float.IsNaN(accuracyY))
                 {
-                    accuracyX = Utils.getEspilon(ax);
-                    accuracyY = Utils.getEspilon(ay);
+                    accuracyX = Utils.getEpsilon(ax);
+                    accuracyY = Utils.getEpsilon(ay);
                 }
 
                 // An end snaps within five epsilons, while the intersection window is ten epsilons
@@ -826,7 +826,7 @@ namespace zennerel
             // A difference within epsilon counts as lying on the same level.
             var resultE1 = Utils.cleanRoundFloat(Utils.abDiff(appE1.z, appC.z));
             var resultE2 = Utils.cleanRoundFloat(Utils.abDiff(appE2.z, appC.z));
-            var espi = Utils.getEspilon(p.Coord.z);
+            var espi = Utils.getEpsilon(p.Coord.z);
             if (resultE1 <= espi)
             {
                 if (resultE2 <= espi)

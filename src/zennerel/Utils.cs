@@ -47,7 +47,7 @@ namespace zennerel
         /// <summary>
         /// Smallest step at the value's useful precision: 123.456 gives 1e-4.
         /// </summary>
-        public static float getEspilon(float value)
+        public static float getEpsilon(float value)
         {
             return 1f / (float)System.Math.Pow(10, countDecimals(value));
         }

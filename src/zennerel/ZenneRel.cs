@@ -252,9 +252,9 @@ namespace zennerel
             }
 
             // On détecte les edge coupé et les triangles gardés
-            float m_epsilon_x = Utils.getEspilon(this._v[0].x);
-            float m_epsilon_y = Utils.getEspilon(this._v[0].y);
-            float m_epsilon_z = Utils.getEspilon(this._v[0].z);
+            float m_epsilon_x = Utils.getEpsilon(this._v[0].x);
+            float m_epsilon_y = Utils.getEpsilon(this._v[0].y);
+            float m_epsilon_z = Utils.getEpsilon(this._v[0].z);
             Vector3 v_accuracy = new Vector3(m_epsilon_x, m_epsilon_y, m_epsilon_z);
             for (int t = 0; t < this._t.Length; t += 3)
             {
