@@ -118,7 +118,7 @@ namespace zennerel
         /// Returns the first corner that is not an endpoint of e, so e should be an edge of this
         /// triangle; -1 only when every corner is an endpoint of e.
         /// </summary>
-        public int oposite(Edge e)
+        public int opposite(Edge e)
         {
             var edgeEnds = new HashSet<int>();
             edgeEnds.Add(e.P1); edgeEnds.Add(e.P2);

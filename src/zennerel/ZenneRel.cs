@@ -886,7 +886,7 @@ namespace zennerel
 
                         // The triangle on a long border edge is replaced by a fan from its vertex
                         // opposite that edge, one thin triangle per sub-edge.
-                        int vertexOriginalOutEdge = t.oposite(currentEdge);
+                        int vertexOriginalOutEdge = t.opposite(currentEdge);
                         Vector3 vOriginalOut = v[vertexOriginalOutEdge];
                         // Recorded so that the original triangle can be removed from the emitted
                         // set below, assuming Triangle equality matches it.
