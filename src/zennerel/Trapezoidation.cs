@@ -826,10 +826,10 @@ namespace zennerel
             // A difference within epsilon counts as lying on the same level.
             var resultE1 = Utils.cleanRoundFloat(Utils.abDiff(appE1.z, appC.z));
             var resultE2 = Utils.cleanRoundFloat(Utils.abDiff(appE2.z, appC.z));
-            var espi = Utils.getEpsilon(p.Coord.z);
-            if (resultE1 <= espi)
+            var epsilon = Utils.getEpsilon(p.Coord.z);
+            if (resultE1 <= epsilon)
             {
-                if (resultE2 <= espi)
+                if (resultE2 <= epsilon)
                 {
                     type = BEHAVIOUR_TYPE.HORIZONTAL;
                 }
@@ -842,9 +842,9 @@ namespace zennerel
                     type = BEHAVIOUR_TYPE.HMAX;
                 }
             }
-            else if (resultE2 <= espi)
+            else if (resultE2 <= epsilon)
             {
-                if (resultE1 <= espi)
+                if (resultE1 <= epsilon)
                 {
                     type = BEHAVIOUR_TYPE.HORIZONTAL;
                 }
@@ -859,7 +859,7 @@ namespace zennerel
             }
             else if (appE1.z > appC.z)
             {
-                if (appE2.z + espi < appC.z & equalCheck) // interpoint
+                if (appE2.z + epsilon < appC.z & equalCheck) // interpoint
                 {
                     type = BEHAVIOUR_TYPE.INTER;
                 }
@@ -867,7 +867,7 @@ namespace zennerel
                 {
                     type = BEHAVIOUR_TYPE.MIN;
                 }
-                else if (resultE2 <= espi & equalCheck) // on force le type cumulant un ^ et un -
+                else if (resultE2 <= epsilon & equalCheck) // on force le type cumulant un ^ et un -
                 {
                     type = BEHAVIOUR_TYPE.HMIN;
                 }
@@ -878,11 +878,11 @@ namespace zennerel
             }
             else if (appE1.z < appC.z)
             {
-                if (appE2.z - espi > appC.z & equalCheck) // interpoint
+                if (appE2.z - epsilon > appC.z & equalCheck) // interpoint
                 {
                     type = BEHAVIOUR_TYPE.INTER;
                 }
-                else if (resultE2 <= espi & equalCheck) // on force le type cumulant un ^ et un -
+                else if (resultE2 <= epsilon & equalCheck) // on force le type cumulant un ^ et un -
                 {
                     type = BEHAVIOUR_TYPE.HMAX;
                 }
